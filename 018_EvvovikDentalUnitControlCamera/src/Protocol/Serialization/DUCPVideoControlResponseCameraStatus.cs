@@ -1,0 +1,41 @@
+namespace Evvovik.DentalUnitControl.Camera.Protocol.Serialization
+{
+    using System;
+    using System.CodeDom.Compiler;
+    using System.ComponentModel;
+    using System.Diagnostics;
+    using System.Xml.Serialization;
+
+    [Serializable, GeneratedCode("xsd", "2.0.50727.3038"), DesignerCategory("code"), XmlType(AnonymousType=true), DebuggerStepThrough]
+    public class DUCPVideoControlResponseCameraStatus
+    {
+        private VideoControlCameraActiveDeviceStatus activeDeviceStatusField;
+        private VideoControlCameraPickUpStatus pickUpStatusField;
+
+        [XmlAttribute]
+        public VideoControlCameraActiveDeviceStatus ActiveDeviceStatus
+        {
+            get
+            {
+                return this.activeDeviceStatusField;
+            }
+            set
+            {
+                this.activeDeviceStatusField = value;
+            }
+        }
+
+        [XmlAttribute]
+        public VideoControlCameraPickUpStatus PickUpStatus
+        {
+            get
+            {
+                return this.pickUpStatusField;
+            }
+            set
+            {
+                this.pickUpStatusField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.CodeDom.Compiler;
+using System.Xml.Serialization;
+using System;
+
+namespace Evvovik.DentalUnitControl.Camera.Protocol.Serialization
+{
+    [GeneratedCode("xsd", "2.0.50727.3038")]
+    [Serializable, XmlType(TypeName = "VideoControl.CameraPickUpStatus")]
+    public enum VideoControlCameraPickUpStatus
+    {
+        IsPickedUp,
+        IsNotPickedUp,
+    }
+}

@@ -1,0 +1,16 @@
+namespace Evvovik.Diagnostics
+{
+#pragma warning disable 1591
+
+    /// <summary>
+    /// Numbering matches AppLogEntryLevel and TraceLevel, which the code relies on for its casts
+    /// and comparisons.
+    /// </summary>
+    public enum AppLogEntryType : int
+    {
+        Error = 1,
+        Warning = 2,
+        Information = 3,
+        Verbose = 4,
+    }
+}

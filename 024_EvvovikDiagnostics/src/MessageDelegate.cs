@@ -1,0 +1,5 @@
+namespace Evvovik.Diagnostics
+{
+    /// <returns>The string to be logged.</returns>
+    public delegate string MessageDelegate();
+}
