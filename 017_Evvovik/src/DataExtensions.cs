@@ -15,7 +15,7 @@ namespace Evvovik
         /// <param name="data">The byte array to analyze.</param>
         /// <param name="value">The value to seek.</param>
         /// <returns>True if value matches the beginning of data; otherwise, false.</returns>
-        public static bool StartsWith(byte[] data, byte[] value)
+        public static bool StartsWith(this byte[] data, byte[] value)
         {
             // Two nulls, or the same array twice, count as a match.
             if (object.ReferenceEquals(data, value))
@@ -40,7 +40,7 @@ namespace Evvovik
         /// <param name="startIndex">The index at which the comparison should start.</param>
         /// <param name="value">The value to seek.</param>
         /// <returns>True if value matches the beginning of data; otherwise, false.</returns>
-        public static bool StartsWith(byte[] data, int startIndex, byte[] value)
+        public static bool StartsWith(this byte[] data, int startIndex, byte[] value)
         {
             if (object.ReferenceEquals(data, value))
                 return true;
@@ -59,7 +59,7 @@ namespace Evvovik
         /// <summary>
         /// Returns a subset of the given byte array.
         /// </summary>
-        public static byte[] SubArray(byte[] data, int startIndex, int length)
+        public static byte[] SubArray(this byte[] data, int startIndex, int length)
         {
             byte[] whole = new byte[length];
             // ConstrainedCopy throws when startIndex plus length goes past the end of data, and
@@ -73,7 +73,7 @@ namespace Evvovik
         /// <param name="a">First array.</param>
         /// <param name="b">Second array.</param>
         /// <returns>True if arrays are equal; otherwise, false.</returns>
-        public static bool Equal(byte[] a, byte[] b)
+        public static bool Equal(this byte[] a, byte[] b)
         {
             if (object.ReferenceEquals(a, b))
                 return true;
@@ -97,7 +97,7 @@ namespace Evvovik
         /// <param name="startIndex">The index to start from.</param>
         /// <param name="length">The number of array elements to convert.</param>
         /// <returns>The array converted to an array of <see cref="ushort"/>.</returns>
-        public static ushort[] ToUInt16Array(byte[] data, int startIndex, int length)
+        public static ushort[] ToUInt16Array(this byte[] data, int startIndex, int length)
         {
             // Null input gives null rather than an exception; length counts output items, so 2 *
             // length bytes are read starting at startIndex.
@@ -117,7 +117,7 @@ namespace Evvovik
         /// </summary>
         /// <param name="items">An array of <see cref="ushort"/>.</param>
         /// <returns>An array of bytes.</returns>
-        public static byte[] ToByteArray(ushort[] items)
+        public static byte[] ToByteArray(this ushort[] items)
         {
             if (object.ReferenceEquals(items, null))
                 return null;
@@ -137,7 +137,7 @@ namespace Evvovik
         /// </summary>
         /// <param name="items">The array of <see cref="ushort"/> to evaluate.</param>
         /// <returns>The number of bytes.</returns>
-        public static int SizeOf(ushort[] items)
+        public static int SizeOf(this ushort[] items)
         {
             if (object.ReferenceEquals(items, null))
                 return 0;
@@ -152,7 +152,7 @@ namespace Evvovik
         /// <param name="format">Hexadecimal format to use for each byte, either "X" or "x", or null for the default format.</param>
         /// <param name="delimiter">Delimiter string inserted between each pair of bytes.</param>
         /// <returns>The hexadecimal string representation.</returns>
-        public static string ToString(byte[] data, string format, string delimiter)
+        public static string ToString(this byte[] data, string format, string delimiter)
         {
             StringBuilder sb = new StringBuilder();
             if (data != null && data.Length > 0)

@@ -4,7 +4,7 @@ namespace Evvovik.Diagnostics
 
     /// <summary>
     /// Numbering matches AppLogEntryLevel and TraceLevel, which the code relies on for its casts
-    /// and comparisons.
+    /// and comparisons. The further names share the number of the level they belong to.
     /// </summary>
     public enum AppLogEntryType : int
     {
@@ -12,5 +12,11 @@ namespace Evvovik.Diagnostics
         Warning = 2,
         Information = 3,
         Verbose = 4,
+        Critical = Error,
+        Exception = Error,
+        Info = Information,
+        Debug = Verbose,
+        Trace = Verbose,
+        Test = Verbose,
     }
 }

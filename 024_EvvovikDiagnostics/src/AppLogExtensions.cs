@@ -3,8 +3,8 @@ namespace Evvovik.Diagnostics
     using System;
 
     /// <summary>
-    /// These are plain static methods, not extension methods, since the first parameter has no
-    /// "this" modifier; callers pass the log explicitly.
+    /// The WriteEntry methods are plain static methods, since their first parameter has no "this"
+    /// modifier; callers pass the log explicitly. The Log family below are extension methods.
     /// </summary>
     public static class AppLogExtensions
     {
@@ -36,6 +36,72 @@ namespace Evvovik.Diagnostics
             {
                 appLog.WriteEntry(null, entryType, message());
             }
+        }
+
+        /// <summary>
+        /// Builds the message lazily, so formatting costs nothing when the entry is filtered out.
+        /// </summary>
+        public static string Log(this IAppLog log, object sender, AppLogEntryType entryType, Func<string> formatMessage)
+        {
+            IAppLogManager appLogManager = AppLogManager.Instance;
+            // An unset (default) level turns logging off entirely; otherwise entries whose type
+            // value exceeds the level value are dropped.
+            if (log == null || formatMessage == null || appLogManager == null || appLogManager.EntryLevel == default(AppLogEntryLevel) || (int)appLogManager.EntryLevel < (int)entryType)
+            {
+                return null;
+            }
+
+            // A failure in formatting or writing must not escape to the caller; it goes to Trace
+            // and null is returned.
+            try
+            {
+                string message = formatMessage();
+                log.WriteEntry(sender, entryType, message);
+                return message;
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine("Error while logging. Reason: " + ex);
+                return null;
+            }
+        }
+
+        public static string Log(this IAppLog log, object sender, AppLogEntryType entryType, string message)
+        {
+            return log.Log(sender, entryType, () => message);
+        }
+
+        public static string Verbose(this IAppLog log, Func<string> formatMessage)
+        {
+            return log.Log(null, AppLogEntryType.Verbose, formatMessage);
+        }
+
+        public static string Info(this IAppLog log, Func<string> formatMessage)
+        {
+            return log.Log(null, AppLogEntryType.Information, formatMessage);
+        }
+
+        public static string Fatal(this IAppLog log, Func<string> formatMessage)
+        {
+            return log.Log(null, AppLogEntryType.Critical, formatMessage);
+        }
+
+        /// <summary>
+        /// Returns a writer for debug entries: log.LogDebug()(() => "message").
+        /// </summary>
+        public static Func<Func<string>, string> LogDebug(this IAppLog log)
+        {
+            return formatMessage => log.Log(null, AppLogEntryType.Debug, formatMessage);
+        }
+
+        public static Func<Func<string>, string> LogInformation(this IAppLog log)
+        {
+            return formatMessage => log.Log(null, AppLogEntryType.Information, formatMessage);
+        }
+
+        public static Func<Func<string>, string> LogError(this IAppLog log)
+        {
+            return formatMessage => log.Log(null, AppLogEntryType.Error, formatMessage);
         }
     }
 }

@@ -36,5 +36,15 @@ namespace Evvovik.Can
         /// The status flag is a proprietary flag used by ESD. If this flag is set, the id of the CAN frame specifies a status message containing the status of the ESD CAN driver.
         /// </remarks>
         Status = 128,
+
+        /// <summary>
+        /// A data message (the same as <see cref="Standard"/>).
+        /// </summary>
+        Message = Standard,
+
+        /// <summary>
+        /// A request to retrieve the data (the same as <see cref="Rtr"/>).
+        /// </summary>
+        Request = Rtr,
     }
 }

@@ -101,7 +101,7 @@ namespace Evvovik.Diagnostics.Simple
                 // setup app log file if need
                 if (fileLog)
                 {
-                    this.LogFileFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\" + this.CompanyName + "\\" + this.ProductName + "\\_AppLog";
+                    this.LogFileFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), this.CompanyName, this.ProductName, "_AppLog");
 
                     if (!Directory.Exists(this.LogFileFolderPath))
                     {
@@ -313,13 +313,13 @@ namespace Evvovik.Diagnostics.Simple
             if (this.IsDebugDefined)
             {
                 // The listener filter applies the same entry-level check as IsDefined.
-                var debugListener = new AppLogTraceListener(this.LogFileFolderPath + "\\Debug_" + this.ProductName + "_" + DateTime.Now.ToString("yyyyMMdd") + ".log") { Filter = new SimpleAppLogTraceFilter(this) };
+                var debugListener = new AppLogTraceListener(Path.Combine(this.LogFileFolderPath, "Debug_" + this.ProductName + "_" + DateTime.Now.ToString("yyyyMMdd") + ".log")) { Filter = new SimpleAppLogTraceFilter(this) };
                 Debug.Listeners.Add(debugListener);
                 Debug.AutoFlush = true;
             }
             else if (this.IsTraceDefined)
             {
-                var traceListener = new AppLogTraceListener(this.LogFileFolderPath + "\\Trace_" + this.ProductName + "_" + DateTime.Now.ToString("yyyyMMdd") + ".log") { Filter = new SimpleAppLogTraceFilter(this) };
+                var traceListener = new AppLogTraceListener(Path.Combine(this.LogFileFolderPath, "Trace_" + this.ProductName + "_" + DateTime.Now.ToString("yyyyMMdd") + ".log")) { Filter = new SimpleAppLogTraceFilter(this) };
                 Trace.Listeners.Add(traceListener);
                 Trace.AutoFlush = true;
             }
