@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 
 namespace Evvovik.SivisionConnect.Management
 {
+	using Version = System.Version;
 	/// <summary>
 	/// Holds information about the server.
 	/// </summary>

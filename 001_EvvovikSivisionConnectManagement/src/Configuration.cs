@@ -7,6 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 
 using Evvovik.SivisionConnect.Configuration;
+using Evvovik.DentalUnitControl.CanoIP.Configuration;
 
 namespace Evvovik.SivisionConnect.Management
 {

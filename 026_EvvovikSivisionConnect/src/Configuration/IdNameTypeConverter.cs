@@ -1,0 +1,38 @@
+namespace Evvovik.SivisionConnect.Configuration
+{
+  using System;
+  using System.ComponentModel;
+  using System.Globalization;
+
+  /// <summary>
+  /// Converts an <see cref="IdName"/> from and to its text "(id, name)".
+  /// </summary>
+  public class IdNameTypeConverter : TypeConverter
+  {
+    public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+    {
+      return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+    }
+
+    public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+    {
+      return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
+    }
+
+    public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+    {
+      string text = value as string;
+      return text != null ? IdName.Parse(text) : base.ConvertFrom(context, culture, value);
+    }
+
+    public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+    {
+      if (destinationType == typeof(string))
+      {
+        return value != null ? value.ToString() : string.Empty;
+      }
+
+      return base.ConvertTo(context, culture, value, destinationType);
+    }
+  }
+}
