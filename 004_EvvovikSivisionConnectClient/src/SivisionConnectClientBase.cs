@@ -436,17 +436,17 @@ namespace Evvovik.SivisionConnect.Client
                 
                     if (this.PortNumber != null)
                     {
-                        // connect to the alternative pipe         
-                        ChannelFactory<TService> alternativeServiceChannelFactory = this.CreateServiceChannelFactory(null, out effectivePortNumber);
-                        LoggerDelegateHelper.Log(Log, this, TraceLevel.Verbose, () => "Connecting to alternate port 0x" + effectivePortNumber.Value.ToString("X4"));
-
-                        // Instantiate the SivisionConnect WCF Service
-                        TService alternativeService         = alternativeServiceChannelFactory.CreateChannel();
-                        ICommunicationObject alternativeServiceChannel 
-                                                            = alternativeService as ICommunicationObject;
-
                         try
                         {
+                            // connect to the alternative pipe         
+                            ChannelFactory<TService> alternativeServiceChannelFactory = this.CreateServiceChannelFactory(null, out effectivePortNumber);
+                            LoggerDelegateHelper.Log(Log, this, TraceLevel.Verbose, () => "Connecting to alternate port 0x" + effectivePortNumber.Value.ToString("X4"));
+
+                            // Instantiate the SivisionConnect WCF Service (a duplex channel under Mono connects here already)
+                            TService alternativeService         = alternativeServiceChannelFactory.CreateChannel();
+                            ICommunicationObject alternativeServiceChannel 
+                                                                = alternativeService as ICommunicationObject;
+
                             this.Service = this.WireUpService(alternativeService, alternativeServiceChannel);
                             
 
@@ -503,6 +503,9 @@ namespace Evvovik.SivisionConnect.Client
             }
         }
 
+        /// <summary>Closing a channel may hang (under Mono until the timeout), so it is closed with a short timeout like the open.</summary>
+        private static readonly TimeSpan ChannelCloseTimeout = TimeSpan.FromSeconds(2);
+
         /// <summary>Wires up the service.</summary>
         /// <param name="service">The service.</param>
         /// <returns></returns>
@@ -535,7 +538,7 @@ namespace Evvovik.SivisionConnect.Client
                         // A faulted channel must be aborted, since Close on a faulted channel
                         // throws; opening or opened channels are closed cleanly.
                         if (serviceChannel.State == CommunicationState.Faulted) serviceChannel.Abort();
-                        else if ((serviceChannel.State == CommunicationState.Opening) || (serviceChannel.State == CommunicationState.Opened)) serviceChannel.Close();
+                        else if ((serviceChannel.State == CommunicationState.Opening) || (serviceChannel.State == CommunicationState.Opened)) serviceChannel.Close(ChannelCloseTimeout);
                     }
                     else service.Unregister();
                 }
@@ -615,7 +618,8 @@ namespace Evvovik.SivisionConnect.Client
                     {
                         service.Unregister();
                         IDisposable disposable = service as IDisposable;
-                        if (disposable != null) disposable.Dispose();
+                        if (serviceChannel != null) serviceChannel.Close(ChannelCloseTimeout);
+                        else if (disposable != null) disposable.Dispose();
                     }
                     catch (Exception)
                     {

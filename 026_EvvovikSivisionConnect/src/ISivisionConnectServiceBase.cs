@@ -13,16 +13,28 @@ namespace Evvovik.SivisionConnect
     /// <summary>
     /// Registers the calling client under its key.
     /// </summary>
-    [OperationContract]
-    [FaultContract(typeof(ClientRegistrationFault))]
+    [OperationContract(ReplyAction = Actions.RegisterReply)]
+    [FaultContract(typeof(ClientRegistrationFault), Action = Actions.RegisterReply)]
     void Register(ClientKey clientKey);
 
     /// <summary>
     /// Unregisters the calling client.
     /// </summary>
-    [OperationContract]
-    [FaultContract(typeof(ClientRegistrationFault))]
+    [OperationContract(ReplyAction = Actions.UnregisterReply)]
+    [FaultContract(typeof(ClientRegistrationFault), Action = Actions.UnregisterReply)]
     void Unregister();
+  }
+
+  /// <summary>
+  /// Reply actions of the contracts. A fault is sent with the reply action of its operation: Mono's duplex
+  /// client channel hands a message to the waiting call only when its action is one of the operation
+  /// messages', and throws any other fault away.
+  /// </summary>
+  internal static class Actions
+  {
+    public const string RegisterReply = "http://sivisionconnect.example/ISivisionConnectServiceBase/RegisterResponse";
+    public const string UnregisterReply = "http://sivisionconnect.example/ISivisionConnectServiceBase/UnregisterResponse";
+    public const string Camera = "http://sivisionconnect.example/camera/ISivisionConnectCameraService/";
   }
 
   /// <summary>

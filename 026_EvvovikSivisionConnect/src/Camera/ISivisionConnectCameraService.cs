@@ -19,43 +19,43 @@ namespace Evvovik.SivisionConnect.Camera
     /// <summary>
     /// Declares the client's interest in control over the device; the client is queued behind the current holder.
     /// </summary>
-    [OperationContract(IsInitiating = false, IsTerminating = false)]
-    [FaultContract(typeof(MountFault))]
+    [OperationContract(IsInitiating = false, IsTerminating = false, ReplyAction = Actions.Camera + "MountDeviceResponse")]
+    [FaultContract(typeof(MountFault), Action = Actions.Camera + "MountDeviceResponse")]
     MountState MountDevice(Guid deviceId);
 
     /// <summary>
     /// Withdraws the client's interest in control over the device.
     /// </summary>
-    [OperationContract(IsInitiating = false, IsTerminating = false)]
-    [FaultContract(typeof(MountFault))]
+    [OperationContract(IsInitiating = false, IsTerminating = false, ReplyAction = Actions.Camera + "UnmountDeviceResponse")]
+    [FaultContract(typeof(MountFault), Action = Actions.Camera + "UnmountDeviceResponse")]
     MountState UnmountDevice(Guid deviceId);
 
     /// <summary>
     /// Gets the client's mount state for the device.
     /// </summary>
-    [OperationContract(IsInitiating = false, IsTerminating = false)]
-    [FaultContract(typeof(MountFault))]
+    [OperationContract(IsInitiating = false, IsTerminating = false, ReplyAction = Actions.Camera + "GetMountStateResponse")]
+    [FaultContract(typeof(MountFault), Action = Actions.Camera + "GetMountStateResponse")]
     MountState GetMountState(Guid deviceId);
 
     /// <summary>
     /// Activates the mounted device.
     /// </summary>
-    [OperationContract(IsInitiating = false, IsTerminating = false)]
-    [FaultContract(typeof(MountFault))]
+    [OperationContract(IsInitiating = false, IsTerminating = false, ReplyAction = Actions.Camera + "ActivateDeviceResponse")]
+    [FaultContract(typeof(MountFault), Action = Actions.Camera + "ActivateDeviceResponse")]
     OperationState ActivateDevice(Guid deviceId);
 
     /// <summary>
     /// Deactivates the mounted device.
     /// </summary>
-    [OperationContract(IsInitiating = false, IsTerminating = false)]
-    [FaultContract(typeof(MountFault))]
+    [OperationContract(IsInitiating = false, IsTerminating = false, ReplyAction = Actions.Camera + "DeactivateDeviceResponse")]
+    [FaultContract(typeof(MountFault), Action = Actions.Camera + "DeactivateDeviceResponse")]
     OperationState DeactivateDevice(Guid deviceId);
 
     /// <summary>
     /// Gets the operation state of the mounted device.
     /// </summary>
-    [OperationContract(IsInitiating = false, IsTerminating = false)]
-    [FaultContract(typeof(MountFault))]
+    [OperationContract(IsInitiating = false, IsTerminating = false, ReplyAction = Actions.Camera + "GetDeviceOperationStateResponse")]
+    [FaultContract(typeof(MountFault), Action = Actions.Camera + "GetDeviceOperationStateResponse")]
     OperationState GetDeviceOperationState(Guid deviceId);
 
     /// <summary>

@@ -2,6 +2,7 @@ namespace Evvovik.SivisionConnect.Configuration
 {
   using System;
   using System.Globalization;
+  using System.Text;
   using System.ServiceModel;
   using System.ServiceModel.Channels;
 
@@ -42,11 +43,18 @@ namespace Evvovik.SivisionConnect.Configuration
     }
 
     /// <summary>
-    /// Gets a new instance of the default binding: net.tcp without transport security.
+    /// Gets a new instance of the default binding: net.tcp without transport security (SecurityMode.None),
+    /// with text message encoding, as Mono reads no fault (FaultException&lt;T&gt;) from binary encoded messages.
     /// </summary>
     public Binding DefaultBinding
     {
-      get { return new NetTcpBinding(SecurityMode.None); }
+      get
+      {
+        // Closing a channel under Mono may hang until the close timeout: keep it short.
+        return new CustomBinding(
+          new TextMessageEncodingBindingElement(MessageVersion.Soap12WSAddressing10, Encoding.UTF8),
+          new TcpTransportBindingElement()) { CloseTimeout = TimeSpan.FromSeconds(2) };
+      }
     }
 
     /// <summary>
