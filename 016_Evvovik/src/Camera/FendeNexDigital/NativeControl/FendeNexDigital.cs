@@ -12,6 +12,7 @@ using System.Threading;
 
 namespace Evvovik.Camera.FendeNexDigital.NativeControl
 {
+    using Version = System.Version;
     /// <summary>
     /// Provides a .NET class to interface with FendeNex digital controller.
     /// </summary>
@@ -822,7 +823,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                     var deviceName = FindFendeNexDigital(portName);
 
                     if (string.IsNullOrEmpty(deviceName))
-                        throw new ArgumentException("No FendeNex digital at " + deviceName + ".", "portName");
+                        throw new ArgumentException("No FendeNex digital at " + portName + ".", "portName");
 
                     // activate device
                     Log.WriteEntry(this, AppLogEntryType.Info, "Connecting to " + deviceName);
