@@ -42,7 +42,7 @@ namespace Evvovik.Stubs
 
         public bool ClawDetectionActive { get; set; }
 
-        public bool CameraActive { get; private set; }
+        public bool CameraActive { get; set; }
 
         public bool LedsOn { get; private set; } = true;
 
