@@ -44,7 +44,8 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo
       int i = 0;
       PluginCommand cmd = new PluginCommand();
 
-      while (xmlReader.Read())
+      // An empty <Param/> has no content to step into: it is read where it stands (as "").
+      while (xmlReader.IsEmptyElement || xmlReader.Read())
       {
         string s =  xmlReader.ReadString();
         cmd.PARAM[i] = s;

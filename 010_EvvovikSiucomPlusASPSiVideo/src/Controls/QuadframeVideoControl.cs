@@ -420,6 +420,10 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 		// View will be adjusted to new frame size
 		private void QuadframeVideoControl_Resize(object sender, EventArgs e)
 		{
+			// InitializeComponent raises Resize before the capture engine is handed in.
+			if (cam == null)
+				return;
+
 			Size sizeVideo = new Size(cam.PreviewWidth, cam.PreviewHeight);
 
 			InitQuadframeVideo(sizeVideo, true);
