@@ -6,7 +6,9 @@ export MONO_IOMAP=all
 dotnet build Evvovik.slnx -nologo -v:q -clp:ErrorsOnly || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 log=$(mktemp)
-mono "$runner" tests/bin/Debug/net48/Evvovik.Tests.dll -noshadow -parallel none "$@" 2>&1 | tee "$log"
+# WinForms under Mono needs an X display: without one, the run gets its own Xvfb.
+xvfb=(); [ -z "${DISPLAY:-}" ] && xvfb=(xvfb-run -a)
+"${xvfb[@]}" mono "$runner" tests/bin/Debug/net48/Evvovik.Tests.dll -noshadow -parallel none "$@" 2>&1 | tee "$log"
 rc=${PIPESTATUS[0]}
 total=$(grep -oE 'Total: [0-9]+' "$log" | tail -1 | grep -oE '[0-9]+')
 failed=$(grep -oE 'Failed: [0-9]+' "$log" | tail -1 | grep -oE '[0-9]+')

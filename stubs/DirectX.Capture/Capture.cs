@@ -31,11 +31,11 @@ namespace DirectX.Capture
 		public int PreviewBPP { get; set; } = 24;
 		public string LastError { get; private set; } = "";
 
-		// Format of the still images
+		// Format of the still images (32 bits a pixel: Mono's Bitmap reads a caller's buffer only so)
 		public int Width { get { return PreviewWidth; } }
 		public int Height { get { return PreviewHeight; } }
-		public int Stride { get { return ((Width * 3) + 3) & ~3; } }
-		public PixelFormat PixelFormat { get { return PixelFormat.Format24bppRgb; } }
+		public int Stride { get { return Width * 4; } }
+		public PixelFormat PixelFormat { get { return PixelFormat.Format32bppArgb; } }
 
 		// A paused graph is still running: it holds its frame and only moves on with Run or PauseRun.
 		public bool IsRunning { get { return m_State != GraphState.Stopped; } }
@@ -128,7 +128,7 @@ namespace DirectX.Capture
 				return IntPtr.Zero;
 			}
 			IntPtr ip = Marshal.AllocCoTaskMem(Stride * Height);
-			BitmapData data = m_Frame.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+			BitmapData data = m_Frame.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, PixelFormat);
 			try
 			{
 				byte[] row = new byte[Stride];
