@@ -12,7 +12,7 @@ namespace Evvovik.DentalUnitControl.Camera
         }
 
         /// <summary>
-        /// Yields null unless the response carries an Error with CommandResult OK and a Data
+        /// Yields null unless the response carries an Error with CommandResult NoError and a Data
         /// element; only then does DeviceHolderType decide true or false.
         /// </summary>
         internal CameraRegistration(CameraRegistrationResponse cameraRegistrationResponse)
@@ -22,10 +22,10 @@ namespace Evvovik.DentalUnitControl.Camera
             {
                 throw new ArgumentNullException("cameraRegistrationResponse");
             }
-            if (((cameraRegistrationResponse.Error != null) && (cameraRegistrationResponse.Error.CommandResult == DUCPVideoControlResponseErrorCommandResult.OK)) && (cameraRegistrationResponse.Data != null))
+            if (((cameraRegistrationResponse.Error != null) && (cameraRegistrationResponse.Error.CommandResult == DUCPVideoControlResponseErrorCommandResult.NoError)) && (cameraRegistrationResponse.Data != null))
             {
-                // Any holder type other than active maps to false, not null.
-                nullable = new bool?(cameraRegistrationResponse.Data.DeviceHolderType == DUCPVideoControlResponseCameraRegisteredDeviceHolderType.active);
+                // Any holder type other than Active maps to false, not null.
+                nullable = new bool?(cameraRegistrationResponse.Data.DeviceHolderType == DUCPVideoControlResponseCameraRegisteredDeviceHolderType.Active);
             }
             else
             {

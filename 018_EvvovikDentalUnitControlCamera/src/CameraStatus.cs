@@ -24,9 +24,9 @@ namespace Evvovik.DentalUnitControl.Camera
             }
             if (cameraStatusResponse.Data != null)
             {
-                // Only the value @true counts as picked up; every other enum value maps to false.
-                this.IsPickedUp = new bool?(cameraStatusResponse.Data.PickUpStatus == VideoControlCameraPickUpStatus.@true);
-                this.IsActiveDevice = new bool?(cameraStatusResponse.Data.ActiveDeviceStatus == VideoControlCameraActiveDeviceStatus.active);
+                // Only the value IsPickedUp counts as picked up; every other enum value maps to false.
+                this.IsPickedUp = new bool?(cameraStatusResponse.Data.PickUpStatus == VideoControlCameraPickUpStatus.IsPickedUp);
+                this.IsActiveDevice = new bool?(cameraStatusResponse.Data.ActiveDeviceStatus == VideoControlCameraActiveDeviceStatus.IsActiveDevice);
             }
         }
 

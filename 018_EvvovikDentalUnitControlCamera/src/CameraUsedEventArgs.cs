@@ -13,6 +13,12 @@ namespace Evvovik.DentalUnitControl.Camera
             this.IsPickedUp = isPickedUp;
         }
 
+        internal CameraUsedEventArgs(Protocol.UserInteractionCameraEventArgs e)
+            : this(e.Data.PickUpStatus == Protocol.Serialization.VideoControlCameraPickUpStatus.IsPickedUp,
+                   e.Data.ActiveDeviceStatus == Protocol.Serialization.VideoControlCameraActiveDeviceStatus.IsActiveDevice)
+        {
+        }
+
         public bool IsActiveDevice { get; private set; }
 
         public bool IsPickedUp { get; private set; }

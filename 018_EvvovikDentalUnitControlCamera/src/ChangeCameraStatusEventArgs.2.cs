@@ -5,7 +5,7 @@ namespace Evvovik.DentalUnitControl.Camera
     /// <summary>
     /// Describing the event args of the ChangeCameraStatus-Command.
     /// </summary>
-    internal class ChangeCameraStatusEventArgs : EventArgs
+    public class ChangeCameraStatusEventArgs : EventArgs
     {
         /// <summary>
         /// Gets a value indicating the pick up status of the camera.
@@ -18,8 +18,8 @@ namespace Evvovik.DentalUnitControl.Camera
         /// <param name="pickedUp">Camera is picked up.</param>
         public ChangeCameraStatusEventArgs(Boolean pickedUp)
         {
-            // Only the pick-up state is carried. The internal constructor copies it from
-            // Data.PickedUp of the received command.
+            // Only the pick-up state is carried. The internal constructor takes it from
+            // Data.PickUpStatus of the received command.
             PickedUp = pickedUp;
         }
 
@@ -28,7 +28,7 @@ namespace Evvovik.DentalUnitControl.Camera
         /// </summary>
         /// <param name="eventArgs">ChangeCameraStatusReceivedEventArgs</param>
         internal ChangeCameraStatusEventArgs(Protocol.ChangeCameraStatusReceivedEventArgs eventArgs)
-            : this(eventArgs.Data.PickedUp)
+            : this(eventArgs.Data.PickUpStatus == Protocol.Serialization.VideoControlCameraPickUpStatus.IsPickedUp)
         {
         }
     }

@@ -5,20 +5,20 @@ namespace Evvovik.DentalUnitControl.Camera
 
     public class PanelUsedEventArgs : EventArgs
     {
-        public PanelUsedEventArgs(FootControllerCommand command)
+        public PanelUsedEventArgs(PanelCommand command)
         {
             this.Command = command;
         }
 
         /// <summary>
-        /// Casts a panel command to FootControllerCommand by numeric value; the two enums must keep
-        /// matching underlying values.
+        /// Casts the serialized panel command to PanelCommand by numeric value; the two enums must
+        /// keep matching underlying values.
         /// </summary>
         internal PanelUsedEventArgs(UserInteractionPanelEventArgs e)
         {
-            this.Command = (FootControllerCommand) e.Data.Command;
+            this.Command = (PanelCommand) e.Data.Command;
         }
 
-        public FootControllerCommand Command { get; private set; }
+        public PanelCommand Command { get; private set; }
     }
 }

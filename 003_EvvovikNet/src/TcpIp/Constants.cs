@@ -13,6 +13,8 @@ namespace Evvovik.Net.TcpIp
         OnInterrupt = (1 << 0) * 1,
         OnCloseByRemoteStation = (1 << 1) * 1,
         On = OnInterrupt | OnCloseByRemoteStation,
+        // a failed connect attempt counts as an interrupt, so Always (= On) keeps retrying until connected...
+        Always = On,
     }
 
 	#region EndpointConnectionState
@@ -55,6 +57,15 @@ namespace Evvovik.Net.TcpIp
         Interrupted							= 11,
         // the station cleanly disconnected from the host application, ready to reconnect again...
         ClosedByRemoteStation				= 12,
+
+        // names used by callers for the states above...
+        Initial								= NotConnected,
+        Closed								= NotConnected,
+        Disconnected						= NotConnected,
+        Disconnecting						= Disconnect,
+        Open								= Connected,
+        ConnectedServer						= Connected,
+        DetachedServer						= ClosedByRemoteStation,
 	}
 		
 	#endregion
@@ -70,7 +81,10 @@ namespace Evvovik.Net.TcpIp
 		NSA_ServiceSupport = 49408,		// / 0xC100
 		NSA_DataTransfer = 49409,		// / 0xC101
 		NSA_SystemControl = 49410,		// / 0xC102
+		VideoControl = NSA_SystemControl,	// DUCP video control is served on the system control port
 		NSA_CanoIP = 49411,				// / 0xC103
+		CanoIP = NSA_CanoIP,
+		CanIp = NSA_CanoIP,
 		VOICE = 49413,					// / 0xC105
 		NAK_FtpControl = 49664,			// / 0xC200 Network Access Controller
 		NAK_FtpData = 49665,			// / 0xC201

@@ -25,7 +25,8 @@ namespace Evvovik.Net.TcpIp
         /// failure.
         /// </summary>
         void OpenAsync(int connectRetries);
-        void OpenAsync(IPAddress ipAddress, int connectRetries);
+        void OpenAsync(IPAddress ipAddress);
+        void OpenAsync(IPAddress ipAddress, int port);
 
         IPAddress IPAddress { get; }
 

@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Diagnostics;
+using Evvovik.Diagnostics;
 
 namespace Evvovik.Net.TcpIp
 {

@@ -236,8 +236,8 @@ namespace Evvovik.DentalUnitControl.Camera.Protocol
         {
             // Create command
             DUCPVideoControlCommandChangeCameraStatus ChangeCameraStatusData = new DUCPVideoControlCommandChangeCameraStatus();
-            // The camera state maps to PickedUp for true and PutDown for false.
-            ChangeCameraStatusData.PickUpStatus = (pickedUp == true) ? VideoControlCameraPickUpStatus.PickedUp : VideoControlCameraPickUpStatus.PutDown; 
+            // The camera state maps to IsPickedUp for true and IsNotPickedUp for false.
+            ChangeCameraStatusData.PickUpStatus = (pickedUp == true) ? VideoControlCameraPickUpStatus.IsPickedUp : VideoControlCameraPickUpStatus.IsNotPickedUp; 
 
             var response = GetResponse(
                     () => SendCommand(ChangeCameraStatusData),
