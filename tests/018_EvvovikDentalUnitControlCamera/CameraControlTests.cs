@@ -33,10 +33,10 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
         {
             var tcpIpServer = new TcpIpServer((DucpServicePort)port, true);
             var unit = new CameraControlServer(tcpIpServer);
+            configure(unit);
             unit.RegisterCameraReceived += (s, e) => unit.SendCameraRegisteredResponse(e.AutoFocusable);
             unit.GetCameraStatusReceived += (s, e) => unit.SendCameraStatusResponse(true, false);
             unit.ChangeCameraStatusReceived += (s, e) => unit.SendCameraStatusResponse(e.PickedUp, true);
-            configure(unit);
             tcpIpServer.OpenAsync(IPAddress.Loopback);
             return tcpIpServer;
         }
@@ -162,7 +162,7 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
                     socket.Send(two, 30, two.Length - 30, SocketFlags.None);
                     WaitFor(() => { lock (commands) return commands.Count == 2; });
                 }
-                Assert.Equal(new[] { PanelCommand.CameraSavePic, PanelCommand.MonitorShowHideWhite }, commands);
+                Assert.Equal(new[] { PanelCommand.CameraSavePic, PanelCommand.MonitorShowHideWhite }, commands.ToArray());
                 WaitFor(() => tcpIpClient.ConnectionState == EndpointConnectionState.Disconnected);
             }
             finally

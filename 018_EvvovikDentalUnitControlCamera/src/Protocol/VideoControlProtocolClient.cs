@@ -106,10 +106,9 @@ namespace Evvovik.DentalUnitControl.Camera.Protocol
                 // Enter critical section
                 Monitor.Enter(m_ThreadSyncObj);
                 Log.WriteEntry(this, AppLogEntryType.Test, "Calling: " + requestToRespond.Method.Name);
-                // The request is sent before the state changes, so a reply fast enough to arrive
-                // in between is logged as "not requested" and the call times out.
-                requestToRespond();
+                // The state is set before the request goes out, so a fast reply is accepted.
                 this.ProtocolClientTaskState = taskStateAfterRequest;
+                requestToRespond();
 
                 AwaitResponse(taskStateAfterResponse, longTermResponse);
                 this.ProtocolClientTaskState = ProtocolClientTaskState.NOP;
