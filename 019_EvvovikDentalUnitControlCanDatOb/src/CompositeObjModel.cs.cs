@@ -1,5 +1,4 @@
 using Evvovik.Can;
-using Evvovik.Core;
 using Evvovik.Diagnostics;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
-using Evvovik.Contracts;
 
 namespace Evvovik.DentalUnitControl.CanDatObj
 {

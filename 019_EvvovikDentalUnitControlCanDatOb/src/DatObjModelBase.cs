@@ -8,6 +8,7 @@ using System.Threading;
 
 namespace Evvovik.DentalUnitControl.CanDatObj
 {
+	using Version = System.Version;
 	/// <summary>
 	/// 
 	/// </summary>

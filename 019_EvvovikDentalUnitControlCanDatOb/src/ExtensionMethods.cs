@@ -1,5 +1,6 @@
 namespace Evvovik.DentalUnitControl.CanDatObj
 {
+    using Version = System.Version;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -189,12 +190,31 @@ namespace Evvovik.DentalUnitControl.CanDatObj
         }
 
         /// <summary>
+        /// Writes the low length bits of value starting at bit position, in the bit order that
+        /// GetRawValue reads; the other bits of data keep their values.
+        /// </summary>
+        public static void SetRawValue(uint position, uint length, byte[] data, ulong value)
+        {
+            if (data == null)
+            {
+                throw new ArgumentNullException("data");
+            }
+
+            for (var bit = 0; bit < length; bit++)
+            {
+                var index = (position + bit) / 8;
+                var mask = (byte) (1 << (int) ((position + bit) % 8));
+                data[index] = ((value >> bit) & 1) != 0 ? (byte) (data[index] | mask) : (byte) (data[index] & ~mask);
+            }
+        }
+
+        /// <summary>
         /// converts raw value into mapped value
         /// </summary>
         /// <param name="rawValue"></param>
         /// <param name="valueType"></param>
         /// <returns></returns>
-        public static object Decode(object rawValue, Type valueType)
+        public static object Decode(this object rawValue, Type valueType)
         {
             // rawValue must not be null; a value that already has the target type is returned as
             // is.
@@ -236,7 +256,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
         /// <typeparam name="T"></typeparam>
         /// <param name="rawValue"></param>
         /// <returns></returns>
-        public static T Decode<T>(object rawValue)
+        public static T Decode<T>(this object rawValue)
         {
             return (T) Decode(rawValue, typeof (T));
         }
@@ -247,7 +267,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
         /// <param name="value"></param>
         /// <param name="rawValueType"></param>
         /// <returns></returns>
-        public static object Encode(object value, Type rawValueType)
+        public static object Encode(this object value, Type rawValueType)
         {
             if (value.GetType() == rawValueType)
             {
@@ -299,7 +319,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
         /// <typeparam name="T"></typeparam>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static T Encode<T>(object value)
+        public static T Encode<T>(this object value)
         {
             return (T) Encode(value, typeof (T));
         }

@@ -11,6 +11,7 @@ using Evvovik.Diagnostics;
 
 namespace Evvovik.DentalUnitControl.CanDatObj
 {
+    using Version = System.Version;
     /// <summary>
     /// Scans plugin libraries in a separate AppDomain so they can be unloaded, then loads the found
     /// types here and keeps one type per definition attribute.
@@ -51,7 +52,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
                 // Both values were given defaults above, so this test always passes; the result
                 // never depends on the product or company read from the entry assembly.
                 if (!string.IsNullOrWhiteSpace(product) && !string.IsNullOrWhiteSpace(company))
-                    return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Example Vendor", @"DatObj") + @"\Models";
+                    return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Example Vendor", @"DatObj", @"Models");
             }
             catch (Exception)
             {

@@ -1,5 +1,6 @@
 namespace Evvovik.DentalUnitControl.CanDatObj
 {
+    using Version = System.Version;
     using System;
 
     /// <summary>

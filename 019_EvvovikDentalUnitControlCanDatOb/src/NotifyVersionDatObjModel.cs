@@ -4,6 +4,7 @@ using System.Threading;
 
 namespace Evvovik.DentalUnitControl.CanDatObj
 {
+    using Version = System.Version;
     /// <summary>
     /// Holds the raw version and unit-type fields and derives Version and UnitType from them.
     /// </summary>

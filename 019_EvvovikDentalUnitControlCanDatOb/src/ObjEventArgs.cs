@@ -1,5 +1,4 @@
 using System;
-using Evvovik.Contracts;
 
 namespace Evvovik.DentalUnitControl.CanDatObj
 {

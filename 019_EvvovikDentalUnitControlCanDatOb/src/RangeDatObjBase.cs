@@ -1,6 +1,5 @@
 using System;
 using System.Linq.Expressions;
-using Evvovik.Contracts;
 
 namespace Evvovik.DentalUnitControl.CanDatObj
 {

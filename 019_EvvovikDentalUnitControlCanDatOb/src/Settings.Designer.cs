@@ -1,9 +1,9 @@
-namespace Evvovik.DentalUnitControl.CanDatObj
+namespace Evvovik.DentalUnitControl.CanDatObj.Properties
 {
     using System.CodeDom.Compiler;
     using System.Configuration;
 
-    internal sealed class Settings
+    internal sealed partial class Settings
     {
         #region Constructors
 

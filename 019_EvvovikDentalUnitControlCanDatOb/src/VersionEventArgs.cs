@@ -3,6 +3,7 @@ using System.ComponentModel;
 
 namespace Evvovik.DentalUnitControl.CanDatObj
 {
+    using Version = System.Version;
     [Serializable]
     public class VersionEventArgs : EventArgs
     {
