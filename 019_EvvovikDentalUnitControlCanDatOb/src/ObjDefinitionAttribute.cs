@@ -72,8 +72,9 @@ namespace Evvovik.DentalUnitControl.CanDatObj
             // initialize regex-pattern
             var regex = new Regex(@"(?<name>([a-z,A-Z]|_[a-z,A-Z])+)?(@(?<version>(\d+|.\d+){0,4})){0,1}\s*(?<asOf>(.*)){0,1}");
 
-            // match the given string
-            var match = regex.Match(Path.GetFileNameWithoutExtension(s));
+            // match the given string as a whole (a version's last part or a date must not be
+            // taken for a file extension or folder)
+            var match = regex.Match(s);
             
             // retrieve obj-name and sanitize
             var name = match.Groups["name"].Value;
