@@ -28,6 +28,7 @@ using Evvovik.Camera.FendeVan.NativeControl.ProtocolReports;
 
 namespace Evvovik.Camera.FendeVan
 {
+	using Version = System.Version;
 	public abstract class RalvefenBaseController : HumanInterfaceDevice,
 		IFendenexControlDevice, IFendenexDeviceAttributes, IFendenexManualActivation, IFendenexSignalsUsage, IFendenexStillImage, IFendenexAutoActivationControl, IFendenexFirmwareUpdate
 	{

@@ -2,6 +2,7 @@ using System;
 
 namespace Evvovik.Camera.FendeVan.NativeControl
 {
+    using Version = System.Version;
     /// <summary>
     /// Holds the hardware and firmware versions plus the camera type byte as reported by the
     /// camera.

@@ -184,7 +184,7 @@ namespace Evvovik.IO.Usb.Hid
             AppLog.WriteEntry(this, AppLogEntryType.Information, "Device Changed: " + e);
             // A Modification event only triggers a reconnect once WMI reports the device status as
             // "OK". Other statuses are logged and ignored.
-            if (e.Event == DeviceChangeEvent.Arrival || 
+            if (e.Event == DeviceChangeEvent.Creation || 
                 (e.Event == DeviceChangeEvent.Modification && (string)e.TargetInstance["Status"] == "OK"))
             {
                 // WMI reports device ids with backslashes while device paths use '#', so the id is

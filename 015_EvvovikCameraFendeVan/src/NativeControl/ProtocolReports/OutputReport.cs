@@ -3,6 +3,7 @@ using System.Text;
 using Evvovik.IO.Usb.Hid;
 
 namespace Evvovik.Camera.FendeVan.NativeControl.ProtocolReports {
+    using Version = System.Version;
     
     /// <summary>
     /// Byte 1 of every report holds the command; the payload starts at byte 2.
@@ -188,7 +189,7 @@ namespace Evvovik.Camera.FendeVan.NativeControl.ProtocolReports {
         {
         }
 
-        public LensPosOutputReport(int outputReportLength, UInt16 value) : base(outputReportLength, ProtocolCommand.SetLensServoPosition)
+        public LensPosOutputReport(int outputReportLength, UInt16 value) : base(outputReportLength, ProtocolCommand.SetLensPos)
         {
             this.Value = value;
         }

@@ -50,7 +50,7 @@ namespace Evvovik.Camera.OpenInterface
         /// <returns>Clone object.</returns>
         public object Clone()
         {
-            return m_Version.Clone();
+            return new Version(Major, Minor);
         }
         /// <summary>
         /// Gets a hash code for this instance.

@@ -681,10 +681,10 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
 
                     switch (e.Event)
                     {
-                        case DeviceChangeEvent.Added:
+                        case DeviceChangeEvent.Creation:
                             connecting = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital");
                             break;
-                        case DeviceChangeEvent.Changed:
+                        case DeviceChangeEvent.Modification:
                             connecting = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital") && (string)e.TargetInstance["Status"] == "OK";
 
                             // A Changed event with status OK waits 2 s before connecting; a plain
@@ -697,7 +697,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                             disconnect = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital") && (string)e.TargetInstance["Status"] != "OK" &&
                                          (ReferenceEquals(producer, null) || string.IsNullOrEmpty(port) || producer.PortName == port);
                             break;
-                        case DeviceChangeEvent.Removed:
+                        case DeviceChangeEvent.Deletion:
                             var port2 = GetPortName(e.Name);
                             var producer2 = DataProducer as SerialPort;
                             disconnect = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital") && 
@@ -727,14 +727,14 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
 
                     switch (e.Event)
                     {
-                        case DeviceChangeEvent.Added:
+                        case DeviceChangeEvent.Creation:
                             toBeActivated = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital Imaging");
                             break;
-                        case DeviceChangeEvent.Changed:
+                        case DeviceChangeEvent.Modification:
                             toBeActivated = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital Imaging") && (string)e.TargetInstance["Status"] == "OK";
                             toBeDeactivated = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital Imaging") && (string)e.TargetInstance["Status"] != "OK";
                             break;
-                        case DeviceChangeEvent.Removed:
+                        case DeviceChangeEvent.Deletion:
                             toBeDeactivated = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital Imaging");
                             break;
                     }
