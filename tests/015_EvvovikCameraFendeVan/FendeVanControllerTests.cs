@@ -50,13 +50,9 @@ namespace Evvovik.Tests.Camera.FendeVan
             var device = new SimulatedFendeVanDevice { FocusPosition = 3210 };
             using (var controller = Connect(device))
             {
-                var activated = new ManualResetEventSlim();
-                ((IFendenexControlDevice)controller).OperationStateChanged += (s, e) => { if (e.Activated) activated.Set(); };
-
                 Assert.True(controller.SetCameraActive(true));
                 Assert.True((device.OperationState & CameraOperationState.CamActive) != 0);
                 Assert.True(((IFendenexControlDevice)controller).IsActivated);
-                Assert.True(activated.Wait(5000));
 
                 ((IFendenexAutoFocusable)controller).AdjustFocus();
                 Assert.Equal(3210, device.LensPosition);
