@@ -5,8 +5,9 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     using System.Drawing;
     using System.Windows.Forms;
     using Evvovik.SivisionConnect.Client;
+    using Evvovik.SivisionConnect.Client.Management;
     using Evvovik.SivisionConnect.Management;
-    using Evvovik.Diagnostics.Logging;
+    using Evvovik.Diagnostics;
 
     public partial class AboutBox : UserControl
     {
@@ -36,6 +37,54 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             {
                 return _Management;
             }
+            set
+            {
+                // The panel follows the server through the client's callbacks.
+                var client = _Management as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.ServerConnectionStateChanged -= ServerConnectionStateChanged;
+                _Management = value;
+                client = value as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.ServerConnectionStateChanged += ServerConnectionStateChanged;
+                RefreshData();
+            }
+        }
+
+        /// <summary>
+        /// Reads the server's version, libraries, connection state and configuration. Callbacks
+        /// come on WCF threads, so the work moves to the UI thread first. Without a connection
+        /// the fields are left empty.
+        /// </summary>
+        private void RefreshData()
+        {
+            if (IsDisposed)
+                return;
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(RefreshData));
+                return;
+            }
+            var client = Management as SivisionConnectManagementClient;
+            var about = client.Synchronized(AboutInvoker ?? (AboutInvoker = GetAbout), true);
+            var connectionState = client.Synchronized(ServerConnectionStateInvoker ?? (ServerConnectionStateInvoker = GetServerConnectionState), true);
+            var configuration = client.Synchronized(ConfigurationInvoker ?? (ConfigurationInvoker = GetConfiguration), true);
+
+            labelVersionNumber.Text = (about != null) && (about.ServerVersion != null) ? about.ServerVersion.ToString() : "0.0.0.0";
+            var lines = new System.Collections.Generic.List<string>();
+            if (about != null)
+            {
+                lines.Add("Host version: " + about.HostVersion);
+                if (connectionState != null)
+                    lines.Add(connectionState.ToString());
+                if (configuration != null)
+                    lines.Add("DentalUnitIpAddress=" + configuration.CurrentDentalUnitIpAddress + ", ManagementServicePortNumber=" + configuration.CurrentManagementServicePortNumber + ", CameraServicePortNumber=" + configuration.CurrentCameraServicePortNumber + ", LogLevel=" + configuration.CurrentLogLevel);
+                lines.Add(string.Empty);
+                lines.AddRange(about.ActivatedLibraries ?? new string[0]);
+                lines.Add(string.Empty);
+                lines.AddRange(about.ReleaseNotes ?? new string[0]);
+            }
+            textBox_ActivatedLibraries.Lines = lines.ToArray();
         }
 
         /// <summary>

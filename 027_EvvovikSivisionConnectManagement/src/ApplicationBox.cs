@@ -2,10 +2,11 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
 {
     using System;
     using Evvovik.SivisionConnect.Client;
+    using Evvovik.SivisionConnect.Client.Management;
     using System.ComponentModel;
     using System.Windows.Forms;
     using Evvovik.SivisionConnect.Management;
-    using Evvovik.Diagnostics.Logging;
+    using Evvovik.Diagnostics;
 
     public partial class ApplicationBox : UserControl
     {
@@ -24,8 +25,44 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             }
         }
 
-        public object Management => 
-            this._Management;
+        public object Management
+        {
+            get => this._Management;
+            set
+            {
+                // The list follows the server through the client's callbacks.
+                var client = this._Management as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.CameraClientsChanged -= CameraClientsChanged;
+                this._Management = value;
+                client = value as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.CameraClientsChanged += CameraClientsChanged;
+                RefreshData();
+            }
+        }
+
+        /// <summary>
+        /// Lists the camera clients registered with the server. Callbacks come on WCF threads, so
+        /// the work moves to the UI thread first. Without a connection the list is empty.
+        /// </summary>
+        private void RefreshData()
+        {
+            if (base.IsDisposed)
+                return;
+            if (base.InvokeRequired)
+            {
+                base.BeginInvoke(new Action(RefreshData));
+                return;
+            }
+            var client = this._Management as SivisionConnectManagementClient;
+            var cameraClients = client.Synchronized(SynchronizedInvoker ?? (SynchronizedInvoker = GetCameraClients), true);
+            this.listBox_Applications.Items.Clear();
+            if (cameraClients != null)
+            {
+                this.listBox_Applications.Items.AddRange(cameraClients);
+            }
+        }
 
         /// <summary>
         /// Any change to the set of camera clients reloads the list.

@@ -2,13 +2,16 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
+    using System.Linq;
     using System.Windows.Forms;
     using Evvovik.Camera.FendeVan.Forms;
     using Evvovik.DentalUnitControl.Camera;
-    using Diagnostics.Logging;
+    using Diagnostics;
     using System.ComponentModel;
     using Evvovik.SivisionConnect.Camera;
     using Evvovik.SivisionConnect.Client;
+    using Evvovik.SivisionConnect.Client.Management;
     using Evvovik.SivisionConnect.Management;
 
     public partial class CameraBox : UserControl
@@ -53,6 +56,24 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             {
                 return _Management;
             }
+            set
+            {
+                // The box follows the server through the client's callbacks.
+                var client = _Management as SivisionConnectManagementClient;
+                if (client != null)
+                {
+                    client.Callback.DeviceInformationChanged -= DeviceInformationChanged;
+                    client.Callback.ConfigurationChanged -= ConfigurationChanged;
+                }
+                _Management = value;
+                client = value as SivisionConnectManagementClient;
+                if (client != null)
+                {
+                    client.Callback.DeviceInformationChanged += DeviceInformationChanged;
+                    client.Callback.ConfigurationChanged += ConfigurationChanged;
+                }
+                RefreshData(true);
+            }
         }
 
         private IDictionary<DeviceKey, DeviceInformation> CachedDeviceInformation { get; set; }
@@ -96,6 +117,79 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             }
         }
 
+
+        /// <summary>
+        /// With reload the devices are read from the server again, else only the filter of the
+        /// radio buttons is applied again. The selected camera stays selected while it is listed.
+        /// A camera that newly needs a firmware update is offered to an administrator. Callbacks
+        /// come on WCF threads, so the work moves to the UI thread first.
+        /// </summary>
+        private void RefreshData(bool reload)
+        {
+            if (IsDisposed)
+            {
+                return;
+            }
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<bool>(RefreshData), reload);
+                return;
+            }
+
+            var camerasToUpdate = new List<DeviceInformation>();
+            if (reload)
+            {
+                var client = Management as SivisionConnectManagementClient;
+                var devices = client.Synchronized(SynchronizedInvoker ?? (SynchronizedInvoker = DeviceInformationInvoker), true) ?? new DeviceInformation[0];
+                camerasToUpdate.AddRange(GetCamerasToUpdate(CachedDeviceInformation, devices));
+                CachedDeviceInformation = devices.Where(item => item != null).ToDictionary(KeyGetter ?? (KeyGetter = GetDeviceKey));
+            }
+
+            var selected = listBoxCameras.SelectedItem as DeviceInformation;
+            listBoxCameras.BeginUpdate();
+            listBoxCameras.Items.Clear();
+            foreach (var item in (CachedDeviceInformation ?? new Dictionary<DeviceKey, DeviceInformation>()).Values)
+            {
+                if (item.IsConnected || radioButtonShowAll.Checked)
+                {
+                    listBoxCameras.Items.Add(item);
+                }
+            }
+            listBoxCameras.EndUpdate();
+            listBoxCameras.SelectedItem = (selected != null) ? listBoxCameras.Items.OfType<DeviceInformation>().FirstOrDefault(item => item.DeviceKey.Equals(selected.DeviceKey)) : null;
+            listBoxCameras_SelectedIndexChanged(this, EventArgs.Empty);
+
+            var cameraToUpdate = camerasToUpdate.FirstOrDefault();
+            if (UserIsAdmin && (cameraToUpdate != null) && (FirmwareUpdateForm == null) && listBoxCameras.Items.Contains(cameraToUpdate)
+                && (MessageBox.Show(this, string.Format(CultureInfo.CurrentUICulture, Properties.Resources.CameraFirmwareUpdateRequired, "SIVISION connect"),
+                        Properties.Resources.AreYouSure_Title, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
+            {
+                listBoxCameras.SelectedItem = cameraToUpdate;
+                buttonUpdateFirmware_Click(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// The firmware update dialog asks to put the selected camera into its boot loader; the
+        /// server does it. Errors go to a message box.
+        /// </summary>
+        private void FirmwareUpdateForm_ActivateBootLoader(object sender, EventArgs e)
+        {
+            var item = this.listBoxCameras.SelectedItem as DeviceInformation;
+            var client = Management as SivisionConnectManagementClient;
+            try
+            {
+                if ((item == null) || (client == null) || (client.Service == null))
+                {
+                    throw new InvalidOperationException("No camera selected or no connection to the management service");
+                }
+                client.Synchronized(service => service.ActivateBootLoader(item.DeviceKey.Id));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, Properties.Resources.Error_Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
 
         private void DeviceInformationChanged(object sender, DeviceInformationChangedEventArgs e)
         {

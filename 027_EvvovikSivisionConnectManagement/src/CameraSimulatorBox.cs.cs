@@ -11,6 +11,7 @@ using Evvovik.DentalUnitControl.Camera;
 using Evvovik.DentalUnitControl.Camera.Protocol.Serialization;
 using Evvovik.Diagnostics;
 using Evvovik.Net.TcpIp;
+using Evvovik.SivisionConnect.Client.Management;
 using Evvovik.SivisionConnect.Management;
 using Evvovik.SivisionConnect.ManagementConsole.Controls.Properties;
 
@@ -61,6 +62,21 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Asks the server to connect its dental-unit link to this simulator's port on loopback,
+        /// or to go back to the dental unit. Without a connected management client it throws, so
+        /// the callers show their error.
+        /// </summary>
+        private void ReconfigureCameraClientOnServer(bool connect)
+        {
+            var client = _management as SivisionConnectManagementClient;
+            if (client == null || client.Service == null)
+                throw new InvalidOperationException("No connection to the management service");
+            AppLog.WriteEntry(this, AppLogEntryType.Information,
+                "Simulation - server " + (connect ? "connects to" : "leaves") + " TCP port " + _tcpIpServer.Port);
+            client.Synchronized(service => service.ConnectCameraSimulator(connect, (ushort)_tcpIpServer.Port));
         }
 
         private void InitializeAndTryStartServer()
@@ -265,53 +281,53 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
 
         private void button_PanelWhiteScreen_Click(object sender, EventArgs e)
         {
-            _videoControlProtocolServer.SendUserInteractionPanelEvent(PanelCommand.PowerOff);
+            _videoControlProtocolServer.SendUserInteractionPanelEvent(PanelCommand.MonitorShowHideWhite);
         }
 
         private void tranparentPanel_ToggleVideoStream_Click(object sender, EventArgs e)
         {
             SendFootControllerEvent(
-                DUCPVideoControlEventUserInteractionFootControllerCommand.StartOrStopVideoStream);
+                DUCPVideoControlEventUserInteractionFootControllerCommand.ToggleLiveFreezedStream);
         }
 
         private void tranparentPanel_SavePicture_Click(object sender, EventArgs e)
         {
-            SendFootControllerEvent(DUCPVideoControlEventUserInteractionFootControllerCommand.CaptureImage);
+            SendFootControllerEvent(DUCPVideoControlEventUserInteractionFootControllerCommand.SavePictureReopenLiveStream);
         }
 
         private void tranparentPanel_TogglePictureSize_Click(object sender, EventArgs e)
         {
             SendFootControllerEvent(
-                DUCPVideoControlEventUserInteractionFootControllerCommand.ToggleStreamingImageSize);
+                DUCPVideoControlEventUserInteractionFootControllerCommand.ToggleBigSmallPicture);
         }
 
         private void tranparentPanel_CursorUp_Click(object sender, EventArgs e)
         {
             SendFootControllerEvent(
-                DUCPVideoControlEventUserInteractionFootControllerCommand.MoveCrosshairUp);
+                DUCPVideoControlEventUserInteractionFootControllerCommand.ShowNextPictureUp);
         }
 
         private void tranparentPanel_CursorDown_Click(object sender, EventArgs e)
         {
             SendFootControllerEvent(
-                DUCPVideoControlEventUserInteractionFootControllerCommand.MoveCrosshairDown);
+                DUCPVideoControlEventUserInteractionFootControllerCommand.ShowNextPictureDown);
         }
 
         private void tranparentPanel_CursorLeft_Click(object sender, EventArgs e)
         {
             SendFootControllerEvent(
-                DUCPVideoControlEventUserInteractionFootControllerCommand.MoveCrosshairLeft);
+                DUCPVideoControlEventUserInteractionFootControllerCommand.ShowNextPictureLeft);
         }
 
         private void tranparentPanel_CursorRight_Click(object sender, EventArgs e)
         {
             SendFootControllerEvent(
-                DUCPVideoControlEventUserInteractionFootControllerCommand.MoveCrosshairRight);
+                DUCPVideoControlEventUserInteractionFootControllerCommand.ShowNextPictureRight);
         }
 
         private void SendFootControllerEvent(DUCPVideoControlEventUserInteractionFootControllerCommand command)
         {
-            _videoControlProtocolServer.SendUserInteractionFootcontrollerEvent(command);
+            _videoControlProtocolServer.SendUserInteractionFootcontrollerEvent((FootControllerCommand)command);
         }
     }
 

@@ -4,6 +4,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
+    using Evvovik.SivisionConnect.Client.Management;
 
     using Management = Evvovik.SivisionConnect.Management;
 
@@ -26,6 +27,41 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         public object Management
         {
             get { return _Management; }
+            set
+            {
+                // The box follows the server through the client's callbacks.
+                var client = _Management as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.ServerConnectionStateChanged -= ServerConnectionStateChanged;
+                _Management = value;
+                client = value as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.ServerConnectionStateChanged += ServerConnectionStateChanged;
+                RefreshData();
+            }
+        }
+
+        /// <summary>
+        /// Shows the dental unit's address (the loopback address while the simulator stands in) and
+        /// whether the server is connected to it, in green or red. Callbacks come on WCF threads,
+        /// so the work moves to the UI thread first.
+        /// </summary>
+        void RefreshData()
+        {
+            if (IsDisposed)
+                return;
+            if (InvokeRequired) {
+                BeginInvoke(new Action(RefreshData));
+                return;
+            }
+            var client = _Management as SivisionConnectManagementClient;
+            var configuration = client.Synchronized(service => service.GetConfiguration(), true);
+            var connectionState = client.Synchronized(service => service.GetServerConnectionState(), true);
+            var connected = (connectionState != null) && connectionState.IsDentalUnitConnected;
+
+            textBox_IpAddress.Text = (configuration != null) ? configuration.CurrentDentalUnitIpAddress : string.Empty;
+            textBox_ConnectionStateDentalUnit.Text = connected ? Properties.Resources.NetworkConnectionStateConnected : Properties.Resources.NetworkConnectionStateNotConnected;
+            textBox_ConnectionStateDentalUnit.BackColor = connected ? Color.Green : Color.Red;
         }
 
         /// <summary>

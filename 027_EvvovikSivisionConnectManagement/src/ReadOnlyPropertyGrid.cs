@@ -57,6 +57,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls {
                     if (readOnlyAttribute != null) {
                         FieldInfo isReadOnlyField = readOnlyAttribute.GetType().GetField("isReadOnly", BindingFlags.Instance | BindingFlags.NonPublic);
                         if (isReadOnlyField != null) {
+                            isReadOnlyField.SetValue(readOnlyAttribute, isReadOnly);
                         }
                     }
                 }

@@ -9,6 +9,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     using Evvovik.Diagnostics;
     using Management = Evvovik.SivisionConnect.Management;
     using System.ServiceProcess;
+    using Evvovik.SivisionConnect.Client.Management;
 
     public partial class ServerAdministrationBox : System.Windows.Forms.UserControl, IManagementConsoleBox
     {
@@ -55,7 +56,11 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         }
 
 
-        public object ManagementService { get; set; }
+        public object ManagementService
+        {
+            get { return Management; }
+            set { Management = value; }
+        }
 
         /// <summary>
         /// Only admins get the start/stop button. Every assignment forces a full refresh.
@@ -79,6 +84,96 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         public object Management
         {
             get { return _Management; }
+            set
+            {
+                // The box follows the server's configuration through the client's callbacks.
+                var client = _Management as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.ConfigurationChanged -= ConfigurationChanged;
+                _Management = value;
+                client = value as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.ConfigurationChanged += ConfigurationChanged;
+                RefreshData(true);
+            }
+        }
+
+        /// <summary>
+        /// Shows the state of the hosting Windows service (the poll comes here every 2.5 seconds)
+        /// and raises ServiceStopped once a stop asked for here has ended. With
+        /// reloadConfiguration the server's configuration is read into the grid again, editable
+        /// for admins only. Calls from other threads move to the UI thread; before the box has a
+        /// window the poll has nothing to show.
+        /// </summary>
+        void RefreshData(bool reloadConfiguration)
+        {
+            if (IsDisposed || (!IsHandleCreated && !reloadConfiguration))
+                return;
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<bool>(RefreshData), reloadConfiguration);
+                return;
+            }
+
+            try
+            {
+                m_serviceController.Refresh();
+                var status = m_serviceController.Status;
+                textBox_ServiceStatus.Text = status.ToString();
+                button_ServiceControl.Enabled = UserIsAdmin
+                    && (status == ServiceControllerStatus.Stopped || status == ServiceControllerStatus.Running);
+                HostingWindowsServiceNotFoundLogged = false;
+                if (_stopping && status == ServiceControllerStatus.Stopped)
+                {
+                    _stopping = false;
+                    ServiceStopped?.Invoke(this, EventArgs.Empty);
+                }
+            }
+            catch (Exception ex)
+            {
+                // No such service, or no service manager at all (Mono): said in the box, logged once.
+                textBox_ServiceStatus.Text = Properties.Resources.WindowsServiceNotFound;
+                if (!HostingWindowsServiceNotFoundLogged)
+                {
+                    HostingWindowsServiceNotFoundLogged = true;
+                    AppLog.WriteEntry(this, AppLogEntryType.Warning, @"Windows service not found: " + ex.Message);
+                }
+            }
+
+            if (reloadConfiguration)
+            {
+                var client = _Management as SivisionConnectManagementClient;
+                var configuration = client.Synchronized(service => service.GetConfiguration(), true);
+                propertyGrid1.IsReadOnly = !UserIsAdmin;
+                propertyGrid1.SelectedObject = configuration;
+                button_Apply.Enabled = UserIsAdmin && (configuration != null);
+            }
+        }
+
+        /// <summary>
+        /// Sends the edited configuration to the server and shows what the server made of it.
+        /// Values that the configuration's own validators refuse never reach it; a refusal by the
+        /// server is logged and shown.
+        /// </summary>
+        private void button_Apply_Click(object sender, EventArgs e)
+        {
+            var configuration = propertyGrid1.SelectedObject as Management.Configuration;
+            var client = _Management as SivisionConnectManagementClient;
+            try
+            {
+                if ((configuration == null) || (client == null) || (client.Service == null))
+                    throw new InvalidOperationException("No configuration or no connection to the management service");
+                propertyGrid1.SelectedObject = client.Synchronized(service => service.SetConfiguration(configuration));
+            }
+            catch (Exception ex)
+            {
+                AppLog.WriteEntry(this, AppLogEntryType.Error, @"Could not update configuration: " + ex);
+                MessageBox.Show(
+                    Properties.Resources.CouldNotUpdateConfiguration_Message,
+                    Properties.Resources.Error_Title,
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
+            }
         }
 
         void ConfigurationChanged(object sender, Management.ConfigurationChangedEventArgs e)
@@ -168,7 +263,8 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ServerAdministrationBox));
             this.button_ServiceControl = new System.Windows.Forms.Button();
             this.textBox_ServiceStatus = new System.Windows.Forms.TextBox();
-            this.m_serviceController = new System.ServiceProcess.ServiceController();
+            // Named in the constructor: Mono's ServiceName setter closes the controller first, which it does not implement.
+            this.m_serviceController = new System.ServiceProcess.ServiceController("SivisionConnectServer");
             this.propertyGrid1 = new Evvovik.SivisionConnect.ManagementConsole.Controls.ReadOnlyPropertyGrid();
             this.button_Apply = new System.Windows.Forms.Button();
             this.button_Refresh = new System.Windows.Forms.Button();
@@ -190,10 +286,6 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             resources.ApplyResources(this.textBox_ServiceStatus, "textBox_ServiceStatus");
             this.textBox_ServiceStatus.Name = "textBox_ServiceStatus";
             this.textBox_ServiceStatus.ReadOnly = true;
-            // 
-            // m_serviceController
-            // 
-            this.m_serviceController.ServiceName = "SivisionConnectServer";
             // 
             // propertyGrid1
             // 

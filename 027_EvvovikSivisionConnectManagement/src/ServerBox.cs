@@ -4,6 +4,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
+    using Evvovik.SivisionConnect.Client.Management;
 
     using Management = Evvovik.SivisionConnect.Management;
 
@@ -26,6 +27,41 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         public object Management
         {
             get { return _Management; }
+            set
+            {
+                // The box follows the server through the client's callbacks.
+                var client = _Management as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.ServerConnectionStateChanged -= ServerConnectionStateChanged;
+                _Management = value;
+                client = value as SivisionConnectManagementClient;
+                if (client != null)
+                    client.Callback.ServerConnectionStateChanged += ServerConnectionStateChanged;
+                RefreshData();
+            }
+        }
+
+        /// <summary>
+        /// Shows the camera service's port and whether the service is available, in green when it
+        /// is online and in red when it is offline or the server is out of reach. Callbacks come
+        /// on WCF threads, so the work moves to the UI thread first.
+        /// </summary>
+        void RefreshData()
+        {
+            if (IsDisposed)
+                return;
+            if (InvokeRequired) {
+                BeginInvoke(new Action(RefreshData));
+                return;
+            }
+            var client = _Management as SivisionConnectManagementClient;
+            var configuration = client.Synchronized(service => service.GetConfiguration(), true);
+            var connectionState = client.Synchronized(service => service.GetServerConnectionState(), true);
+            var online = (connectionState != null) && connectionState.IsCameraServiceAvailable;
+
+            textBox_Port.Text = (configuration != null) ? Convert.ToString(configuration.CurrentCameraServicePortNumber) : string.Empty;
+            textBox_IsCameraServiceAvailable.Text = online ? Properties.Resources.SivisionConnectServiceStateOnline : Properties.Resources.SivisionConnectServiceStateOffline;
+            textBox_IsCameraServiceAvailable.BackColor = online ? Color.Green : Color.Red;
         }
 
         /// <summary>
