@@ -1,0 +1,42 @@
+namespace Evvovik.Tests.SivisionConnect.ManagementConsole
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Evvovik.SivisionConnect.Camera;
+    using Evvovik.SivisionConnect.Management;
+    using Evvovik.SivisionConnect.ManagementConsole.Controls;
+    using Xunit;
+
+    public class CameraBoxTests
+    {
+        private static DeviceInformation Device(string name, bool connected, bool? updateRequired)
+        {
+            return new DeviceInformation
+            {
+                DeviceKey = new DeviceKey(Guid.NewGuid(), name),
+                IsConnected = connected,
+                Attributes = updateRequired.HasValue ? new DeviceAttributes { FirmwareUpdateRequired = updateRequired.Value } : null,
+            };
+        }
+
+        [Fact]
+        public void OnlyConnectedCamerasThatNewlyNeedAnUpdateAreOffered()
+        {
+            var already = Device("already", true, true);
+            var fresh = Device("fresh", true, true);
+            var unplugged = Device("unplugged", false, true);
+            var noAttributes = Device("none", true, null);
+            var previous = new Dictionary<DeviceKey, DeviceInformation>
+            {
+                { already.DeviceKey, Device("already", true, true) },
+                { fresh.DeviceKey, Device("fresh", true, false) },
+            };
+            var currents = new[] { already, fresh, unplugged, noAttributes, null };
+
+            Assert.Equal(new[] { fresh }, CameraBox.GetCamerasToUpdate(previous, currents).ToArray());
+            Assert.Equal(new[] { already, fresh }, CameraBox.GetCamerasToUpdate(null, currents).ToArray());
+            Assert.Empty(CameraBox.GetCamerasToUpdate(previous, null));
+        }
+    }
+}
