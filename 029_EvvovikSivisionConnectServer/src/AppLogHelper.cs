@@ -18,27 +18,8 @@ namespace Evvovik.SivisionConnect.Server
 
         public static string Log(this IAppLog log, object sender, AppLogEntryType entryType, FormatMessageDelegate formatMessage)
         {
-            IAppLogManager appLogManager = AppLogManager.Instance;
-            // An unset (default) level turns logging off entirely; otherwise entries whose type
-            // value exceeds the level value are dropped.
-            if (log == null || formatMessage == null || appLogManager == null || appLogManager.EntryLevel == default(AppLogEntryLevel) || (int) appLogManager.EntryLevel < (int) entryType)
-            {
-                return null;
-            }
-
-            // A failure in formatting or writing must not escape to the caller; it goes to Trace
-            // and null is returned.
-            try
-            {
-                string message = formatMessage();
-                log.WriteEntry(sender, entryType, message);
-                return message;
-            }
-            catch (Exception ex)
-            {
-                Trace.WriteLine("Error while logging. Reason: " + ex);
-                return null;
-            }
+            // 024's AppLogExtensions.Log is the one implementation of the level check.
+            return formatMessage == null ? null : AppLogExtensions.Log(log, sender, entryType, new Func<string>(formatMessage));
         }
 
         /// <summary>

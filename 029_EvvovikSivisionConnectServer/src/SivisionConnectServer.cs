@@ -24,6 +24,7 @@ using Evvovik.SivisionConnect.Server.Camera;
 using Evvovik.SivisionConnect.Server.Clients;
 using Evvovik.SivisionConnect.Server.DentalUnit;
 using Evvovik.SivisionConnect.Server.Management;
+using Evvovik.SivisionConnect.Server.Panel;
 using Evvovik.SivisionConnect.Server.Shared;
 
 using Evvovik.SivisionConnect.Server.Wcf;
@@ -125,6 +126,10 @@ namespace Evvovik.SivisionConnect.Server
 
                 // Set after both environments exist, because each needs the other.
                 dentalUnitEnvironment.CameraEnvironment = cameraEnvironment;
+
+                // Panel use on the unit reaches the camera clients as a foot-controller press.
+                var panelManager = new PanelManager(dentalUnitEnvironment.VideoControlClient);
+                panelManager.ButtonPressed += (sender, e) => cameraEnvironment.NotifyFootControllerPressed(e);
 
                 // The camera host may still be null when this fires, since the hosts are assigned
                 // only after the handlers are attached. That is why its state is checked for null.

@@ -9,6 +9,7 @@ using System.Linq;
 
 namespace Evvovik.SivisionConnect.Server.Configuration
 {
+  using Version = System.Version;
   public class ServerConfigurationSection : ConfigurationSection, ICloneable
   {
     internal static readonly IAppLog Log = AppLogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);

@@ -3,6 +3,7 @@ using System.Reflection;
 using Evvovik.DentalUnitControl.Camera;
 using Evvovik.Diagnostics;
 using Evvovik.SivisionConnect.Camera;
+using FootControllerCommand = Evvovik.SivisionConnect.Camera.FootControllerCommand;
 
 namespace Evvovik.SivisionConnect.Server.Panel
 {

@@ -12,14 +12,12 @@ using Evvovik.SivisionConnect.Configuration;
 using Evvovik.SivisionConnect.Management;
 using Evvovik.SivisionConnect.Server.Camera;
 using Evvovik.SivisionConnect.Server.Clients;
-using Evvovik.SivisionConnect.Server.CommandProcessing;
 using Evvovik.SivisionConnect.Server.Configuration;
-using Evvovik.SivisionConnect.Server.Connection;
-
-using IODataReceivedEventArgs = Evvovik.IO.DataReceivedEventArgs;
 
 namespace Evvovik.SivisionConnect.Server.Wcf
 {
+  using Management = Evvovik.SivisionConnect.Management;
+
   /// <summary>
   /// One instance per client session, with calls allowed in parallel, so shared state is guarded by
   /// locks on the environment's collections.
@@ -173,12 +171,12 @@ namespace Evvovik.SivisionConnect.Server.Wcf
 
       try
       {
-        // Throws if no CameraManager is registered, so the configuration is only taken from the
-        // first camera manager found.
-        CameraManager cameraManager = Environment.CameraEnvironment.CameraManagers.First().Value;
+        // The preferred client is taken from the first camera manager found (all get the same);
+        // without any camera there is none.
+        CameraManager cameraManager = Environment.CameraEnvironment.CameraManagers.Values.FirstOrDefault();
         // A missing preferred client is reported as ClientKey.Empty rather than null, so
         // PreferredCameraClient is always filled.
-        ClientKey client = CameraEnvironmentHelper.Mask(cameraManager.PreferredClientKey ?? ClientKey.Empty);
+        ClientKey client = CameraEnvironmentHelper.Mask((cameraManager == null ? null : cameraManager.PreferredClientKey) ?? ClientKey.Empty);
         ServerConfigurationSection configuration = Environment.ServerConfiguration;
 
         string dentalUnitIpAddress = configuration.DentalUnitIpAddressString;
@@ -218,6 +216,77 @@ namespace Evvovik.SivisionConnect.Server.Wcf
       catch (Exception ex)
       {
         AppLogHelper.Log(Log, this, Diagnostics.AppLogEntryType.Error, () => "Error getting configuration. Reason: " + ex);
+        throw;
+      }
+    }
+
+    /// <summary>
+    /// The ports apply at the next start; the dental unit address, the preferred camera client and
+    /// the log level at once. The configuration is saved and the management clients are told.
+    /// </summary>
+    public Management.Configuration SetConfiguration(Management.Configuration configuration)
+    {
+      AppLogHelper.Log(Log, this, Diagnostics.AppLogEntryType.Trace, () => "Setting configuration: " + configuration);
+
+      try
+      {
+        ServerConfigurationSection serverConfiguration = Environment.ServerConfiguration;
+        IDictionary<Guid, CameraManager> cameraManagers = Environment.CameraEnvironment.CameraManagers;
+
+        serverConfiguration.ManagementService.PortNumber = configuration.ManagementServicePortNumber;
+        serverConfiguration.CameraService.PortNumber = configuration.CameraServicePortNumber;
+
+        bool ipAddressChanged = configuration.DentalUnitIpAddress != null && configuration.DentalUnitIpAddress != serverConfiguration.DentalUnitIpAddressString;
+        if (ipAddressChanged)
+        {
+          serverConfiguration.DentalUnitIpAddressString = configuration.DentalUnitIpAddress;
+        }
+
+        lock (cameraManagers)
+        {
+          // The client got the preferred client masked (GetConfiguration); the same value back
+          // leaves it as it is.
+          CameraManager first = cameraManagers.Values.FirstOrDefault();
+          ClientKey current = CameraEnvironmentHelper.Mask((first == null ? null : first.PreferredClientKey) ?? ClientKey.Empty);
+          IdName preferred = configuration.PreferredCameraClient;
+          if (preferred != null && (preferred.Id != current.Id || preferred.Name != current.Name))
+          {
+            ClientKey preferredClientKey = preferred.Id == Guid.Empty ? null : new ClientKey(preferred.Id, preferred.Name);
+            foreach (DeviceConfigurationElement camera in serverConfiguration.Cameras)
+            {
+              camera.PreferredClientKey = preferredClientKey;
+            }
+            foreach (CameraManager cameraManager in cameraManagers.Values)
+            {
+              lock (cameraManager)
+              {
+                cameraManager.PreferredClientKey = preferredClientKey;
+              }
+            }
+          }
+        }
+
+        if (configuration.LogLevel != null)
+        {
+          Diagnostics.AppLogManager.Instance.EntryLevel = (Diagnostics.AppLogEntryLevel)configuration.LogLevel.Value;
+        }
+
+        serverConfiguration.Save();
+
+        if (ipAddressChanged)
+        {
+          Environment.DentalUnitEnvironment.IpAddress = IPAddress.Parse(serverConfiguration.DentalUnitIpAddressString);
+        }
+
+        Management.Configuration result = GetConfiguration();
+        AppLogHelper.Log(Log, this, Diagnostics.AppLogEntryType.Trace, () => "Notify clients of changed configuration");
+        Environment.ManagementEnvironment.ClientRegistry.ForEach((client, callback) => callback.ConfigurationChanged(new ConfigurationChangedEventArgs(result)));
+
+        return result;
+      }
+      catch (Exception ex)
+      {
+        AppLogHelper.Log(Log, this, Diagnostics.AppLogEntryType.Error, () => "Error setting configuration. Reason: " + ex);
         throw;
       }
     }
