@@ -64,7 +64,7 @@ namespace Evvovik.SivisionConnect.Server
                 result = Guid.NewGuid();
                 // Stored as a string with a timestamp in the writable area; if that area differs
                 // from the read area, a later read may still choose another location.
-                Shared.RegistryArea.SetValue(null, "instanceId", result, RegistryValueKind.String);
+                Shared.RegistryArea.SetValue(null, "instanceId", result.ToString(), RegistryValueKind.String);
                 return result;
             }
         }

@@ -307,6 +307,10 @@ namespace Evvovik.SivisionConnect.Server.Camera
         {
             switch (command)
             {
+                case Evvovik.DentalUnitControl.Camera.FootControllerCommand.ShowNextPictureUp:
+                    return FootControllerCommand.Increment;
+                case Evvovik.DentalUnitControl.Camera.FootControllerCommand.ShowNextPictureDown:
+                    return FootControllerCommand.Decrement;
                 default:
                     return FootControllerCommand.Unknown;
             }

@@ -1,6 +1,8 @@
 namespace Evvovik.SivisionConnect.Server.Clients
 {
     using System;
+    using System.Collections.Generic;
+    using System.Runtime.CompilerServices;
     using Evvovik.Diagnostics;
     using Evvovik.SivisionConnect.Server.Camera;
 
@@ -35,6 +37,25 @@ namespace Evvovik.SivisionConnect.Server.Clients
                 this.OnRegistered(new ClientCallbackRegistrationEventArgs<TCallback>(item));
 
                 return item;
+            }
+        }
+
+        /// <summary>
+        /// Compares callbacks by reference: a WCF callback proxy under Mono does not equal itself
+        /// (Equals goes through the channel), so a registered client could not be found again.
+        /// </summary>
+        private sealed class CallbackReferenceComparer : IEqualityComparer<TCallback>
+        {
+            public static readonly CallbackReferenceComparer Instance = new CallbackReferenceComparer();
+
+            public bool Equals(TCallback x, TCallback y)
+            {
+                return object.ReferenceEquals(x, y);
+            }
+
+            public int GetHashCode(TCallback obj)
+            {
+                return RuntimeHelpers.GetHashCode(obj);
             }
         }
     }

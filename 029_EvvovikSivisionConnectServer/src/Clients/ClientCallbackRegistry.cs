@@ -29,7 +29,7 @@ namespace Evvovik.SivisionConnect.Server.Clients
         public ClientCallbackRegistry()
         {
             // Entries are keyed by the callback instance, so one callback can have only one entry.
-            this.Subscribers = new Dictionary<TCallback, ClientCallbackRegistryItem<TCallback>>();
+            this.Subscribers = new Dictionary<TCallback, ClientCallbackRegistryItem<TCallback>>(CallbackReferenceComparer.Instance);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using Evvovik.Diagnostics;
 using Evvovik.SivisionConnect.Camera;
 using Evvovik.SivisionConnect.Configuration;
+using Evvovik.DentalUnitControl.CanoIP.Configuration;
 using Evvovik.SivisionConnect.Server.Properties;
 using System;
 using System.Configuration;
@@ -185,6 +186,7 @@ namespace Evvovik.SivisionConnect.Server.Configuration
           config.Sections.Add(sectionName, section);
         }
         else AppLogHelper.Log(Log, null, AppLogEntryType.Verbose, () => { return "Configuration section " + (sectionName) + " loaded: " + section; });
+        section._Configuration = config;
         return section;
       }
       catch (Exception ex)
@@ -196,6 +198,11 @@ namespace Evvovik.SivisionConnect.Server.Configuration
     #endregion
 
     #region Save
+    /// <summary>
+    /// The file that Load read the section from (Mono has no ConfigurationElement.CurrentConfiguration).
+    /// </summary>
+    private System.Configuration.Configuration _Configuration;
+
     public bool Save()
     {
       if (IsModified())
@@ -203,9 +210,9 @@ namespace Evvovik.SivisionConnect.Server.Configuration
         AppLogHelper.Log(Log, SectionInformation.SectionName, AppLogEntryType.Verbose, () => { return "Saving configuration"; });
         try
         {
-          // Minimal mode writes only properties that differ from what is inherited, so values
-          // equal to the defaults may not appear in the file.
-          CurrentConfiguration.Save(ConfigurationSaveMode.Minimal);
+          // Full mode writes every property: under Mono, Minimal and Modified drop the camera
+          // list and the values equal to the defaults, so the next start would run other cameras.
+          _Configuration.Save(ConfigurationSaveMode.Full);
           AppLogHelper.Log(Log, SectionInformation.SectionName, AppLogEntryType.Info, () => { return "Configuration saved: " + this; });
         }
         catch (Exception ex)
@@ -383,7 +390,7 @@ namespace Evvovik.SivisionConnect.Server.Configuration
 
     /// <summary>
     /// The copy is a standalone section not attached to any configuration file, so Save on it has
-    /// no CurrentConfiguration to write to.
+    /// no configuration file to write to.
     /// </summary>
     public ServerConfigurationSection Clone()
     {

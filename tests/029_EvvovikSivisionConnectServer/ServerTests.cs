@@ -1,0 +1,312 @@
+namespace Evvovik.Tests.SivisionConnect.Server
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Linq;
+    using System.Net;
+    using System.ServiceModel;
+    using Evvovik.DentalUnitControl.Camera;
+    using Evvovik.Net.TcpIp;
+    using Evvovik.SivisionConnect;
+    using Evvovik.SivisionConnect.Camera;
+    using Evvovik.SivisionConnect.Client;
+    using Evvovik.SivisionConnect.Client.Camera;
+    using Evvovik.SivisionConnect.Client.Management;
+    using Evvovik.SivisionConnect.Management;
+    using Xunit;
+    using FootControllerCommand = Evvovik.SivisionConnect.Camera.FootControllerCommand;
+    using MountStateChangedEventArgs = Evvovik.SivisionConnect.Camera.MountStateChangedEventArgs;
+
+    /// <summary>
+    /// One server, started as the README starts it, for the tests of this class.
+    /// </summary>
+    public sealed class StartedServer : IDisposable
+    {
+        public StartedServer()
+        {
+            Server = new ServerProcess();
+            try
+            {
+                Server.Start();
+                // The simulated camera comes up shortly after the services.
+                var management = new TestManagementClient(Server.ManagementPort);
+                management.Connect(false);
+                ServerProcess.WaitFor(() => management.Service.GetDeviceInformation(null).Any(device => device.IsConnected), "the camera");
+                management.Leave();
+            }
+            catch
+            {
+                Server.Dispose();
+                throw;
+            }
+        }
+
+        public ServerProcess Server { get; private set; }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The real camera client, kept on the test server's port (also when it falls back to its
+    /// alternate port, which otherwise may be another server's).
+    /// </summary>
+    public class TestCameraClient : SivisionConnectCameraClient
+    {
+        private readonly int _Port;
+
+        public TestCameraClient(int port, string name)
+        {
+            _Port = port;
+            PortNumber = port;
+            ClientKey = new ClientKey(Guid.NewGuid(), name);
+            Callback.MountStateChanged += (s, e) => MountStates.Add(e);
+            Callback.OperationStateChanged += (s, e) => OperationStates.Add(e);
+            Callback.FootControllerPressed += (s, e) => FootControllerCommands.Add(e.Command);
+        }
+
+        public BlockingCollection<MountStateChangedEventArgs> MountStates = new BlockingCollection<MountStateChangedEventArgs>();
+        public BlockingCollection<OperationStateChangedEventArgs> OperationStates = new BlockingCollection<OperationStateChangedEventArgs>();
+        public BlockingCollection<FootControllerCommand> FootControllerCommands = new BlockingCollection<FootControllerCommand>();
+
+        public void Leave()
+        {
+            if (!IsDisposed)
+                ShortCalls.Leave(this, ServiceChannel);
+        }
+
+        protected override ChannelFactory<ISivisionConnectCameraService> CreateServiceChannelFactory(int? portNumber, out int? effectivePortNumber)
+        {
+            var factory = base.CreateServiceChannelFactory(portNumber ?? _Port, out effectivePortNumber);
+            ShortCalls.Apply(factory);
+            return factory;
+        }
+    }
+
+    /// <summary>
+    /// Bounds the test clients' calls: under Mono a duplex client never receives the service's
+    /// faults (the call times out), and closing its session waits out this time as well.
+    /// </summary>
+    public static class ShortCalls
+    {
+        public static void Apply(ChannelFactory factory)
+        {
+            factory.Endpoint.Binding.SendTimeout = TimeSpan.FromSeconds(5);
+        }
+
+        /// <summary>
+        /// Unregisters as Disconnect does, but drops the channel instead of closing it.
+        /// </summary>
+        public static void Leave<TService, THandler>(Evvovik.SivisionConnect.Client.SivisionConnectClientBase<TService, THandler> client, ICommunicationObject channel)
+            where TService : class, ISivisionConnectServiceBase
+            where THandler : class, ISivisionConnectServiceBaseCallbackHandler
+        {
+            if (client.State == ClientState.Connected)
+            {
+                client.Service.Unregister();
+                channel.Abort();
+                client.Disconnect();
+            }
+            client.Dispose();
+        }
+    }
+
+    public class TestManagementClient : SivisionConnectManagementClient
+    {
+        private readonly int _Port;
+
+        public TestManagementClient(int port)
+        {
+            _Port = port;
+            PortNumber = port;
+            ClientKey = new ClientKey(Guid.NewGuid(), "Management test");
+            Callback.ConfigurationChanged += (s, e) => Configurations.Add(e.Configuration);
+        }
+
+        public BlockingCollection<Configuration> Configurations = new BlockingCollection<Configuration>();
+
+        public void Leave()
+        {
+            if (!IsDisposed)
+                ShortCalls.Leave(this, ServiceChannel);
+        }
+
+        protected override ChannelFactory<ISivisionConnectManagementService> CreateServiceChannelFactory(int? portNumber, out int? effectivePortNumber)
+        {
+            var factory = base.CreateServiceChannelFactory(portNumber ?? _Port, out effectivePortNumber);
+            ShortCalls.Apply(factory);
+            return factory;
+        }
+    }
+
+    /// <summary>
+    /// The server's jobs through its two services and the client libraries (004, 006).
+    /// </summary>
+    public class ServerTests : IClassFixture<StartedServer>
+    {
+        private static readonly Guid SimuCam = new Guid(ServerProcess.SimuCamId);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
+
+
+        private readonly ServerProcess _Server;
+
+        public ServerTests(StartedServer server)
+        {
+            _Server = server.Server;
+        }
+
+        private TestCameraClient ConnectCameraClient(string name)
+        {
+            var client = new TestCameraClient(_Server.CameraPort, name);
+            client.Connect(false);
+            return client;
+        }
+
+        private static void Disconnect(params TestCameraClient[] clients)
+        {
+            foreach (var client in clients)
+            {
+                client.Leave();
+            }
+        }
+
+        private static T Next<T>(BlockingCollection<T> events, Func<T, bool> match)
+        {
+            var end = DateTime.UtcNow + Timeout;
+            T item;
+            while (events.TryTake(out item, end - DateTime.UtcNow > TimeSpan.Zero ? end - DateTime.UtcNow : TimeSpan.Zero))
+            {
+                if (match(item))
+                    return item;
+            }
+            throw new TimeoutException("The expected event did not come");
+        }
+
+        [Fact]
+        public void CameraClientsMountInTurnActivateAndGetTheirEvents()
+        {
+            var first = ConnectCameraClient("First");
+            var second = ConnectCameraClient("Second");
+            try
+            {
+                var devices = first.Service.GetDeviceCollection();
+                Assert.Contains(devices, device => device.Id == SimuCam && device.Name == "SDK SimuCam");
+
+                Assert.Equal(MountState.Mounted, first.Service.MountDevice(SimuCam));
+                Next(first.MountStates, e => e.DeviceId == SimuCam && e.MountState == MountState.Mounted);
+                Assert.Equal(MountState.Awaiter, second.Service.MountDevice(SimuCam));
+
+                Assert.True(first.Service.ActivateDevice(SimuCam).IsActivated);
+                Next(first.OperationStates, e => e.DeviceId == SimuCam && e.OperationState.IsActivated);
+
+                Assert.Equal(MountState.NotMounted, first.Service.UnmountDevice(SimuCam));
+                Next(second.MountStates, e => e.DeviceId == SimuCam && e.MountState == MountState.Mounted);
+                Assert.Equal(MountState.Mounted, second.Service.GetMountState(SimuCam));
+                Assert.False(second.Service.DeactivateDevice(SimuCam).IsActivated);
+
+                // A holder that goes away hands the camera on as well.
+                Assert.Equal(MountState.Awaiter, first.Service.MountDevice(SimuCam));
+                second.Leave();
+                Next(first.MountStates, e => e.DeviceId == SimuCam && e.MountState == MountState.Mounted);
+                first.Service.UnmountDevice(SimuCam);
+            }
+            finally
+            {
+                Disconnect(first, second);
+            }
+        }
+
+        [Fact]
+        public void SecondClientWithTheSameKeyIsRefused()
+        {
+            var first = ConnectCameraClient("Same");
+            var second = new TestCameraClient(_Server.CameraPort, "Same") { ClientKey = first.ClientKey };
+            var management = new TestManagementClient(_Server.ManagementPort);
+            management.Connect(false);
+            try
+            {
+                // The server answers with the ClientAlreadyRegistered fault, which Mono's duplex
+                // channel does not hand to the caller: the client's registration times out and its
+                // channel takes a minute to close, so the test does not wait for its end.
+                var connect = System.Threading.Tasks.Task.Run(() => second.Connect(false));
+                Assert.False(connect.Wait(TimeSpan.FromSeconds(5)) && second.State == ClientState.Connected);
+                Assert.NotEqual(ClientState.Connected, second.State);
+                Assert.Single(management.Service.GetCameraClients(), client => client == first.ClientKey);
+            }
+            finally
+            {
+                management.Leave();
+                Disconnect(first);
+            }
+        }
+
+        [Fact]
+        public void ManagementClientReadsTheServerAndSetsTheDentalUnitAddress()
+        {
+            var camera = ConnectCameraClient("Watched");
+            var management = new TestManagementClient(_Server.ManagementPort);
+            management.Connect(false);
+            try
+            {
+                var about = management.Service.GetAbout();
+                Assert.Contains(about.ActivatedLibraries, library => library.StartsWith("Evvovik.SivisionConnect.Server,"));
+                Assert.True(management.Service.GetServerConnectionState().IsCameraServiceAvailable);
+                Assert.Contains(management.Service.GetCameraClients(), client => client == camera.ClientKey);
+
+                var information = management.Service.GetDeviceInformation(null).Single(device => device.DeviceKey.Id == SimuCam);
+                Assert.True(information.IsConnected);
+                Assert.NotNull(information.Attributes.SerialNumber);
+                Assert.NotNull(information.OperationState);
+
+                var configuration = management.Service.GetConfiguration();
+                Assert.Equal("127.0.0.1", configuration.DentalUnitIpAddress);
+                Assert.Equal(_Server.CameraPort, configuration.CameraServicePortNumber);
+                configuration.DentalUnitIpAddress = "127.0.0.2";
+                Assert.Equal("127.0.0.2", management.Service.SetConfiguration(configuration).DentalUnitIpAddress);
+                Assert.Equal("127.0.0.2", Next(management.Configurations, e => true).DentalUnitIpAddress);
+                configuration.DentalUnitIpAddress = "127.0.0.1";
+                management.Service.SetConfiguration(configuration);
+            }
+            finally
+            {
+                management.Leave();
+                Disconnect(camera);
+            }
+        }
+
+        [Fact]
+        public void DentalUnitPickUpAndFootControllerReachTheCameraClient()
+        {
+            int port = ServerProcess.FreePort(0);
+            var tcpIpServer = new TcpIpServer((DucpServicePort)port, true);
+            var unit = new CameraControlServer(tcpIpServer);
+            unit.RegisterCameraReceived += (s, e) => unit.SendCameraRegisteredResponse(true);
+            unit.ChangeCameraStatusReceived += (s, e) => unit.SendCameraStatusResponse(e.PickedUp, true);
+            tcpIpServer.OpenAsync(IPAddress.Loopback);
+            var management = new TestManagementClient(_Server.ManagementPort);
+            management.Connect(false);
+            var camera = ConnectCameraClient("Picker");
+            try
+            {
+                management.Service.ConnectCameraSimulator(true, (ushort)port);
+                ServerProcess.WaitFor(() => management.Service.GetServerConnectionState().IsDentalUnitConnected, "the dental unit link");
+                Assert.Equal(MountState.Mounted, camera.Service.MountDevice(SimuCam));
+
+                unit.SendUserInteractionCameraEvent(true, true);
+                Next(camera.OperationStates, e => e.DeviceId == SimuCam && e.OperationState.IsPickedUp);
+
+                unit.SendUserInteractionFootcontrollerEvent(Evvovik.DentalUnitControl.Camera.FootControllerCommand.ShowNextPictureUp);
+                Assert.Equal(FootControllerCommand.Increment, Next(camera.FootControllerCommands, e => true));
+            }
+            finally
+            {
+                management.Service.ConnectCameraSimulator(false, (ushort)port);
+                management.Leave();
+                Disconnect(camera);
+                tcpIpServer.Dispose();
+            }
+        }
+    }
+}
