@@ -73,43 +73,16 @@ namespace Evvovik.Tests.SivisionConnect.Server
 
         public void Leave()
         {
-            if (!IsDisposed)
-                ShortCalls.Leave(this, ServiceChannel);
+            if (IsDisposed)
+                return;
+            if (State == ClientState.Connected)
+                Disconnect();
+            Dispose();
         }
 
         protected override ChannelFactory<ISivisionConnectCameraService> CreateServiceChannelFactory(int? portNumber, out int? effectivePortNumber)
         {
-            var factory = base.CreateServiceChannelFactory(portNumber ?? _Port, out effectivePortNumber);
-            ShortCalls.Apply(factory);
-            return factory;
-        }
-    }
-
-    /// <summary>
-    /// Bounds the test clients' calls: under Mono a duplex client never receives the service's
-    /// faults (the call times out), and closing its session waits out this time as well.
-    /// </summary>
-    public static class ShortCalls
-    {
-        public static void Apply(ChannelFactory factory)
-        {
-            factory.Endpoint.Binding.SendTimeout = TimeSpan.FromSeconds(5);
-        }
-
-        /// <summary>
-        /// Unregisters as Disconnect does, but drops the channel instead of closing it.
-        /// </summary>
-        public static void Leave<TService, THandler>(Evvovik.SivisionConnect.Client.SivisionConnectClientBase<TService, THandler> client, ICommunicationObject channel)
-            where TService : class, ISivisionConnectServiceBase
-            where THandler : class, ISivisionConnectServiceBaseCallbackHandler
-        {
-            if (client.State == ClientState.Connected)
-            {
-                client.Service.Unregister();
-                channel.Abort();
-                client.Disconnect();
-            }
-            client.Dispose();
+            return base.CreateServiceChannelFactory(portNumber ?? _Port, out effectivePortNumber);
         }
     }
 
@@ -129,15 +102,16 @@ namespace Evvovik.Tests.SivisionConnect.Server
 
         public void Leave()
         {
-            if (!IsDisposed)
-                ShortCalls.Leave(this, ServiceChannel);
+            if (IsDisposed)
+                return;
+            if (State == ClientState.Connected)
+                Disconnect();
+            Dispose();
         }
 
         protected override ChannelFactory<ISivisionConnectManagementService> CreateServiceChannelFactory(int? portNumber, out int? effectivePortNumber)
         {
-            var factory = base.CreateServiceChannelFactory(portNumber ?? _Port, out effectivePortNumber);
-            ShortCalls.Apply(factory);
-            return factory;
+            return base.CreateServiceChannelFactory(portNumber ?? _Port, out effectivePortNumber);
         }
     }
 
@@ -148,7 +122,6 @@ namespace Evvovik.Tests.SivisionConnect.Server
     {
         private static readonly Guid SimuCam = new Guid(ServerProcess.SimuCamId);
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
-
 
         private readonly ServerProcess _Server;
 
@@ -197,9 +170,11 @@ namespace Evvovik.Tests.SivisionConnect.Server
                 Assert.Equal(MountState.Mounted, first.Service.MountDevice(SimuCam));
                 Next(first.MountStates, e => e.DeviceId == SimuCam && e.MountState == MountState.Mounted);
                 Assert.Equal(MountState.Awaiter, second.Service.MountDevice(SimuCam));
+                Assert.Equal(MountFaultCode.AlreadyMounted, Assert.Throws<FaultException<MountFault>>(() => second.Service.MountDevice(SimuCam)).Detail.Code);
 
                 Assert.True(first.Service.ActivateDevice(SimuCam).IsActivated);
                 Next(first.OperationStates, e => e.DeviceId == SimuCam && e.OperationState.IsActivated);
+                Assert.Equal(MountFaultCode.NotMounted, Assert.Throws<FaultException<MountFault>>(() => second.Service.ActivateDevice(SimuCam)).Detail.Code);
 
                 Assert.Equal(MountState.NotMounted, first.Service.UnmountDevice(SimuCam));
                 Next(second.MountStates, e => e.DeviceId == SimuCam && e.MountState == MountState.Mounted);
@@ -219,7 +194,7 @@ namespace Evvovik.Tests.SivisionConnect.Server
         }
 
         [Fact]
-        public void SecondClientWithTheSameKeyIsRefused()
+        public void SecondClientWithTheSameKeyGetsTheRegistrationFault()
         {
             var first = ConnectCameraClient("Same");
             var second = new TestCameraClient(_Server.CameraPort, "Same") { ClientKey = first.ClientKey };
@@ -227,18 +202,15 @@ namespace Evvovik.Tests.SivisionConnect.Server
             management.Connect(false);
             try
             {
-                // The server answers with the ClientAlreadyRegistered fault, which Mono's duplex
-                // channel does not hand to the caller: the client's registration times out and its
-                // channel takes a minute to close, so the test does not wait for its end.
-                var connect = System.Threading.Tasks.Task.Run(() => second.Connect(false));
-                Assert.False(connect.Wait(TimeSpan.FromSeconds(5)) && second.State == ClientState.Connected);
+                var fault = Assert.Throws<FaultException<ClientRegistrationFault>>(() => second.Connect(false));
+                Assert.Equal(ClientRegistrationFaultCode.ClientAlreadyRegistered, fault.Detail.Code);
                 Assert.NotEqual(ClientState.Connected, second.State);
                 Assert.Single(management.Service.GetCameraClients(), client => client == first.ClientKey);
             }
             finally
             {
                 management.Leave();
-                Disconnect(first);
+                Disconnect(first, second);
             }
         }
 
