@@ -271,6 +271,10 @@ namespace Evvovik.Tests.SivisionConnect.Server
 
                 unit.SendUserInteractionFootcontrollerEvent(Evvovik.DentalUnitControl.Camera.FootControllerCommand.ShowNextPictureUp);
                 Assert.Equal(FootControllerCommand.Increment, Next(camera.FootControllerCommands, e => true));
+
+                // Panel use comes as the simulated button press (PanelManager).
+                unit.SendUserInteractionPanelEvent(PanelCommand.CameraSavePic);
+                Assert.Equal(FootControllerCommand.SimulateButtonPress, Next(camera.FootControllerCommands, e => true));
             }
             finally
             {
