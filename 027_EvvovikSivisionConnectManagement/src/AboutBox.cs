@@ -52,15 +52,27 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         }
 
         /// <summary>
+        /// The box reads the server once it has a window. Before that nothing is read. The callbacks
+        /// come on pool threads (WCF), where a service call would block the channel under Mono and
+        /// where Mono's InvokeRequired is still false while the window is being made: from pool
+        /// threads the reading always moves to the UI thread.
+        /// </summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            RefreshData();
+        }
+
+        /// <summary>
         /// Reads the server's version, libraries, connection state and configuration. Callbacks
         /// come on WCF threads, so the work moves to the UI thread first. Without a connection
         /// the fields are left empty.
         /// </summary>
         private void RefreshData()
         {
-            if (IsDisposed)
+            if (IsDisposed || !IsHandleCreated)
                 return;
-            if (InvokeRequired)
+            if (InvokeRequired || System.Threading.Thread.CurrentThread.IsThreadPoolThread)
             {
                 BeginInvoke(new Action(RefreshData));
                 return;

@@ -43,14 +43,26 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         }
 
         /// <summary>
+        /// The box reads the server once it has a window. Before that nothing is read. The callbacks
+        /// come on pool threads (WCF), where a service call would block the channel under Mono and
+        /// where Mono's InvokeRequired is still false while the window is being made: from pool
+        /// threads the reading always moves to the UI thread.
+        /// </summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            RefreshData();
+        }
+
+        /// <summary>
         /// Lists the camera clients registered with the server. Callbacks come on WCF threads, so
         /// the work moves to the UI thread first. Without a connection the list is empty.
         /// </summary>
         private void RefreshData()
         {
-            if (base.IsDisposed)
+            if (base.IsDisposed || !IsHandleCreated)
                 return;
-            if (base.InvokeRequired)
+            if (base.InvokeRequired || System.Threading.Thread.CurrentThread.IsThreadPoolThread)
             {
                 base.BeginInvoke(new Action(RefreshData));
                 return;

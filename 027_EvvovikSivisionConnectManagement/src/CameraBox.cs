@@ -119,6 +119,18 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
 
 
         /// <summary>
+        /// The box reads the server once it has a window. Before that nothing is read. The callbacks
+        /// come on pool threads (WCF), where a service call would block the channel under Mono and
+        /// where Mono's InvokeRequired is still false while the window is being made: from pool
+        /// threads the reading always moves to the UI thread.
+        /// </summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            RefreshData(true);
+        }
+
+        /// <summary>
         /// With reload the devices are read from the server again, else only the filter of the
         /// radio buttons is applied again. The selected camera stays selected while it is listed.
         /// A camera that newly needs a firmware update is offered to an administrator. Callbacks
@@ -126,11 +138,11 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         /// </summary>
         private void RefreshData(bool reload)
         {
-            if (IsDisposed)
+            if (IsDisposed || !IsHandleCreated)
             {
                 return;
             }
-            if (InvokeRequired)
+            if (InvokeRequired || System.Threading.Thread.CurrentThread.IsThreadPoolThread)
             {
                 BeginInvoke(new Action<bool>(RefreshData), reload);
                 return;

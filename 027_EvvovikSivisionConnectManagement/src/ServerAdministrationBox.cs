@@ -99,17 +99,29 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         }
 
         /// <summary>
+        /// The box reads the server once it has a window. Before that nothing is read. The callbacks
+        /// come on pool threads (WCF), where a service call would block the channel under Mono and
+        /// where Mono's InvokeRequired is still false while the window is being made: from pool
+        /// threads the reading always moves to the UI thread.
+        /// </summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            RefreshData(true);
+        }
+
+        /// <summary>
         /// Shows the state of the hosting Windows service (the poll comes here every 2.5 seconds)
         /// and raises ServiceStopped once a stop asked for here has ended. With
         /// reloadConfiguration the server's configuration is read into the grid again, editable
         /// for admins only. Calls from other threads move to the UI thread; before the box has a
-        /// window the poll has nothing to show.
+        /// window there is nothing to show.
         /// </summary>
         void RefreshData(bool reloadConfiguration)
         {
-            if (IsDisposed || (!IsHandleCreated && !reloadConfiguration))
+            if (IsDisposed || !IsHandleCreated)
                 return;
-            if (InvokeRequired)
+            if (InvokeRequired || System.Threading.Thread.CurrentThread.IsThreadPoolThread)
             {
                 BeginInvoke(new Action<bool>(RefreshData), reloadConfiguration);
                 return;

@@ -130,8 +130,12 @@ namespace Evvovik.SivisionConnect.Client.Configuration
                 // The added section exists only in the in-memory configuration until it is saved.
                 configuration.Sections.Add(sectionName, section);
             }
+            section._Configuration = configuration;
             return section;
         }
+
+        /// <summary>The file that Load read the section from (Mono has no ConfigurationElement.CurrentConfiguration).</summary>
+        private System.Configuration.Configuration _Configuration;
 
         ///<summary>Saves the configuration (if dirty).</summary>
         public bool Save()
@@ -141,7 +145,7 @@ namespace Evvovik.SivisionConnect.Client.Configuration
             if (IsModified())
             {
                 // Minimal mode writes only the values that differ from those inherited.
-                CurrentConfiguration.Save(ConfigurationSaveMode.Minimal);
+                _Configuration.Save(ConfigurationSaveMode.Minimal);
 
                 // Notify about saved configuration.
                 OnConfigurationSaved(EventArgs.Empty);

@@ -1,0 +1,206 @@
+namespace Evvovik.Tests.SivisionConnect.ManagementConsole
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Linq;
+    using System.Reflection;
+    using System.Threading;
+    using System.Windows.Forms;
+    using Evvovik.SivisionConnect;
+    using Evvovik.SivisionConnect.Camera;
+    using Evvovik.SivisionConnect.Management;
+    using Evvovik.SivisionConnect.ManagementConsole.Controls;
+    using Evvovik.Tests.SivisionConnect.Server;
+    using Xunit;
+
+    /// <summary>
+    /// Boxes in a window on their own UI thread, as the console shows them, with a management client
+    /// of the started server handed to them.
+    /// </summary>
+    internal sealed class ConsoleWindow : IDisposable
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+        private Form _Form;
+
+        public ConsoleWindow(TestManagementClient management, params Control[] boxes)
+        {
+            Management = management;
+            Boxes = boxes;
+            var shown = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                _Form = new Form { Width = 1200, Height = 900 };
+                var panel = new FlowLayoutPanel { Dock = DockStyle.Fill };
+                panel.Controls.AddRange(boxes);
+                _Form.Controls.Add(panel);
+                foreach (var box in boxes)
+                    box.GetType().GetProperty("Management").SetValue(box, management);
+                _Form.Shown += (s, e) => shown.Set();
+                Application.Run(_Form);
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(shown.Wait(Timeout), "the window did not open");
+        }
+
+        public TestManagementClient Management { get; private set; }
+
+        public Control[] Boxes { get; private set; }
+
+        /// <summary>
+        /// Runs on the UI thread; a box that blocks it (a message box) fails the test after the timeout.
+        /// </summary>
+        public T Ui<T>(Func<T> action)
+        {
+            var result = _Form.BeginInvoke(action);
+            Assert.True(result.AsyncWaitHandle.WaitOne(Timeout), "the UI thread is blocked");
+            return (T)_Form.EndInvoke(result);
+        }
+
+        public void Until(Func<bool> condition, string what)
+        {
+            ServerProcess.WaitFor(() => Ui(condition), what, (int)Timeout.TotalSeconds);
+        }
+
+        public static T Field<T>(object box, string name)
+        {
+            return (T)box.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+        }
+
+        public void Dispose()
+        {
+            _Form.BeginInvoke(new Action(_Form.Close));
+            Management.Leave();
+        }
+    }
+
+    /// <summary>
+    /// The console's jobs against a started server (029/030): the boxes show it, the simulator plays
+    /// its dental unit, the administration box changes its configuration.
+    /// </summary>
+    public class ConsoleTests : IClassFixture<StartedServer>
+    {
+        private static readonly Guid SimuCam = new Guid(ServerProcess.SimuCamId);
+        private readonly ServerProcess _Server;
+
+        public ConsoleTests(StartedServer server)
+        {
+            _Server = server.Server;
+        }
+
+        private ConsoleWindow Open(params Control[] boxes)
+        {
+            var management = new TestManagementClient(_Server.ManagementPort);
+            management.Connect(false);
+            return new ConsoleWindow(management, boxes);
+        }
+
+        private static T Next<T>(BlockingCollection<T> events, Func<T, bool> match)
+        {
+            T item;
+            while (events.TryTake(out item, TimeSpan.FromSeconds(15)))
+            {
+                if (match(item))
+                    return item;
+            }
+            throw new TimeoutException("The expected event did not come");
+        }
+
+        [Fact]
+        public void BoxesShowTheServer()
+        {
+            var camera = new TestCameraClient(_Server.CameraPort, "Shown");
+            camera.Connect(false);
+            var server = new ServerBox();
+            var applications = new ApplicationBox();
+            var cameras = new CameraBox();
+            var dentalUnit = new DentalUnitBox();
+            var about = new AboutBox();
+            try
+            {
+                using (var window = Open(server, applications, cameras, dentalUnit, about))
+                {
+                    window.Until(() => ConsoleWindow.Field<TextBox>(server, "textBox_Port").Text == _Server.CameraPort.ToString(), "the camera port");
+                    Assert.Equal("Online", window.Ui(() => ConsoleWindow.Field<TextBox>(server, "textBox_IsCameraServiceAvailable").Text));
+                    Assert.Equal("127.0.0.1", window.Ui(() => ConsoleWindow.Field<TextBox>(dentalUnit, "textBox_IpAddress").Text));
+                    Assert.Contains(window.Ui(() => ConsoleWindow.Field<ListBox>(applications, "listBox_Applications").Items.Cast<ClientKey>().ToArray()), key => key == camera.ClientKey);
+                    Assert.Contains(window.Ui(() => ConsoleWindow.Field<TextBox>(about, "textBox_ActivatedLibraries").Text), "Evvovik.SivisionConnect.Server,");
+                    Assert.NotEqual("0.0.0.0", window.Ui(() => ConsoleWindow.Field<Label>(about, "labelVersionNumber").Text));
+
+                    var attributes = window.Ui(() =>
+                    {
+                        var list = ConsoleWindow.Field<ListBox>(cameras, "listBoxCameras");
+                        list.SelectedItem = list.Items.Cast<DeviceInformation>().Single(device => device.DeviceKey.Id == SimuCam);
+                        return ConsoleWindow.Field<PropertyGrid>(cameras, "propertyGrid1").SelectedObject as DeviceAttributes;
+                    });
+                    Assert.NotNull(attributes.SerialNumber);
+                    Assert.True(window.Ui(() => ConsoleWindow.Field<CheckBox>(cameras, "checkBox_IsConnected").Checked));
+
+                    // A client that leaves is gone from the list through the server's callback.
+                    camera.Leave();
+                    window.Until(() => ConsoleWindow.Field<ListBox>(applications, "listBox_Applications").Items.Count == 0, "the client list to follow");
+                }
+            }
+            finally
+            {
+                camera.Leave();
+            }
+        }
+
+        [Fact]
+        public void SimulatorPickUpAndFootControllerReachTheCameraClient()
+        {
+            var simulator = new CameraSimulatorBox();
+            var dentalUnit = new DentalUnitBox();
+            var camera = new TestCameraClient(_Server.CameraPort, "Simulated");
+            camera.Connect(false);
+            try
+            {
+                using (var window = Open(simulator, dentalUnit))
+                {
+                    var start = ConsoleWindow.Field<Button>(simulator, "button_StartSimulation");
+                    window.Until(() => start.Enabled, "the simulator to listen");
+                    window.Ui(() => { start.PerformClick(); return true; });
+                    window.Until(() => ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the server to connect to the simulator");
+                    window.Until(() => ConsoleWindow.Field<TextBox>(dentalUnit, "textBox_ConnectionStateDentalUnit").Text == "Connected", "the dental-unit box to show the link");
+                    Assert.Equal(MountState.Mounted, camera.Service.MountDevice(SimuCam));
+
+                    window.Ui(() => { ConsoleWindow.Field<RadioButton>(simulator, "radioButton_CameraPickedUp").PerformClick(); return true; });
+                    Next(camera.OperationStates, e => e.DeviceId == SimuCam && e.OperationState.IsPickedUp);
+
+                    window.Ui(() => simulator.GetType().GetMethod("tranparentPanel_CursorUp_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(simulator, new object[] { null, EventArgs.Empty }));
+                    Assert.Equal(FootControllerCommand.Increment, Next(camera.FootControllerCommands, e => true));
+
+                    window.Ui(() => { ConsoleWindow.Field<Button>(simulator, "button_StopSimulation").PerformClick(); return true; });
+                    window.Until(() => !ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the simulation to stop");
+                }
+            }
+            finally
+            {
+                camera.Leave();
+            }
+        }
+
+        [Fact]
+        public void ApplySetsTheDentalUnitAddressAndTheValidatorRefusesABadOne()
+        {
+            var administration = new ServerAdministrationBox();
+            using (var window = Open(administration))
+            {
+                var grid = ConsoleWindow.Field<PropertyGrid>(administration, "propertyGrid1");
+                window.Ui(() => administration.UserIsAdmin = true);
+                window.Until(() => grid.SelectedObject is Configuration, "the configuration");
+                Assert.NotEqual(string.Empty, window.Ui(() => ConsoleWindow.Field<TextBox>(administration, "textBox_ServiceStatus").Text));
+
+                var configuration = window.Ui(() => (Configuration)grid.SelectedObject);
+                Assert.ThrowsAny<Exception>(() => configuration.DentalUnitIpAddress = "300.1.2.3");
+                configuration.DentalUnitIpAddress = "127.0.0.3";
+                window.Ui(() => { ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });
+                Assert.Equal("127.0.0.3", window.Management.Service.GetConfiguration().DentalUnitIpAddress);
+
+                configuration.DentalUnitIpAddress = "127.0.0.1";
+                window.Ui(() => { ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });
+            }
+        }
+    }
+}
