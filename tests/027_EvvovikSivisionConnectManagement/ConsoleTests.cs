@@ -95,7 +95,7 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
             return new ConsoleWindow(management, boxes);
         }
 
-        private static T Next<T>(BlockingCollection<T> events, Func<T, bool> match)
+        private static T Next<T>(BlockingCollection<T> events, Func<T, bool> match, string what)
         {
             T item;
             while (events.TryTake(out item, TimeSpan.FromSeconds(15)))
@@ -103,7 +103,7 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
                 if (match(item))
                     return item;
             }
-            throw new TimeoutException("The expected event did not come");
+            throw new TimeoutException("The expected event did not come: " + what);
         }
 
         [Fact]
@@ -124,7 +124,7 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
                     Assert.Equal("Online", window.Ui(() => ConsoleWindow.Field<TextBox>(server, "textBox_IsCameraServiceAvailable").Text));
                     Assert.Equal("127.0.0.1", window.Ui(() => ConsoleWindow.Field<TextBox>(dentalUnit, "textBox_IpAddress").Text));
                     Assert.Contains(window.Ui(() => ConsoleWindow.Field<ListBox>(applications, "listBox_Applications").Items.Cast<ClientKey>().ToArray()), key => key == camera.ClientKey);
-                    Assert.Contains(window.Ui(() => ConsoleWindow.Field<TextBox>(about, "textBox_ActivatedLibraries").Text), "Evvovik.SivisionConnect.Server,");
+                    Assert.Contains("Evvovik.SivisionConnect.Server,", window.Ui(() => ConsoleWindow.Field<TextBox>(about, "textBox_ActivatedLibraries").Text));
                     Assert.NotEqual("0.0.0.0", window.Ui(() => ConsoleWindow.Field<Label>(about, "labelVersionNumber").Text));
 
                     var attributes = window.Ui(() =>
@@ -166,10 +166,10 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
                     Assert.Equal(MountState.Mounted, camera.Service.MountDevice(SimuCam));
 
                     window.Ui(() => { ConsoleWindow.Field<RadioButton>(simulator, "radioButton_CameraPickedUp").PerformClick(); return true; });
-                    Next(camera.OperationStates, e => e.DeviceId == SimuCam && e.OperationState.IsPickedUp);
+                    Next(camera.OperationStates, e => e.DeviceId == SimuCam && e.OperationState.IsPickedUp, "picked up");
 
                     window.Ui(() => simulator.GetType().GetMethod("tranparentPanel_CursorUp_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(simulator, new object[] { null, EventArgs.Empty }));
-                    Assert.Equal(FootControllerCommand.Increment, Next(camera.FootControllerCommands, e => true));
+                    Assert.Equal(FootControllerCommand.Increment, Next(camera.FootControllerCommands, e => true, "foot controller"));
 
                     window.Ui(() => { ConsoleWindow.Field<Button>(simulator, "button_StopSimulation").PerformClick(); return true; });
                     window.Until(() => !ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the simulation to stop");
@@ -198,8 +198,9 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
                 window.Ui(() => { ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });
                 Assert.Equal("127.0.0.3", window.Management.Service.GetConfiguration().DentalUnitIpAddress);
 
-                configuration.DentalUnitIpAddress = "127.0.0.1";
-                window.Ui(() => { ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });
+                // The grid holds what the server made of it; back to the address of the other tests.
+                window.Ui(() => { ((Configuration)grid.SelectedObject).DentalUnitIpAddress = "127.0.0.1"; ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });
+                Assert.Equal("127.0.0.1", window.Management.Service.GetConfiguration().DentalUnitIpAddress);
             }
         }
     }
