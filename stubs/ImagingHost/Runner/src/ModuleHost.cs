@@ -1,0 +1,176 @@
+// Stand-in for the imaging host program: loads the module assemblies and runs their three steps
+// in one Autofac container shared by all modules.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Autofac;
+using Autofac.Builder;
+using Evvovik.Api.Common.V1;
+using Evvovik.Api.Common.V1.CoreServices;
+using Evvovik.Api.Common.V1.Settings;
+using Evvovik.Api.Common.V2.RemoteControl;
+
+namespace Evvovik.ImagingHost
+{
+    public class ModuleHost
+    {
+        private readonly ContainerBuilder _builder = new ContainerBuilder();
+        private readonly List<object> _modules = new List<object>();
+        private readonly ILogger _logger;
+
+        public ModuleHost()
+        {
+            LoggerFactory = new ConsoleLoggerFactory();
+            _logger = ((ILoggerFactory)LoggerFactory).GetLogger("Host");
+            Settings = new MemorySettings(LoggerFactory);
+            RemoteController = new RecordingRemoteController(LoggerFactory);
+            LegacyRemoteEvents = new LegacyRemoteEventSource();
+
+            _builder.RegisterInstance(LoggerFactory).As<ILoggerFactory>().As<Api.Common.V2.CoreServices.ILoggerFactory>();
+            _builder.RegisterInstance(Settings).As<ISettingsRegistrar>().As<ISettingsGateway>();
+            _builder.RegisterInstance(RemoteController).As<IRemoteController>();
+            _builder.RegisterInstance(LegacyRemoteEvents).As<ILegacyRemoteEventSource>();
+        }
+
+        public ConsoleLoggerFactory LoggerFactory { get; private set; }
+
+        public MemorySettings Settings { get; private set; }
+
+        public RecordingRemoteController RemoteController { get; private set; }
+
+        public LegacyRemoteEventSource LegacyRemoteEvents { get; private set; }
+
+        /// <summary>
+        /// The public module classes (V1 or V2 IGenericClientStub) of the assembly, in the order
+        /// they are given; a module's steps run in the order its assembly was added.
+        /// </summary>
+        public void AddModules(string assemblyPath)
+        {
+            var assembly = Assembly.LoadFrom(assemblyPath);
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types = ex.Types.Where(type => type != null).ToArray();
+            }
+            var moduleTypes = types.Where(type => type.IsPublic && type.IsClass && !type.IsAbstract &&
+                                                  (typeof(IGenericClientStub).IsAssignableFrom(type) ||
+                                                   typeof(Api.Common.V2.IGenericClientStub).IsAssignableFrom(type)))
+                                   .ToList();
+            if (moduleTypes.Count == 0)
+            {
+                _logger.Warn("No public module in {0}", assemblyPath);
+            }
+            foreach (var type in moduleTypes)
+            {
+                _logger.Info("Module {0} from {1}", type.FullName, assembly.GetName().Name);
+                _modules.Add(Activator.CreateInstance(type));
+            }
+        }
+
+        /// <summary>
+        /// Registers, wires and activates every module, each step for all modules before the next.
+        /// A module whose step fails is logged and the others go on.
+        /// </summary>
+        public void Start()
+        {
+            var registrar = new ServiceRegistrar(_builder);
+            foreach (var module in _modules)
+            {
+                Step(module, "RegisterComponents", () =>
+                {
+                    var v1 = module as IGenericClientStub;
+                    if (v1 != null) v1.RegisterComponents(registrar);
+                    else ((Api.Common.V2.IGenericClientStub)module).RegisterComponents(registrar);
+                });
+            }
+            var locator = new ServiceLocator(_builder.Build());
+            foreach (var module in _modules)
+            {
+                Step(module, "WireComponents", () =>
+                {
+                    var v1 = module as IGenericClientStub;
+                    if (v1 != null) v1.WireComponents(locator);
+                    else ((Api.Common.V2.IGenericClientStub)module).WireComponents(locator);
+                });
+            }
+            foreach (var module in _modules)
+            {
+                Step(module, "ActivateComponents", () =>
+                {
+                    var v1 = module as IGenericClientStub;
+                    if (v1 != null) v1.ActivateComponents(locator);
+                    else ((Api.Common.V2.IGenericClientStub)module).ActivateComponents(locator);
+                });
+            }
+        }
+
+        private void Step(object module, string step, Action action)
+        {
+            try
+            {
+                action();
+                _logger.Info("{0}.{1} done", module.GetType().Name, step);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(module.GetType().Name + "." + step + " failed:", ex);
+            }
+        }
+
+        private class ServiceRegistrar : Api.Common.V2.IServiceRegistrar
+        {
+            private readonly ContainerBuilder _builder;
+
+            public ServiceRegistrar(ContainerBuilder builder)
+            {
+                _builder = builder;
+            }
+
+            public ITypeRegistration RegisterType<T>()
+            {
+                return new TypeRegistration(_builder.RegisterType(typeof(T)));
+            }
+        }
+
+        private class TypeRegistration : ITypeRegistration
+        {
+            private readonly IRegistrationBuilder<object, ConcreteReflectionActivatorData, SingleRegistrationStyle> _registration;
+
+            public TypeRegistration(IRegistrationBuilder<object, ConcreteReflectionActivatorData, SingleRegistrationStyle> registration)
+            {
+                _registration = registration;
+            }
+
+            public ITypeRegistration As<TService>()
+            {
+                _registration.As(typeof(TService));
+                return this;
+            }
+
+            public void Singleton()
+            {
+                _registration.SingleInstance();
+            }
+        }
+
+        private class ServiceLocator : Api.Common.V2.IServiceLocator
+        {
+            private readonly IContainer _container;
+
+            public ServiceLocator(IContainer container)
+            {
+                _container = container;
+            }
+
+            public T Resolve<T>()
+            {
+                return _container.Resolve<T>();
+            }
+        }
+    }
+}
