@@ -110,24 +110,36 @@ namespace Evvovik.SivisionConnect
         {
             _logger.Debug("Mount state changed: " + e.MountState);
 
-            lock (_syncObj2)
+            // Handled on a pool thread so that this callback returns at once: the answer to the
+            // service call below comes in on the thread that runs the callbacks (Mono's WCF).
+            ThreadPool.QueueUserWorkItem(unused =>
             {
-                switch (e.MountState)
+                try
                 {
-                    case MountState.Mounted:
-                        OperationState operationState =
-                            _cameraClient.Synchronized(service => service.GetDeviceOperationState(e.DeviceId));
-                        _logger.Debug("Operation state is: " + operationState);
-                        var state = operationState.IsActivated;
-                        break;
-                    case MountState.Mounting:
-                        break;
-                    case MountState.Unmounted:
-                        break;
-                    case MountState.Unmounting:
-                        break;
+                    lock (_syncObj2)
+                    {
+                        switch (e.MountState)
+                        {
+                            case MountState.Mounted:
+                                OperationState operationState =
+                                    _cameraClient.Synchronized(service => service.GetDeviceOperationState(e.DeviceId));
+                                _logger.Debug("Operation state is: " + operationState);
+                                var state = operationState.IsActivated;
+                                break;
+                            case MountState.Mounting:
+                                break;
+                            case MountState.Unmounted:
+                                break;
+                            case MountState.Unmounting:
+                                break;
+                        }
+                    }
                 }
-            }
+                catch (Exception ex)
+                {
+                    _logger.Error("Error in MountStateChanged handler: ", ex);
+                }
+            });
         }
 
         private void Camera_DeviceOperationStateChanged(object sender, OperationStateChangedEventArgs e)

@@ -25,7 +25,7 @@ namespace Evvovik.SivisionConnect
         /// Last configuration received from the service; null until the first connect or change
         /// notification.
         /// </summary>
-        private Configuration _serverConfiguration;
+        private Management.Configuration _serverConfiguration;
         public ManagementClient(ILoggerFactory loggerFactory, EventAggregator eventAggregator)
         {
             _eventAggregator = eventAggregator;
@@ -47,7 +47,7 @@ namespace Evvovik.SivisionConnect
             {
                 // Modifies the cached configuration object itself and sends it back; before the
                 // first connect it is null and the resulting exception is only logged.
-                Configuration configuration = _serverConfiguration;
+                Management.Configuration configuration = _serverConfiguration;
                 configuration.DentalUnitIpAddress = payload.DentalUnitIpAddress.ToString();
                 _managementClient.Synchronized(service => service.SetConfiguration(configuration), false);
             }
@@ -99,7 +99,7 @@ namespace Evvovik.SivisionConnect
                 return;
 
             _logger.Debug("Connected. Port Number: " + client.PortNumber);
-            Configuration configuration = client.Synchronized(service => service.GetConfiguration(), false);
+            Management.Configuration configuration = client.Synchronized(service => service.GetConfiguration(), false);
             _serverConfiguration = configuration;
             // Announced on every connect so listeners get the address from the service even if it
             // did not change.

@@ -3,7 +3,7 @@ using Evvovik.SivisionConnect;
 
 namespace Evvovik.SivisionConnectModule
 {
-    class SivisionConnectModule : IGenericClientStub
+    public class SivisionConnectModule : IGenericClientStub
     {
         #region members
 

@@ -27,7 +27,14 @@ namespace Evvovik.ImagingHost
             {
                 foreach (var path in args)
                 {
-                    host.AddModules(Path.GetFullPath(path));
+                    try
+                    {
+                        host.AddModules(Path.GetFullPath(path));
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("Host: cannot load modules from " + path + ": " + ex);
+                    }
                 }
                 host.Start();
                 Console.WriteLine("Host: modules started");

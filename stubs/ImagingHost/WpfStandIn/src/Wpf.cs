@@ -26,4 +26,8 @@ namespace System.Windows.Controls
     public class UserControl
     {
     }
+
+    public class ItemsControl
+    {
+    }
 }
