@@ -1,6 +1,7 @@
 // Stand-in for the imaging host program: starts the modules given on the command line on its UI
 // thread (a WPF dispatcher loop) and takes a few commands on standard input.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -58,8 +59,11 @@ namespace Evvovik.ImagingHost
                 {
                     if (words[0] == "quit")
                     {
+                        // Ended at once: Mono's orderly exit can wait for ever on the modules'
+                        // WCF channels.
                         Console.WriteLine("Host: quit");
-                        Environment.Exit(0);
+                        Console.Out.Flush();
+                        Process.GetCurrentProcess().Kill();
                     }
                     else if (words[0] == "wm" && words.Length == 4)
                     {
