@@ -68,6 +68,15 @@ namespace Evvovik.Business.SiVideo.Resources.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string ERR_CameraNotConfigured {
+            get {
+                return ResourceManager.GetString("ERR_CameraNotConfigured", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string ERR_CaptureGraphBuildError {
             get {
                 return ResourceManager.GetString("ERR_CaptureGraphBuildError", resourceCulture);
@@ -84,6 +93,15 @@ namespace Evvovik.Business.SiVideo.Resources.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to: The configured camera {0} is not connected.
+        /// </summary>
+        public static string ERR_DeviceNotConnected {
+            get {
+                return ResourceManager.GetString("ERR_DeviceNotConnected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string.
         /// </summary>
         public static string ERR_DeviceNotFound {
@@ -95,9 +113,27 @@ namespace Evvovik.Business.SiVideo.Resources.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string ERR_InitialDeviceConfigurationMissing {
+            get {
+                return ResourceManager.GetString("ERR_InitialDeviceConfigurationMissing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string ERR_LostCaptureDevice {
             get {
                 return ResourceManager.GetString("ERR_LostCaptureDevice", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string ERR_NoCameraAtAll {
+            get {
+                return ResourceManager.GetString("ERR_NoCameraAtAll", resourceCulture);
             }
         }
         

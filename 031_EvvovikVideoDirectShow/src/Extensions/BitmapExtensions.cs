@@ -1,0 +1,33 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows.Media.Imaging;
+
+namespace Evvovik.Video.DirectShow.Extensions
+{
+    public static class BitmapExtensions
+    {
+        /// <summary>
+        /// Copies a captured frame into a frozen WPF BitmapSource (32 bits a pixel), which may be
+        /// handed to other threads.
+        /// </summary>
+        public static BitmapSource ToBitmapSource(this Bitmap bitmap)
+        {
+            var rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+            using (var copy = bitmap.Clone(rect, PixelFormat.Format32bppArgb))
+            {
+                var data = copy.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                try
+                {
+                    var source = BitmapSource.Create(bitmap.Width, bitmap.Height, 96, 96,
+                        System.Windows.Media.PixelFormats.Bgra32, null, data.Scan0, data.Stride * bitmap.Height, data.Stride);
+                    source.Freeze();
+                    return source;
+                }
+                finally
+                {
+                    copy.UnlockBits(data);
+                }
+            }
+        }
+    }
+}
