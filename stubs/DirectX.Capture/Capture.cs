@@ -3,8 +3,9 @@
 // picture generator: Run shows a moving test picture in a video window laid over the target control,
 // PauseRun freezes it, and SnapSingleImageFromStillPin copies the current frame into a CoTaskMem
 // buffer (bottom-up rows, as a still pin delivers them) that the caller frees.
-// Set DXCAPTURE_UNPLUGGED=1 to have no device (Run then fails with LastError set); a device name other
-// than "" or "Test picture" is not found either.
+// Set DXCAPTURE_UNPLUGGED=1 to have no device (Run then fails with LastError set, VideoInputDevices is
+// empty); a device name other than "" or "Test picture" is not found either. Its property pages are a
+// plain message box with the device's format.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -31,6 +32,29 @@ namespace DirectX.Capture
 		public int PreviewBPP { get; set; } = 24;
 		public string LastError { get; private set; } = "";
 
+		// Names of the video capture devices present.
+		public static string[] VideoInputDevices
+		{
+			get { return Environment.GetEnvironmentVariable("DXCAPTURE_UNPLUGGED") == "1" ? new string[0] : new[] { TestPictureDevice }; }
+		}
+
+		// Shows a property page of a device ("Video Capture Filter", "Video Capture Pin"); false when
+		// the device has no such page (the test picture has no "Video Crossbar").
+		public static bool ShowPropertyPage(string strVideoDevice, string strPage, IWin32Window owner)
+		{
+			if (!HasPropertyPage(strVideoDevice, strPage))
+				return false;
+			Capture format = new Capture();
+			MessageBox.Show(owner, string.Format("{0}\n{1} x {2}, {3} bits", TestPictureDevice, format.PreviewWidth, format.PreviewHeight, format.PreviewBPP), strPage);
+			return true;
+		}
+
+		public static bool HasPropertyPage(string strVideoDevice, string strPage)
+		{
+			return Array.IndexOf(VideoInputDevices, string.IsNullOrEmpty(strVideoDevice) ? TestPictureDevice : strVideoDevice) >= 0
+				&& (strPage == "Video Capture Filter" || strPage == "Video Capture Pin");
+		}
+
 		// Format of the still images (32 bits a pixel: Mono's Bitmap reads a caller's buffer only so)
 		public int Width { get { return PreviewWidth; } }
 		public int Height { get { return PreviewHeight; } }
@@ -40,6 +64,7 @@ namespace DirectX.Capture
 		// A paused graph is still running: it holds its frame and only moves on with Run or PauseRun.
 		public bool IsRunning { get { return m_State != GraphState.Stopped; } }
 		public bool IsStopped { get { return m_State == GraphState.Stopped; } }
+		public bool IsPaused { get { return m_State == GraphState.Paused; } }
 
 		// Builds the graph for a device and starts the preview in the target control.
 		public bool Run(string strVideoDevice, string strCompressor, int nWidth, int nHeight, short nBPP, Control ctrlTarget, Form mainForm)
