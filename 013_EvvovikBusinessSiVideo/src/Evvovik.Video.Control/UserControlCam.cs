@@ -42,8 +42,8 @@ namespace Evvovik.Video.Control
         public bool StartVideoOverlay(string deviceName, int width, int height, int bpp)
         {
             StopVideoOverlay();
-            if (string.IsNullOrEmpty(deviceName) && Capture.VideoInputDevices.Length > 0)
-                deviceName = Capture.VideoInputDevices[0];
+            if (string.IsNullOrEmpty(deviceName) && DirectX.Capture.Capture.VideoInputDevices.Length > 0)
+                deviceName = DirectX.Capture.Capture.VideoInputDevices[0];
             CaptureDeviceName = deviceName ?? string.Empty;
             _capture = new Capture();
             if (bpp <= 0)
@@ -123,7 +123,7 @@ namespace Evvovik.Video.Control
         /// </summary>
         public void ShowVideoConfig()
         {
-            Capture.ShowPropertyPage(CaptureDeviceName, "Video Capture Pin", this);
+            DirectX.Capture.Capture.ShowPropertyPage(CaptureDeviceName, "Video Capture Pin", this);
         }
 
         protected override void Dispose(bool disposing)
