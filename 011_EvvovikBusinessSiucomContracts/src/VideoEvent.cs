@@ -11,7 +11,8 @@ namespace Evvovik.Business.Siucom.Contracts
         public enum OperationMode
         {
             RegularMode,
-            TestMode
+            TestMode,
+            Preview
         }
 
         public VideoEvent()

@@ -456,8 +456,7 @@ namespace Evvovik.Business.SiVideo
 
         private bool CameraNotConfiguredYet(Camera camera)
         {
-            // Checks PreviewHeight twice; PreviewWidth is not checked.
-            return camera == null || camera.PreviewHeight == 0 || camera.PreviewHeight == 0;
+            return camera == null || camera.PreviewWidth == 0 || camera.PreviewHeight == 0;
         }
 
         private Camera CheckIfLastConfiguredCameraIsReconnectedWithErrorDisplay()

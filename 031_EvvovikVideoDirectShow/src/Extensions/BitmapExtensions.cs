@@ -7,8 +7,7 @@ namespace Evvovik.Video.DirectShow.Extensions
     public static class BitmapExtensions
     {
         /// <summary>
-        /// Copies a captured frame into a frozen WPF BitmapSource (32 bits a pixel), which may be
-        /// handed to other threads.
+        /// Copies a captured frame into a WPF BitmapSource (32 bits a pixel).
         /// </summary>
         public static BitmapSource ToBitmapSource(this Bitmap bitmap)
         {
@@ -18,10 +17,8 @@ namespace Evvovik.Video.DirectShow.Extensions
                 var data = copy.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
                 try
                 {
-                    var source = BitmapSource.Create(bitmap.Width, bitmap.Height, 96, 96,
+                    return BitmapSource.Create(bitmap.Width, bitmap.Height, 96, 96,
                         System.Windows.Media.PixelFormats.Bgra32, null, data.Scan0, data.Stride * bitmap.Height, data.Stride);
-                    source.Freeze();
-                    return source;
                 }
                 finally
                 {

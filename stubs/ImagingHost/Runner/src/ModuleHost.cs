@@ -26,11 +26,15 @@ namespace Evvovik.ImagingHost
             Settings = new MemorySettings(LoggerFactory);
             RemoteController = new RecordingRemoteController(LoggerFactory);
             LegacyRemoteEvents = new LegacyRemoteEventSource();
+            Shell = new ImagingShell(LoggerFactory);
 
             _builder.RegisterInstance(LoggerFactory).As<ILoggerFactory>().As<Api.Common.V2.CoreServices.ILoggerFactory>();
             _builder.RegisterInstance(Settings).As<ISettingsRegistrar>().As<ISettingsGateway>();
             _builder.RegisterInstance(RemoteController).As<IRemoteController>();
             _builder.RegisterInstance(LegacyRemoteEvents).As<ILegacyRemoteEventSource>();
+            _builder.RegisterInstance(Shell).As<Api.Common.V2.Shell.IViewService>().As<Api.Common.V2.Shell.IUserInputController>()
+                    .As<Api.Common.V2.DomainModel.IApplicationState>().As<Api.Common.V2.MediaSession.IMediaSessionGateway>()
+                    .As<Api.Common.V2.Acquisition.IRasterImageImporter>();
         }
 
         public ConsoleLoggerFactory LoggerFactory { get; private set; }
@@ -40,6 +44,8 @@ namespace Evvovik.ImagingHost
         public RecordingRemoteController RemoteController { get; private set; }
 
         public LegacyRemoteEventSource LegacyRemoteEvents { get; private set; }
+
+        public ImagingShell Shell { get; private set; }
 
         /// <summary>
         /// The public module classes (V1 or V2 IGenericClientStub) of the assembly, in the order

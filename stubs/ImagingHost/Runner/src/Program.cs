@@ -16,7 +16,8 @@ namespace Evvovik.ImagingHost
             if (args.Length == 0)
             {
                 Console.Error.WriteLine("usage: Evvovik.ImagingHost.exe MODULE.dll... (the shared module first)");
-                Console.Error.WriteLine("stdin: 'wm MSG WPARAM LPARAM' hands a legacy remote-control window message to the modules; 'quit' ends.");
+                Console.Error.WriteLine("stdin: 'wm MSG WPARAM LPARAM' hands a legacy remote-control window message to the modules;");
+                Console.Error.WriteLine("'tray N' clicks tray icon N; 'patient GUID' opens a patient, 'patient' closes it; 'quit' ends.");
                 return 2;
             }
             AppDomain.CurrentDomain.AssemblyResolve += ResolveWpfStandIn;
@@ -32,12 +33,12 @@ namespace Evvovik.ImagingHost
                 host.Start();
                 Console.WriteLine("Host: modules started");
             }));
-            new Thread(() => ReadCommands(host)) { IsBackground = true }.Start();
+            new Thread(() => ReadCommands(host, dispatcher)) { IsBackground = true }.Start();
             Dispatcher.Run();
             return 0;
         }
 
-        private static void ReadCommands(ModuleHost host)
+        private static void ReadCommands(ModuleHost host, Dispatcher dispatcher)
         {
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -58,6 +59,15 @@ namespace Evvovik.ImagingHost
                     {
                         host.LegacyRemoteEvents.Post(new RemoteControlWindowMessage(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3])));
                     }
+                    else if (words[0] == "tray" && words.Length == 2)
+                    {
+                        dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => host.Shell.ClickTrayIcon(int.Parse(words[1]))));
+                    }
+                    else if (words[0] == "patient")
+                    {
+                        host.Shell.CurrentPatient = words.Length > 1 ? Guid.Parse(words[1]) : (Guid?)null;
+                        Console.WriteLine("Host: patient " + (host.Shell.CurrentPatient.HasValue ? host.Shell.CurrentPatient.ToString() : "none"));
+                    }
                     else
                     {
                         Console.WriteLine("Host: unknown command: " + line);
@@ -73,7 +83,7 @@ namespace Evvovik.ImagingHost
         /// <summary>
         /// Mono has no WPF: the modules' WPF types come from the stand-in beside the host.
         /// </summary>
-        private static Assembly ResolveWpfStandIn(object sender, ResolveEventArgs args)
+        public static Assembly ResolveWpfStandIn(object sender, ResolveEventArgs args)
         {
             var name = new AssemblyName(args.Name).Name;
             var path = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "wpf-standin", name + ".dll");

@@ -13,6 +13,13 @@ namespace System.Windows
         }
 
         public Window MainWindow { get; set; }
+
+        /// <summary>
+        /// Loads a XAML view into its component; nothing is shown here, so the view stays empty.
+        /// </summary>
+        public static void LoadComponent(object component, Uri resourceLocator)
+        {
+        }
     }
 
     public class Window
