@@ -17,6 +17,7 @@ namespace Evvovik.ImagingHost
     {
         private readonly ContainerBuilder _builder = new ContainerBuilder();
         private readonly List<object> _modules = new List<object>();
+        private readonly List<string> _moduleFolders = new List<string>();
         private readonly ILogger _logger;
 
         public ModuleHost()
@@ -27,6 +28,7 @@ namespace Evvovik.ImagingHost
             RemoteController = new RecordingRemoteController(LoggerFactory);
             LegacyRemoteEvents = new LegacyRemoteEventSource();
             Shell = new ImagingShell(LoggerFactory);
+            AppDomain.CurrentDomain.AssemblyResolve += ResolveFromModuleFolders;
 
             _builder.RegisterInstance(LoggerFactory).As<ILoggerFactory>().As<Api.Common.V2.CoreServices.ILoggerFactory>();
             _builder.RegisterInstance(Settings).As<ISettingsRegistrar>().As<ISettingsGateway>();
@@ -48,12 +50,24 @@ namespace Evvovik.ImagingHost
         public ImagingShell Shell { get; private set; }
 
         /// <summary>
+        /// The module objects, in the order they were added.
+        /// </summary>
+        public IList<object> Modules
+        {
+            get { return _modules.ToArray(); }
+        }
+
+        /// <summary>
         /// The public module classes (V1 or V2 IGenericClientStub) of the assembly, in the order
         /// they are given; a module's steps run in the order its assembly was added.
         /// </summary>
         public void AddModules(string assemblyPath)
         {
             var assembly = Assembly.LoadFrom(assemblyPath);
+            lock (_moduleFolders)
+            {
+                _moduleFolders.Add(System.IO.Path.GetDirectoryName(assemblyPath));
+            }
             Type[] types;
             try
             {
@@ -113,6 +127,27 @@ namespace Evvovik.ImagingHost
                     else ((Api.Common.V2.IGenericClientStub)module).ActivateComponents(locator);
                 });
             }
+        }
+
+        /// <summary>
+        /// A module's own libraries stand beside it; they are taken from there in whatever version
+        /// they have (a preserialized resource names System.Resources.Extensions 4.0.0.0).
+        /// </summary>
+        private Assembly ResolveFromModuleFolders(object sender, ResolveEventArgs args)
+        {
+            var file = new AssemblyName(args.Name).Name + ".dll";
+            lock (_moduleFolders)
+            {
+                foreach (var folder in _moduleFolders)
+                {
+                    var path = System.IO.Path.Combine(folder, file);
+                    if (System.IO.File.Exists(path))
+                    {
+                        return Assembly.LoadFrom(path);
+                    }
+                }
+            }
+            return null;
         }
 
         private void Step(object module, string step, Action action)

@@ -33,4 +33,8 @@ namespace System.Windows.Controls
     public class UserControl
     {
     }
+
+    public class ListBox
+    {
+    }
 }
