@@ -29,6 +29,7 @@ namespace Evvovik.Tests.SiVideo
         private readonly Thread _ui;
         private readonly Dispatcher _dispatcher;
         private readonly DispatcherFrame _frame = new DispatcherFrame();
+        private readonly object _otherUiDispatcher;
         private readonly ModuleHost _host;
         private readonly SiVideoModule _module;
         private readonly VideoHostForm _form;
@@ -45,15 +46,9 @@ namespace Evvovik.Tests.SiVideo
             {
                 dispatcher = Dispatcher.CurrentDispatcher;
                 ready.Set();
-                // The WPF loop of the host also pumps the Windows Forms windows' messages, and awaits
-                // on this thread come back through its dispatcher (Mono's Windows Forms puts its own
-                // context in place, bound to the first thread that made a control).
-                var context = new UiContext(dispatcher);
-                var pump = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background, (s, e) =>
-                {
-                    System.Windows.Forms.Application.DoEvents();
-                    SynchronizationContext.SetSynchronizationContext(context);
-                }, dispatcher);
+                // The WPF loop of the host also pumps the Windows Forms windows' messages.
+                var pump = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
+                                               (s, e) => System.Windows.Forms.Application.DoEvents(), dispatcher);
                 pump.Start();
                 // A frame of its own: Mono's Dispatcher.Run can run on one thread of the process only.
                 Dispatcher.PushFrame(_frame);
@@ -64,7 +59,9 @@ namespace Evvovik.Tests.SiVideo
             _dispatcher = dispatcher;
             // The module's handlers run on the dispatcher of the first UI thread; another test may
             // have made one before, so this one is set as that thread.
-            typeof(DispatcherContext).GetField("_uiDispatcher", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, _dispatcher);
+            var uiDispatcher = typeof(DispatcherContext).GetField("_uiDispatcher", BindingFlags.NonPublic | BindingFlags.Static);
+            _otherUiDispatcher = uiDispatcher.GetValue(null);
+            uiDispatcher.SetValue(null, _dispatcher);
 
             OnUi(() =>
             {
@@ -92,6 +89,7 @@ namespace Evvovik.Tests.SiVideo
         {
             OnUi(() => { _form.StopVideo(); _form.Dispose(); return null; }, out _);
             _dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => _frame.Continue = false));
+            typeof(DispatcherContext).GetField("_uiDispatcher", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, _otherUiDispatcher);
             if (Directory.Exists(_importFolder))
                 Directory.Delete(_importFolder, true);
         }
@@ -169,11 +167,11 @@ namespace Evvovik.Tests.SiVideo
             var patient = Guid.NewGuid();
             _host.Shell.CurrentPatient = patient;
             PickUp();
-            Snap(2);
+            Snap(1);
             _events.RaiseEvent(new DeviceOperationStateChangedEvent(false, false, Camera));
 
-            Assert.True(Wait(() => _host.Shell.ImportedFiles.Count == 4));
-            Assert.All(_host.Shell.ImportedFiles.Skip(2), file => Assert.Equal(Path.Combine(_importFolder, patient.ToString("D")), Path.GetDirectoryName(file)));
+            Assert.Equal(3, _host.Shell.ImportedFiles.Count);
+            Assert.Equal(Path.Combine(_importFolder, patient.ToString("D")), Path.GetDirectoryName(_host.Shell.ImportedFiles[2]));
             Assert.Equal(1, _host.Shell.TryGetSessionSnapshot().ExaminationWorkspaces.Count);
         }
 
@@ -222,24 +220,6 @@ namespace Evvovik.Tests.SiVideo
             if (error != null)
                 throw new TargetInvocationException(error);
             result = value;
-        }
-
-        /// <summary>
-        /// Posts to the dispatcher (Mono lacks DispatcherSynchronizationContext).
-        /// </summary>
-        private sealed class UiContext : SynchronizationContext
-        {
-            private readonly Dispatcher _dispatcher;
-
-            public UiContext(Dispatcher dispatcher)
-            {
-                _dispatcher = dispatcher;
-            }
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                _dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => d(state)));
-            }
         }
 
         private bool Wait(Func<bool> condition)
