@@ -301,14 +301,17 @@ namespace Evvovik.SivisionConnect.Server.Camera
         }
 
         /// <summary>
-        /// Maps the dental unit's foot-controller commands to the ones the camera clients know.
+        /// Maps the dental unit's foot-controller commands to the ones the camera clients know:
+        /// Increment saves the picture (next picture), Decrement toggles live and frozen video.
         /// </summary>
         private static FootControllerCommand ToFootControllerCommand(Evvovik.DentalUnitControl.Camera.FootControllerCommand command)
         {
             switch (command)
             {
+                case Evvovik.DentalUnitControl.Camera.FootControllerCommand.SavePictureReopenLiveStream:
                 case Evvovik.DentalUnitControl.Camera.FootControllerCommand.ShowNextPictureUp:
                     return FootControllerCommand.Increment;
+                case Evvovik.DentalUnitControl.Camera.FootControllerCommand.ToggleLiveFreezedStream:
                 case Evvovik.DentalUnitControl.Camera.FootControllerCommand.ShowNextPictureDown:
                     return FootControllerCommand.Decrement;
                 default:
