@@ -25,7 +25,7 @@ namespace Evvovik.SivisionConnect.ClientExample
         public ClientExample()
         {
             Text = "SIVISION connect Client Example";
-            ClientSize = new Size(900, 560);
+            ClientSize = new Size(1000, 600);
 
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             AddButton(buttons, "Connect", Connect);
@@ -40,7 +40,7 @@ namespace Evvovik.SivisionConnect.ClientExample
             split.Panel2.Controls.Add(_Log);
             Controls.Add(split);
             Controls.Add(buttons);
-            split.SplitterDistance = 380;
+            split.SplitterDistance = 470;
 
             _PropertyGrid.SelectedObject = _Configuration;
             _PropertyGrid.PropertyValueChanged += (sender, e) => Call("Save configuration", () => { _Configuration.Save(); return e.ChangedItem.Label + " = " + e.ChangedItem.Value; });
