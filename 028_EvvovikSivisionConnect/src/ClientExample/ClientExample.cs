@@ -67,7 +67,7 @@ namespace Evvovik.SivisionConnect.ClientExample
             {
                 _Client.PortNumber = _Configuration.SivisionConnectPortNumber;
                 _Client.Connect(new ClientKey(_Configuration.ClientKey.Id, _Configuration.ClientKey.Name));
-                return _Client.State + " on port " + _Client.PortNumber;
+                return _Client.State;
             });
         }
 
@@ -79,6 +79,7 @@ namespace Evvovik.SivisionConnect.ClientExample
         /// <summary>Runs after every (re)connect: hands the server the settings and lists its devices.</summary>
         private void OnConnected()
         {
+            Log("Connected on port " + _Client.PortNumber);
             Call("SetClientConfigurationSettings", () => { _Client.Service.SetClientConfigurationSettings(_Configuration.ClientConfigurationSettings); return _Configuration.ClientConfigurationSettings; });
             Call("GetDeviceCollection", GetDevices);
         }
