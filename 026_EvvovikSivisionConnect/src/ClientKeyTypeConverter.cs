@@ -1,38 +1,15 @@
 namespace Evvovik.SivisionConnect
 {
-  using System;
-  using System.ComponentModel;
-  using System.Globalization;
+  using Evvovik.SivisionConnect.Configuration;
 
   /// <summary>
   /// Converts a <see cref="ClientKey"/> from and to its text "(id, name)", e.g. for configuration properties.
   /// </summary>
-  public class ClientKeyTypeConverter : TypeConverter
+  public class ClientKeyTypeConverter : IdNameTypeConverter
   {
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+    public ClientKeyTypeConverter()
+      : base(text => ClientKey.Parse(text))
     {
-      return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
-    }
-
-    public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
-    {
-      return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
-    }
-
-    public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
-    {
-      string text = value as string;
-      return text != null ? ClientKey.Parse(text) : base.ConvertFrom(context, culture, value);
-    }
-
-    public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
-    {
-      if (destinationType == typeof(string))
-      {
-        return value != null ? value.ToString() : string.Empty;
-      }
-
-      return base.ConvertTo(context, culture, value, destinationType);
     }
   }
 }

@@ -1,38 +1,15 @@
 namespace Evvovik.SivisionConnect.Camera
 {
-  using System;
-  using System.ComponentModel;
-  using System.Globalization;
+  using Evvovik.SivisionConnect.Configuration;
 
   /// <summary>
   /// Converts a <see cref="DeviceKey"/> from and to its text "(id, name)".
   /// </summary>
-  public class DeviceKeyTypeConverter : TypeConverter
+  public class DeviceKeyTypeConverter : IdNameTypeConverter
   {
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+    public DeviceKeyTypeConverter()
+      : base(text => DeviceKey.Parse(text))
     {
-      return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
-    }
-
-    public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
-    {
-      return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
-    }
-
-    public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
-    {
-      string text = value as string;
-      return text != null ? DeviceKey.Parse(text) : base.ConvertFrom(context, culture, value);
-    }
-
-    public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
-    {
-      if (destinationType == typeof(string))
-      {
-        return value != null ? value.ToString() : string.Empty;
-      }
-
-      return base.ConvertTo(context, culture, value, destinationType);
     }
   }
 }

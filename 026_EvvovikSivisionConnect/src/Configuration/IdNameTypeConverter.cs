@@ -5,10 +5,23 @@ namespace Evvovik.SivisionConnect.Configuration
   using System.Globalization;
 
   /// <summary>
-  /// Converts an <see cref="IdName"/> from and to its text "(id, name)".
+  /// Converts an <see cref="IdName"/> from and to its text "(id, name)"; the keys of the same
+  /// text form (ClientKey, DeviceKey) derive from it with their own Parse.
   /// </summary>
   public class IdNameTypeConverter : TypeConverter
   {
+    private readonly Func<string, object> _parse;
+
+    public IdNameTypeConverter()
+      : this(text => IdName.Parse(text))
+    {
+    }
+
+    protected IdNameTypeConverter(Func<string, object> parse)
+    {
+      _parse = parse;
+    }
+
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
     {
       return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
@@ -22,7 +35,7 @@ namespace Evvovik.SivisionConnect.Configuration
     public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
     {
       string text = value as string;
-      return text != null ? IdName.Parse(text) : base.ConvertFrom(context, culture, value);
+      return text != null ? _parse(text) : base.ConvertFrom(context, culture, value);
     }
 
     public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
