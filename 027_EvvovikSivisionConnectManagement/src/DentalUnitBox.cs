@@ -42,10 +42,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         }
 
         /// <summary>
-        /// The box reads the server once it has a window. Before that nothing is read. The callbacks
-        /// come on pool threads (WCF), where a service call would block the channel under Mono and
-        /// where Mono's InvokeRequired is still false while the window is being made: from pool
-        /// threads the reading always moves to the UI thread.
+        /// The box reads the server once it has a window (see <see cref="BoxRefresh"/>).
         /// </summary>
         protected override void OnHandleCreated(EventArgs e)
         {
@@ -60,12 +57,8 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         /// </summary>
         void RefreshData()
         {
-            if (IsDisposed || !IsHandleCreated)
+            if (BoxRefresh.Deferred(this, new Action(RefreshData)))
                 return;
-            if (InvokeRequired || System.Threading.Thread.CurrentThread.IsThreadPoolThread) {
-                BeginInvoke(new Action(RefreshData));
-                return;
-            }
             var client = _Management as SivisionConnectManagementClient;
             var configuration = client.Synchronized(service => service.GetConfiguration(), true);
             var connectionState = client.Synchronized(service => service.GetServerConnectionState(), true);
