@@ -171,12 +171,7 @@ namespace Evvovik.SivisionConnect.Server.Wcf
 
       try
       {
-        // The preferred client is taken from the first camera manager found (all get the same);
-        // without any camera there is none.
-        CameraManager cameraManager = Environment.CameraEnvironment.CameraManagers.Values.FirstOrDefault();
-        // A missing preferred client is reported as ClientKey.Empty rather than null, so
-        // PreferredCameraClient is always filled.
-        ClientKey client = CameraEnvironmentHelper.Mask((cameraManager == null ? null : cameraManager.PreferredClientKey) ?? ClientKey.Empty);
+        ClientKey client = GetMaskedPreferredClientKey();
         ServerConfigurationSection configuration = Environment.ServerConfiguration;
 
         string dentalUnitIpAddress = configuration.DentalUnitIpAddressString;
@@ -221,6 +216,17 @@ namespace Evvovik.SivisionConnect.Server.Wcf
     }
 
     /// <summary>
+    /// The preferred client, masked, as the first camera manager found has it (all get the same);
+    /// without one (or without any camera) ClientKey.Empty rather than null, so
+    /// PreferredCameraClient is always filled.
+    /// </summary>
+    private ClientKey GetMaskedPreferredClientKey()
+    {
+      CameraManager cameraManager = Environment.CameraEnvironment.CameraManagers.Values.FirstOrDefault();
+      return CameraEnvironmentHelper.Mask((cameraManager == null ? null : cameraManager.PreferredClientKey) ?? ClientKey.Empty);
+    }
+
+    /// <summary>
     /// The ports apply at the next start; the dental unit address, the preferred camera client and
     /// the log level at once. The configuration is saved and the management clients are told.
     /// </summary>
@@ -246,8 +252,7 @@ namespace Evvovik.SivisionConnect.Server.Wcf
         {
           // The client got the preferred client masked (GetConfiguration); the same value back
           // leaves it as it is.
-          CameraManager first = cameraManagers.Values.FirstOrDefault();
-          ClientKey current = CameraEnvironmentHelper.Mask((first == null ? null : first.PreferredClientKey) ?? ClientKey.Empty);
+          ClientKey current = GetMaskedPreferredClientKey();
           IdName preferred = configuration.PreferredCameraClient;
           if (preferred != null && (preferred.Id != current.Id || preferred.Name != current.Name))
           {
