@@ -72,7 +72,7 @@ namespace Evvovik.Tests.SivisionConnectModule
 
         private class CameraList : CameraClientModel
         {
-            public CameraList() : base(new ConsoleLoggerFactory(), new EventAggregator())
+            public CameraList() : base(new ConsoleLoggerFactory(), new EventAggregator(new ConsoleLoggerFactory()))
             {
             }
 

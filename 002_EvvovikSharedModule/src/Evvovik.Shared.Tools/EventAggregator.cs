@@ -14,10 +14,6 @@ namespace Evvovik.Shared.Tools
         private readonly object _sync = new object();
         private readonly ILogger _logger;
 
-        public EventAggregator()
-        {
-        }
-
         public EventAggregator(ILoggerFactory loggerFactory)
         {
             _logger = loggerFactory.GetLogger("EventAggregator");
@@ -45,10 +41,7 @@ namespace Evvovik.Shared.Tools
                 List<Delegate> registered;
                 handlers = _handlers.TryGetValue(typeof(T), out registered) ? registered.ToArray() : new Delegate[0];
             }
-            if (_logger != null)
-            {
-                _logger.Debug("Raised {0} ({1} handlers): {2}", typeof(T).Name, handlers.Length, payload);
-            }
+            _logger.Debug("Raised {0} ({1} handlers): {2}", typeof(T).Name, handlers.Length, payload);
             foreach (Action<T> handler in handlers)
             {
                 handler(payload);
