@@ -55,7 +55,6 @@ namespace Evvovik.Business.SiVideo.Presentation
             _logger = logger;
             _ownerHandle = ownerHandle;
 
-            Text = "SidexisVideoPlugin";
             Size = new Size(1000, 640);
             StartPosition = FormStartPosition.CenterScreen;
             KeyPreview = true;
