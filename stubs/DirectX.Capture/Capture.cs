@@ -70,7 +70,7 @@ namespace DirectX.Capture
 		public bool Run(string strVideoDevice, string strCompressor, int nWidth, int nHeight, short nBPP, Control ctrlTarget, Form mainForm)
 		{
 			Stop();
-			if (Environment.GetEnvironmentVariable("DXCAPTURE_UNPLUGGED") == "1")
+			if (VideoInputDevices.Length == 0)
 			{
 				LastError = "No video capture device found.";
 				return false;
