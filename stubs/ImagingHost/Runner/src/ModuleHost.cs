@@ -99,32 +99,21 @@ namespace Evvovik.ImagingHost
         public void Start()
         {
             var registrar = new ServiceRegistrar(_builder);
-            foreach (var module in _modules)
-            {
-                Step(module, "RegisterComponents", () =>
-                {
-                    var v1 = module as IGenericClientStub;
-                    if (v1 != null) v1.RegisterComponents(registrar);
-                    else ((Api.Common.V2.IGenericClientStub)module).RegisterComponents(registrar);
-                });
-            }
+            ForEachModule("RegisterComponents", m => m.RegisterComponents(registrar), m => m.RegisterComponents(registrar));
             var locator = new ServiceLocator(_builder.Build());
+            ForEachModule("WireComponents", m => m.WireComponents(locator), m => m.WireComponents(locator));
+            ForEachModule("ActivateComponents", m => m.ActivateComponents(locator), m => m.ActivateComponents(locator));
+        }
+
+        private void ForEachModule(string step, Action<IGenericClientStub> v1, Action<Api.Common.V2.IGenericClientStub> v2)
+        {
             foreach (var module in _modules)
             {
-                Step(module, "WireComponents", () =>
+                Step(module, step, () =>
                 {
-                    var v1 = module as IGenericClientStub;
-                    if (v1 != null) v1.WireComponents(locator);
-                    else ((Api.Common.V2.IGenericClientStub)module).WireComponents(locator);
-                });
-            }
-            foreach (var module in _modules)
-            {
-                Step(module, "ActivateComponents", () =>
-                {
-                    var v1 = module as IGenericClientStub;
-                    if (v1 != null) v1.ActivateComponents(locator);
-                    else ((Api.Common.V2.IGenericClientStub)module).ActivateComponents(locator);
+                    var v1Module = module as IGenericClientStub;
+                    if (v1Module != null) v1(v1Module);
+                    else v2((Api.Common.V2.IGenericClientStub)module);
                 });
             }
         }
