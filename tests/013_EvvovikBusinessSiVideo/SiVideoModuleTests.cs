@@ -63,7 +63,7 @@ namespace Evvovik.Tests.SiVideo
             _otherUiDispatcher = uiDispatcher.GetValue(null);
             uiDispatcher.SetValue(null, _dispatcher);
 
-            OnUi(() =>
+            var made = OnUi(() =>
             {
                 var host = new ModuleHost();
                 host.Shell.ImportFolder = _importFolder;
@@ -78,7 +78,7 @@ namespace Evvovik.Tests.SiVideo
                 var events = (EventAggregator)Field(module, "_eventAggregator");
                 events.RegisterFor<VideoEvent>(e => { lock (_videoEvents) _videoEvents.Add(e.MessageParams[0]); });
                 return new object[] { host, module, form, events };
-            }, out var made);
+            });
             _host = (ModuleHost)made[0];
             _module = (SiVideoModule)made[1];
             _form = (VideoHostForm)made[2];
@@ -87,7 +87,7 @@ namespace Evvovik.Tests.SiVideo
 
         public void Dispose()
         {
-            OnUi(() => { _form.StopVideo(); _form.Dispose(); return null; }, out _);
+            OnUi(() => { _form.StopVideo(); _form.Dispose(); return 0; });
             _dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => _frame.Continue = false));
             typeof(DispatcherContext).GetField("_uiDispatcher", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, _otherUiDispatcher);
             if (Directory.Exists(_importFolder))
@@ -201,13 +201,7 @@ namespace Evvovik.Tests.SiVideo
 
         private T OnUi<T>(Func<T> action)
         {
-            OnUi(() => new object[] { action() }, out var result);
-            return (T)result[0];
-        }
-
-        private void OnUi(Func<object[]> action, out object[] result)
-        {
-            object[] value = null;
+            T value = default(T);
             Exception error = null;
             var done = new ManualResetEventSlim();
             _dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
@@ -219,7 +213,7 @@ namespace Evvovik.Tests.SiVideo
             Assert.True(done.Wait(10000), "UI thread does not answer");
             if (error != null)
                 throw new TargetInvocationException(error);
-            result = value;
+            return value;
         }
 
         private bool Wait(Func<bool> condition)
