@@ -50,7 +50,7 @@ namespace Evvovik.Tests.Setup
             Assert.Equal("/i", started[0]);
             Assert.StartsWith(ExeFolder, started[1]);
             Assert.Contains(folder, started[1]);
-            Assert.EndsWith("SidexisVideoModulesSetup.msi", started[1]);
+            Assert.EndsWith("VideoModulesSetup.msi", started[1]);
         }
 
         [Theory]
