@@ -163,13 +163,7 @@ namespace Evvovik.Net.TcpIp
                     TrySetConnectionState(EndpointConnectionState.ConnectFailed);
                     if ((AutoReconnectMode & AutoReconnect.OnInterrupt) == 0)
                     {
-                        lock (_SyncRoot)
-                        {
-                            if (IsStale(openCount))
-                                return;
-                            _OpenCount++;
-                        }
-                        TrySetConnectionState(EndpointConnectionState.NotConnected);
+                        EndOpen(openCount);
                         return;
                     }
                 }
@@ -314,6 +308,14 @@ namespace Evvovik.Net.TcpIp
                 StartConnectLoop(openCount, 1, true);
                 return;
             }
+            EndOpen(openCount);
+        }
+
+        /// <summary>
+        /// Ends the open of openCount and goes NotConnected, unless a close or a later open came first.
+        /// </summary>
+        private void EndOpen(Int32 openCount)
+        {
             lock (_SyncRoot)
             {
                 if (IsStale(openCount))
