@@ -43,10 +43,8 @@ namespace Evvovik.Diagnostics
         /// </summary>
         public static string Log(this IAppLog log, object sender, AppLogEntryType entryType, Func<string> formatMessage)
         {
-            IAppLogManager appLogManager = AppLogManager.Instance;
-            // An unset (default) level turns logging off entirely; otherwise entries whose type
-            // value exceeds the level value are dropped.
-            if (log == null || formatMessage == null || appLogManager == null || appLogManager.EntryLevel == default(AppLogEntryLevel) || (int)appLogManager.EntryLevel < (int)entryType)
+            // The same level check as WriteEntry with a MessageDelegate: the log's own.
+            if (log == null || formatMessage == null || !log.IsDefined(entryType))
             {
                 return null;
             }
