@@ -1,4 +1,4 @@
-// Stand-in for CommStudio's CommStopBits (part of a commercial serial library that can't be had):
+// Stand-in for CommStopBits of the commercial serial library that 016 uses (it can't be had):
 // the values that Evvovik.IO.Ports.SerialPort maps System.IO.Ports.StopBits to.
 namespace CommStudio.Connections
 {

@@ -1,4 +1,4 @@
-// Stand-in for CommStudio's SerialConnection (part of a commercial serial library that can't be had):
+// Stand-in for SerialConnection of the commercial serial library that 016 uses (it can't be had):
 // only the members Evvovik.IO.Ports.SerialPort calls. The work is handed to System.IO.Ports.SerialPort.
 // A thread polls for received bytes and raises DataAvailable, because Mono's DataReceived event is
 // unreliable. Mono's SerialPort can't open a pseudo-terminal (it sets DTR, and a pty has no modem

@@ -1,4 +1,4 @@
-// Stand-in for CommStudio's SerialOptions (part of a commercial serial library that can't be had):
+// Stand-in for SerialOptions of the commercial serial library that 016 uses (it can't be had):
 // the line settings of a SerialConnection, with only the members Evvovik.IO.Ports.SerialPort uses.
 using System.IO.Ports;
 

@@ -1,11 +1,11 @@
-// Stand-in for PEAK's PCAN-Basic .NET API (Peak.Can.Basic), whose driver is not available here:
-// only the members that 023 calls. There is no PCAN hardware or driver behind it.
+// Stand-in for the PCAN driver's .NET API (namespace Peak.Can.Basic, as 023 names it), whose driver
+// is not available here: only the members that 023 calls. There is no PCAN hardware or driver behind it.
 using System.Text;
 
 namespace Peak.Can.Basic
 {
     /// <summary>
-    /// Status of a PCAN-Basic call; zero is success, any other value an error.
+    /// Status of a PCAN API call; zero is success, any other value an error.
     /// </summary>
     public enum TPCANStatus : uint
     {
@@ -18,7 +18,7 @@ namespace Peak.Can.Basic
     }
 
     /// <summary>
-    /// The PCAN-Basic calls that 023 makes.
+    /// The PCAN API calls that 023 makes.
     /// </summary>
     public static class PCANBasic
     {
