@@ -20,6 +20,8 @@ namespace Evvovik.SivisionConnect.Client
         where TServiceCallbackHandler : class, ISivisionConnectServiceBaseCallbackHandler
     {
         private static Diagnostics.LoggerDelegate _Log;
+        /// <summary>Closing a channel may hang (under Mono until the timeout), so it is closed with a short timeout like the open.</summary>
+        private static readonly TimeSpan ChannelCloseTimeout = TimeSpan.FromSeconds(2);
 
         private ClientKey           _ClientKey   = new ClientKey(Guid.NewGuid(), "Client " + DateTime.Now.ToString("HH:mm:ss"));
         private ChannelFactory<TService> _ServiceChannelFactory;
@@ -502,9 +504,6 @@ namespace Evvovik.SivisionConnect.Client
                 this.IsInternConnecting = false;
             }
         }
-
-        /// <summary>Closing a channel may hang (under Mono until the timeout), so it is closed with a short timeout like the open.</summary>
-        private static readonly TimeSpan ChannelCloseTimeout = TimeSpan.FromSeconds(2);
 
         /// <summary>Wires up the service.</summary>
         /// <param name="service">The service.</param>

@@ -14,6 +14,9 @@ namespace Evvovik.SivisionConnect.Client.Configuration
         public static readonly string AllUsersExeConfigFilename = Path.Combine(GetCommonApplicationDataPath(),
                 Path.GetFileName(Assembly.GetEntryAssembly() != null ? Assembly.GetEntryAssembly().CodeBase : "Fallback") + ".config");
 
+        /// <summary>The file that Load read the section from (Mono has no ConfigurationElement.CurrentConfiguration).</summary>
+        private System.Configuration.Configuration _Configuration;
+
         /// <summary>Initializes the default values.</summary>
         protected override void InitializeDefault()
         {
@@ -133,9 +136,6 @@ namespace Evvovik.SivisionConnect.Client.Configuration
             section._Configuration = configuration;
             return section;
         }
-
-        /// <summary>The file that Load read the section from (Mono has no ConfigurationElement.CurrentConfiguration).</summary>
-        private System.Configuration.Configuration _Configuration;
 
         ///<summary>Saves the configuration (if dirty).</summary>
         public bool Save()
