@@ -3,6 +3,7 @@ namespace Evvovik.SivisionConnect
   using System;
   using System.ComponentModel;
   using System.Runtime.Serialization;
+  using Evvovik.SivisionConnect.Configuration;
 
   /// <summary>
   /// Id - Name pair that identifies a client of the SivisionConnect services, with its human readable name
@@ -65,7 +66,7 @@ namespace Evvovik.SivisionConnect
     }
 
     /// <summary>
-    /// Returns true, if the object is a ClientKey with the same Id and Name
+    /// Returns true, if the object is a ClientKey with the same Id
     /// </summary>
     public override bool Equals(object obj)
     {
@@ -73,11 +74,11 @@ namespace Evvovik.SivisionConnect
     }
 
     /// <summary>
-    /// Returns true, if the ClientKey objects' Id AND Name match
+    /// Returns true, if the ClientKey objects' Ids match; the Name is for humans (GetHashCode and DeviceKey go by Id too)
     /// </summary>
     public bool Equals(ClientKey other)
     {
-      return !object.ReferenceEquals(other, null) && this.Id == other.Id && this.Name == other.Name;
+      return !object.ReferenceEquals(other, null) && this.Id == other.Id;
     }
 
     /// <summary>
@@ -105,44 +106,14 @@ namespace Evvovik.SivisionConnect
     }
 
     /// <summary>
-    /// string to ClientKey parser: "(id, name)", "id, name", "" (Empty) or "Empty"; null gives null
+    /// string to ClientKey parser, as <see cref="IdName.Parse"/> reads it: "(id, name)", "id, name", "" or "Empty"; null gives null
     /// </summary>
     /// <param name="value">value string</param>
     /// <returns>the parsed object</returns>
     public static ClientKey Parse(string value)
     {
-      if (value == null)
-      {
-        return null;
-      }
-
-      value = value.Trim();
-      if (value == string.Empty || value.ToUpperInvariant() == "EMPTY")
-      {
-        return Empty;
-      }
-
-      if (value.StartsWith("("))
-      {
-        value = value.Remove(0, 1);
-      }
-
-      if (value.EndsWith(")"))
-      {
-        value = value.Remove(value.Length - 1, 1);
-      }
-
-      int i = value.IndexOf(',');
-      try
-      {
-        return i < 0
-          ? new ClientKey(new Guid(value), string.Empty)
-          : new ClientKey(new Guid(value.Substring(0, i)), value.Substring(i + 1).Trim());
-      }
-      catch (Exception e)
-      {
-        throw new FormatException("Invalid format", e);
-      }
+      IdName idName = IdName.Parse(value);
+      return idName == null ? null : new ClientKey(idName.Id, idName.Name);
     }
   }
 }

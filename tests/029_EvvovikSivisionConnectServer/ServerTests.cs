@@ -55,11 +55,8 @@ namespace Evvovik.Tests.SivisionConnect.Server
     /// </summary>
     public class TestCameraClient : SivisionConnectCameraClient
     {
-        private readonly int _Port;
-
         public TestCameraClient(int port, string name)
         {
-            _Port = port;
             PortNumber = port;
             ClientKey = new ClientKey(Guid.NewGuid(), name);
             Callback.MountStateChanged += (s, e) => MountStates.Add(e);
@@ -71,28 +68,19 @@ namespace Evvovik.Tests.SivisionConnect.Server
         public BlockingCollection<OperationStateChangedEventArgs> OperationStates = new BlockingCollection<OperationStateChangedEventArgs>();
         public BlockingCollection<FootControllerCommand> FootControllerCommands = new BlockingCollection<FootControllerCommand>();
 
-        public void Leave()
-        {
-            if (IsDisposed)
-                return;
-            if (State == ClientState.Connected)
-                Disconnect();
-            Dispose();
-        }
-
         protected override ChannelFactory<ISivisionConnectCameraService> CreateServiceChannelFactory(int? portNumber, out int? effectivePortNumber)
         {
-            return base.CreateServiceChannelFactory(portNumber ?? _Port, out effectivePortNumber);
+            return base.CreateServiceChannelFactory(portNumber ?? PortNumber, out effectivePortNumber);
         }
     }
 
+    /// <summary>
+    /// The real management client, kept on the test server's port as the camera client is.
+    /// </summary>
     public class TestManagementClient : SivisionConnectManagementClient
     {
-        private readonly int _Port;
-
         public TestManagementClient(int port)
         {
-            _Port = port;
             PortNumber = port;
             ClientKey = new ClientKey(Guid.NewGuid(), "Management test");
             Callback.ConfigurationChanged += (s, e) => Configurations.Add(e.Configuration);
@@ -100,18 +88,26 @@ namespace Evvovik.Tests.SivisionConnect.Server
 
         public BlockingCollection<Configuration> Configurations = new BlockingCollection<Configuration>();
 
-        public void Leave()
-        {
-            if (IsDisposed)
-                return;
-            if (State == ClientState.Connected)
-                Disconnect();
-            Dispose();
-        }
-
         protected override ChannelFactory<ISivisionConnectManagementService> CreateServiceChannelFactory(int? portNumber, out int? effectivePortNumber)
         {
-            return base.CreateServiceChannelFactory(portNumber ?? _Port, out effectivePortNumber);
+            return base.CreateServiceChannelFactory(portNumber ?? PortNumber, out effectivePortNumber);
+        }
+    }
+
+    public static class TestClients
+    {
+        /// <summary>
+        /// Disconnects a test client that is connected, and disposes it.
+        /// </summary>
+        public static void Leave<TService, TServiceCallbackHandler>(this SivisionConnectClientBase<TService, TServiceCallbackHandler> client)
+            where TService : class, ISivisionConnectServiceBase
+            where TServiceCallbackHandler : class, ISivisionConnectServiceBaseCallbackHandler
+        {
+            if (client.IsDisposed)
+                return;
+            if (client.State == ClientState.Connected)
+                client.Disconnect();
+            client.Dispose();
         }
     }
 
@@ -194,10 +190,13 @@ namespace Evvovik.Tests.SivisionConnect.Server
         }
 
         [Fact]
-        public void SecondClientWithTheSameKeyGetsTheRegistrationFault()
+        public void SecondClientWithTheSameKeyIsRefusedAndTheReferenceIdIsMasked()
         {
             var first = ConnectCameraClient("Same");
             var second = new TestCameraClient(_Server.CameraPort, "Same") { ClientKey = first.ClientKey };
+            // The imaging host's module (007) registers with the reference client's id under a name of its own.
+            var reference = new TestCameraClient(_Server.CameraPort, "Imaging host") { ClientKey = new ClientKey(new Guid("9AA4E540-1535-4D90-A415-0274CD3C1E10"), "Imaging host") };
+            reference.Connect(false);
             var management = new TestManagementClient(_Server.ManagementPort);
             management.Connect(false);
             try
@@ -205,12 +204,15 @@ namespace Evvovik.Tests.SivisionConnect.Server
                 var fault = Assert.Throws<FaultException<ClientRegistrationFault>>(() => second.Connect(false));
                 Assert.Equal(ClientRegistrationFaultCode.ClientAlreadyRegistered, fault.Detail.Code);
                 Assert.NotEqual(ClientState.Connected, second.State);
-                Assert.Single(management.Service.GetCameraClients(), client => client == first.ClientKey);
+                var clients = management.Service.GetCameraClients();
+                Assert.Single(clients, client => client == first.ClientKey);
+                Assert.Single(clients, client => client.Id == Guid.Empty && client.Name == "Imaging host");
+                Assert.DoesNotContain(clients, client => client == reference.ClientKey);
             }
             finally
             {
                 management.Leave();
-                Disconnect(first, second);
+                Disconnect(first, second, reference);
             }
         }
 
