@@ -171,7 +171,12 @@ namespace Evvovik.SivisionConnect.Server.Wcf
 
       try
       {
-        ClientKey client = GetMaskedPreferredClientKey();
+        // Throws if no CameraManager is registered, so the configuration is only taken from the
+        // first camera manager found.
+        CameraManager cameraManager = Environment.CameraEnvironment.CameraManagers.First().Value;
+        // A missing preferred client is reported as ClientKey.Empty rather than null, so
+        // PreferredCameraClient is always filled.
+        ClientKey client = CameraEnvironmentHelper.Mask(cameraManager.PreferredClientKey ?? ClientKey.Empty);
         ServerConfigurationSection configuration = Environment.ServerConfiguration;
 
         string dentalUnitIpAddress = configuration.DentalUnitIpAddressString;
@@ -216,17 +221,6 @@ namespace Evvovik.SivisionConnect.Server.Wcf
     }
 
     /// <summary>
-    /// The preferred client, masked, as the first camera manager found has it (all get the same);
-    /// without one (or without any camera) ClientKey.Empty rather than null, so
-    /// PreferredCameraClient is always filled.
-    /// </summary>
-    private ClientKey GetMaskedPreferredClientKey()
-    {
-      CameraManager cameraManager = Environment.CameraEnvironment.CameraManagers.Values.FirstOrDefault();
-      return CameraEnvironmentHelper.Mask((cameraManager == null ? null : cameraManager.PreferredClientKey) ?? ClientKey.Empty);
-    }
-
-    /// <summary>
     /// The ports apply at the next start; the dental unit address, the preferred camera client and
     /// the log level at once. The configuration is saved and the management clients are told.
     /// </summary>
@@ -252,9 +246,8 @@ namespace Evvovik.SivisionConnect.Server.Wcf
         {
           // The client got the preferred client masked (GetConfiguration); the same value back
           // leaves it as it is.
-          ClientKey current = GetMaskedPreferredClientKey();
           IdName preferred = configuration.PreferredCameraClient;
-          if (preferred != null && (preferred.Id != current.Id || preferred.Name != current.Name))
+          if (preferred != null && preferred != GetConfiguration().PreferredCameraClient)
           {
             ClientKey preferredClientKey = preferred.Id == Guid.Empty ? null : new ClientKey(preferred.Id, preferred.Name);
             foreach (DeviceConfigurationElement camera in serverConfiguration.Cameras)
