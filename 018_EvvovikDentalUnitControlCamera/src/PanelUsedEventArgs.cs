@@ -5,20 +5,20 @@ namespace Evvovik.DentalUnitControl.Camera
 
     public class PanelUsedEventArgs : EventArgs
     {
-        public PanelUsedEventArgs(PanelCommand command)
+        public PanelUsedEventArgs(FootControllerCommand command)
         {
             this.Command = command;
         }
 
         /// <summary>
-        /// Casts the serialized panel command to PanelCommand by numeric value; the two enums must
-        /// keep matching underlying values.
+        /// Casts a panel command to FootControllerCommand by numeric value; the two enums must keep
+        /// matching underlying values.
         /// </summary>
         internal PanelUsedEventArgs(UserInteractionPanelEventArgs e)
         {
-            this.Command = (PanelCommand) e.Data.Command;
+            this.Command = (FootControllerCommand) e.Data.Command;
         }
 
-        public PanelCommand Command { get; private set; }
+        public FootControllerCommand Command { get; private set; }
     }
 }

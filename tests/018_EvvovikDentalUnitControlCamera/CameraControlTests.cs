@@ -7,6 +7,7 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
     using System.Threading;
     using Evvovik.DentalUnitControl.Camera;
     using Evvovik.Net.TcpIp;
+    using Evvovik.Tests.SivisionConnect.Server;
     using Xunit;
 
     /// <summary>
@@ -16,15 +17,6 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
     public class CameraControlTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>
         /// A simulated unit that answers every request.
@@ -54,7 +46,7 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
         [Fact]
         public void RequestsGetTheUnitsAnswersAndUnitEventsReachTheClient()
         {
-            int port = FreePort();
+            int port = ServerProcess.FreePort(0);
             CameraControlServer unit = null;
             RegisterCameraEventArgs registered = null;
             bool? changedTo = null;
@@ -99,7 +91,7 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
                 WaitFor(() => cameraUsed != null && panelUsed != null && footControllerUsed != null);
                 Assert.True(cameraUsed.IsPickedUp);
                 Assert.False(cameraUsed.IsActiveDevice);
-                Assert.Equal(PanelCommand.MonitorShowHideBlack, panelUsed.Command);
+                Assert.Equal(PanelCommand.MonitorShowHideBlack, (PanelCommand)panelUsed.Command);
                 Assert.Equal(FootControllerCommand.TriggerAutoFocusToggleLiveFreezedStream, footControllerUsed.Command);
             }
             finally
@@ -112,7 +104,7 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
         [Fact]
         public void ClientReconnectsWhenItsUnitComesBack()
         {
-            int port = FreePort();
+            int port = ServerProcess.FreePort(0);
             var tcpIpServer = StartUnit(port, u => { });
             var tcpIpClient = new TcpIpClient((DucpServicePort)port, true, AutoReconnect.Always);
             try
@@ -142,7 +134,7 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
         [Fact]
         public void MessagesSplitOrJoinedOnTheStreamAreFramedApart()
         {
-            int port = FreePort();
+            int port = ServerProcess.FreePort(0);
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             var tcpIpClient = new TcpIpClient((DucpServicePort)port, true, AutoReconnect.Off);
@@ -150,7 +142,7 @@ namespace Evvovik.Tests.DentalUnitControl.Camera
             {
                 var client = new CameraControlClient(tcpIpClient);
                 var commands = new System.Collections.Generic.List<PanelCommand>();
-                client.PanelUsed += (s, e) => { lock (commands) commands.Add(e.Command); };
+                client.PanelUsed += (s, e) => { lock (commands) commands.Add((PanelCommand)e.Command); };
                 tcpIpClient.OpenAsync(IPAddress.Loopback);
                 using (var socket = listener.AcceptSocket())
                 {
