@@ -1,8 +1,6 @@
 namespace Evvovik.Tests.SivisionConnect.Client
 {
     using System;
-    using System.Net;
-    using System.Net.Sockets;
     using System.ServiceModel;
     using System.Threading;
     using Evvovik.SivisionConnect;
@@ -10,6 +8,7 @@ namespace Evvovik.Tests.SivisionConnect.Client
     using Evvovik.SivisionConnect.Client;
     using Evvovik.SivisionConnect.Client.Camera;
     using Evvovik.SivisionConnect.Configuration;
+    using Evvovik.Tests.SivisionConnect.Server;
     using Xunit;
 
     /// <summary>
@@ -54,15 +53,6 @@ namespace Evvovik.Tests.SivisionConnect.Client
             public void SetClientConfigurationSettings(ClientConfigurationSettings settings) { }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static ServiceHost Host(int port)
         {
             var host = new ServiceHost(typeof(CameraService));
@@ -75,7 +65,7 @@ namespace Evvovik.Tests.SivisionConnect.Client
         [Fact]
         public void ConnectsRegistersMountsAndReceivesTheMountStateCallback()
         {
-            int port = FreePort();
+            int port = ServerProcess.FreePort(0);
             var host = Host(port);
             var client = new SivisionConnectCameraClient { PortNumber = port, ClientKey = new ClientKey(Guid.NewGuid(), "Test") };
             try

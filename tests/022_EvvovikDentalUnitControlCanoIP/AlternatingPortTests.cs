@@ -6,24 +6,16 @@ namespace Evvovik.Tests.CanoIP
     using System.Reflection;
     using Evvovik.DentalUnitControl.CanoIP.Configuration;
     using Evvovik.Net.TcpIp;
+    using Evvovik.Tests.SivisionConnect.Server;
     using Xunit;
 
     public class AlternatingPortTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void ClientFallsBackToTheAlternatePortRegisteredForItsService()
         {
             var service = "CanoIPTest" + Guid.NewGuid().ToString("N");
-            var closedPort = FreePort();
+            var closedPort = ServerProcess.FreePort(0);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var alternatePort = ((IPEndPoint)listener.LocalEndpoint).Port;
