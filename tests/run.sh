@@ -15,4 +15,6 @@ failed=$(grep -oE 'Failed: [0-9]+' "$log" | tail -1 | grep -oE '[0-9]+')
 errors=$(grep -oE 'Errors: [0-9]+' "$log" | tail -1 | grep -oE '[0-9]+')
 rm -f "$log"
 echo "$(( ${total:-0} - ${failed:-0} )) passed, $(( ${failed:-0} + ${errors:-0} )) failed"
-[ "$rc" -eq 0 ] && [ -n "$total" ]
+# A run that executed no test (say, filters that select nothing) fails.
+[ "${total:-0}" -gt 0 ] || { echo "No test ran"; exit 1; }
+[ "$rc" -eq 0 ]
