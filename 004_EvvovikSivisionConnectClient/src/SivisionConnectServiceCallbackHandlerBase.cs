@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.ServiceModel;
+using System.Threading;
 using Evvovik.SivisionConnect.Client.Diagnostics;
 
 namespace Evvovik.SivisionConnect.Client
@@ -146,7 +147,9 @@ namespace Evvovik.SivisionConnect.Client
 			}
 			finally
 			{
-				this.Cleanup();
+				// On a pool thread so that this callback returns at once: the answer to Unregister
+				// comes in on the thread that runs the callbacks (Mono's WCF).
+				ThreadPool.QueueUserWorkItem(state => this.Cleanup());
 			}
 		}
 		#endregion
