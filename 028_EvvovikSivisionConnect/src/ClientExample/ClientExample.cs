@@ -80,8 +80,12 @@ namespace Evvovik.SivisionConnect.ClientExample
         private void OnConnected()
         {
             Log("Connected on port " + _Client.PortNumber);
-            Call("SetClientConfigurationSettings", () => { _Client.Service.SetClientConfigurationSettings(_Configuration.ClientConfigurationSettings); return _Configuration.ClientConfigurationSettings; });
-            Call("GetDeviceCollection", GetDevices);
+            // One after the other: under Mono the replies of two calls at once may cross.
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                Run("SetClientConfigurationSettings", () => { _Client.Service.SetClientConfigurationSettings(_Configuration.ClientConfigurationSettings); return _Configuration.ClientConfigurationSettings; });
+                Run("GetDeviceCollection", GetDevices);
+            });
         }
 
         private object GetDevices()
@@ -92,22 +96,25 @@ namespace Evvovik.SivisionConnect.ClientExample
         /// <summary>Runs a call off the UI thread and logs its result or its fault.</summary>
         private void Call(string name, Func<object> call)
         {
-            ThreadPool.QueueUserWorkItem(state =>
+            ThreadPool.QueueUserWorkItem(state => Run(name, call));
+        }
+
+        /// <summary>Runs a call and logs its result or its fault.</summary>
+        private void Run(string name, Func<object> call)
+        {
+            try
             {
-                try
-                {
-                    Log(name + ": " + call());
-                }
-                catch (FaultException exception)
-                {
-                    object detail = exception.GetType().GetProperty("Detail") != null ? exception.GetType().GetProperty("Detail").GetValue(exception, null) : null;
-                    Log(name + " failed: " + exception.GetType().Name + (detail != null ? " (" + detail.GetType().Name + " " + detail + ")" : string.Empty) + ": " + exception.Message);
-                }
-                catch (Exception exception)
-                {
-                    Log(name + " failed: " + exception.GetType().Name + ": " + exception.Message);
-                }
-            });
+                Log(name + ": " + call());
+            }
+            catch (FaultException exception)
+            {
+                object detail = exception.GetType().GetProperty("Detail") != null ? exception.GetType().GetProperty("Detail").GetValue(exception, null) : null;
+                Log(name + " failed: " + exception.GetType().Name + (detail != null ? " (" + detail.GetType().Name + " " + detail + ")" : string.Empty) + ": " + exception.Message);
+            }
+            catch (Exception exception)
+            {
+                Log(name + " failed: " + exception.GetType().Name + ": " + exception.Message);
+            }
         }
 
         private void Log(string text)
