@@ -37,17 +37,14 @@ namespace Evvovik.DentalUnitControl.Camera.Protocol
         /// <summary>
         /// Sends the whole stream content as one message.
         /// </summary>
-        public void SendMessage(MemoryStream messageStream, Boolean sendAsync)
+        public void SendMessage(MemoryStream messageStream)
         {
             Byte[] message = messageStream.ToArray();
             Byte[] frame = new Byte[message.Length + 1];
             Array.Copy(message, frame, message.Length);
             frame[message.Length] = MessageTerminator;
 
-            if (sendAsync)
-                m_TcpIpClient.SendDataAsync(frame);
-            else
-                m_TcpIpClient.SendData(frame);
+            m_TcpIpClient.SendData(frame);
         }
 
         private void HandleData(Object sender, DataEventArgs e)

@@ -18,7 +18,8 @@ namespace Evvovik.DentalUnitControl.Camera.Protocol
         protected MessageEndpoint m_MessageEndpoint;
 
         /// <summary>
-        /// When set, SendMessage queues the message (in order) and returns at once.
+        /// Set by the client and the server; SendMessage sends synchronously all the same, through
+        /// SendData, which replaces ITcpIpClient's obsolete SendDataAsync.
         /// </summary>
         public Boolean SendAsync { get; set; }
 
@@ -40,7 +41,7 @@ namespace Evvovik.DentalUnitControl.Camera.Protocol
             var messageEndpoint = m_MessageEndpoint;
             if (messageEndpoint == null)
                 throw new InvalidOperationException("No connection.");
-            messageEndpoint.SendMessage(messageStream, SendAsync);
+            messageEndpoint.SendMessage(messageStream);
         }
     }
 }
