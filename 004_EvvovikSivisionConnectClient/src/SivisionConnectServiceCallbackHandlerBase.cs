@@ -148,8 +148,16 @@ namespace Evvovik.SivisionConnect.Client
 			finally
 			{
 				// On a pool thread so that this callback returns at once: the answer to Unregister
-				// comes in on the thread that runs the callbacks (Mono's WCF).
-				ThreadPool.QueueUserWorkItem(state => this.Cleanup());
+				// comes in on the thread that runs the callbacks (Mono's WCF). The channel to the
+				// going server is then aborted, which its close does not do under Mono, so that the
+				// client learns of it (Closed) at once.
+				ICommunicationObject channel = this.ServiceChannel;
+				ThreadPool.QueueUserWorkItem(state =>
+				{
+					this.Cleanup();
+					if (channel != null)
+						channel.Abort();
+				});
 			}
 		}
 		#endregion
