@@ -276,10 +276,10 @@ namespace Bootloader
                 Paketdaten1Pos = 0;
                 // A fresh array for each record, of which only indices 0 to 5 are used.
                 Paketdaten1 = new byte[7];
-                // Sends bytes Pos + 4 through Pos + Datenlange + 12 inclusive, which is Datenlange
-                // + 9 bytes at six per write packet. For example, Datenlange 3 gives 12 bytes and
-                // two packets.
-                while ((Pos2 <= Pos + Datenlange + 12))
+                // Sends bytes Pos + 4 through Pos + Datenlange + 11, the record's last byte, which
+                // is Datenlange + 8 bytes at six per write packet. For example, Datenlange 3 gives
+                // 11 bytes and two packets.
+                while ((Pos2 < Pos + Datenlange + 12))
                 {
                     Paketdaten1[Paketdaten1Pos] = Buffer[Pos2];
 

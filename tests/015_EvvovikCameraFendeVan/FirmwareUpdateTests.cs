@@ -13,7 +13,8 @@ namespace Evvovik.Tests.Camera.FendeVan
     public class FirmwareUpdateTests
     {
         private const uint Address = 0x00010000;
-        private static readonly byte[] Payload = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+        // 4996 data bytes and the record's 8 bytes before them fill whole six-byte write packets.
+        private static readonly byte[] Payload = Enumerable.Range(0, 4996).Select(i => (byte)(i * 7)).ToArray();
 
         /// <summary>
         /// Writes an image file: description, header (version 2.5, device type 1, release date
@@ -63,6 +64,7 @@ namespace Evvovik.Tests.Camera.FendeVan
         {
             var corrupt = Assert.Throws<BadImageFormatException>(() => new Image(MakeImage(corrupt: true)));
             Assert.Contains("does not have a valid boot loader image format", corrupt.Message);
+            Assert.DoesNotContain("{0}", corrupt.Message);
 
             var shortFile = Path.Combine(Path.GetTempPath(), "fw" + Guid.NewGuid().ToString("N") + ".img");
             File.WriteAllBytes(shortFile, new byte[100]);
@@ -104,7 +106,8 @@ namespace Evvovik.Tests.Camera.FendeVan
                     Assert.Equal(100, progress.Last());
                     Assert.True(progress.Distinct().Count() > 10);
                 }
-                Assert.Equal(Payload, device.ReadFlash(Address + 8, Payload.Length));
+                // The record is written and nothing past it (erased flash reads 0xFF).
+                Assert.Equal(Payload.Concat(new byte[] { 0xFF }), device.ReadFlash(Address + 8, Payload.Length + 1));
 
                 // After the end packet the camera comes back and the controller initializes again.
                 Assert.True(reconnected.Wait(10000));
