@@ -295,7 +295,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
                 // Any raw type other than UInt32 gets a boxed ulong.
                 return dateTime == default(DateTime)
                     ? Convert.ToUInt64(0)
-                    : (ulong)((dateTime.Year - 2000) << 26 | dateTime.Month << 22 | dateTime.Day << 17 | dateTime.Hour << 12 | dateTime.Minute << 6 | dateTime.Second);
+                    : (ulong)(uint)((dateTime.Year - 2000) << 26 | dateTime.Month << 22 | dateTime.Day << 17 | dateTime.Hour << 12 | dateTime.Minute << 6 | dateTime.Second);
             }
             if (value is Version)
             {
@@ -307,7 +307,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
                     return (uint) ((version.Major & 0b0000111111111111) << 20 | version.Minor & 0xfffff);
                 }
 
-                return (ulong) ((version.Major & 0b0000111111111111) << 20 | version.Minor & 0xfffff);
+                return (ulong) (uint) ((version.Major & 0b0000111111111111) << 20 | version.Minor & 0xfffff);
             }
                 
             return Convert.ChangeType(value, rawValueType);

@@ -125,6 +125,13 @@ namespace Evvovik.Tests.CanDatObj
         }
 
         [Fact]
+        public void DatesAndVersionsWithTheTopBitSetEncodeUnsigned()
+        {
+            Assert.Equal(0x00000000A0420000UL, new DateTime(2040, 1, 1).Encode<ulong>());
+            Assert.Equal(0x0000000080000001UL, new Version(2048, 1).Encode<ulong>());
+        }
+
+        [Fact]
         public void VersionModelReportsTheUnitsVersionAndType()
         {
             var model = new NotifyVersionCompositeObjModel();
