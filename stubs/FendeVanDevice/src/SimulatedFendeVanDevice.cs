@@ -20,8 +20,8 @@ namespace Evvovik.Stubs.FendeVanDevice
     /// <summary>
     /// A simulated FendeVan camera. As a camera it answers each output report with an input
     /// report that echoes the command at byte 1, carries the operation-state word at bytes 2-3 and
-    /// the command's data from byte 4 on; picking it up, putting it down and its button send the
-    /// unsolicited state reports 0x65-0x6A. On 0x5E it answers, drops off and comes back as the
+    /// the command's data from byte 4 on; picking it up and putting it down send the unsolicited
+    /// state reports 0x65, 0x66, 0x69 and 0x6A. On 0x5E it answers, drops off and comes back as the
     /// boot loader, which takes 8-byte packets (after the report ID), answers each with one packet
     /// (an erase with two), flashes the written bytes and, after the end packet, comes back as the
     /// camera. Reports are 9 bytes, report ID included.
@@ -29,6 +29,9 @@ namespace Evvovik.Stubs.FendeVanDevice
     public class SimulatedFendeVanDevice
     {
         public const int ReportLength = 9;
+
+        /// <summary>The time the device is away from the bus when it switches between camera and boot loader.</summary>
+        private static readonly TimeSpan SwitchDelay = TimeSpan.FromMilliseconds(100);
 
         private static readonly SimulatedFendeVanDevice _Default = new SimulatedFendeVanDevice();
 
@@ -49,7 +52,6 @@ namespace Evvovik.Stubs.FendeVanDevice
             ProductionMonth = 3;
             ProductionYear = 15;
             FocusPosition = 2048;
-            SwitchDelay = TimeSpan.FromMilliseconds(100);
         }
 
         /// <summary>
@@ -77,10 +79,6 @@ namespace Evvovik.Stubs.FendeVanDevice
         /// <summary>The lens position at which the picture is sharp; auto focus moves there.</summary>
         public ushort FocusPosition { get; set; }
         public ushort LensPosition { get; set; }
-        public bool FocusFrameVisible { get; private set; }
-        public int StillImageCount { get; private set; }
-        /// <summary>The time the device is away from the bus when it switches between camera and boot loader.</summary>
-        public TimeSpan SwitchDelay { get; set; }
 
         public SimulatedDeviceMode Mode
         {
@@ -180,22 +178,6 @@ namespace Evvovik.Stubs.FendeVanDevice
         }
 
         /// <summary>
-        /// The camera's button is pressed and released; reported only while the button is active.
-        /// </summary>
-        public void PressButton()
-        {
-            lock (_SyncRoot)
-            {
-                if ((_State & CameraOperationState.ButtonActive) == 0)
-                    return;
-                _State |= CameraOperationState.Button;
-                Send(0x67); // ButtonDown
-                _State &= ~CameraOperationState.Button;
-                Send(0x68); // ButtonUp
-            }
-        }
-
-        /// <summary>
         /// Handles an output report written by the host.
         /// </summary>
         internal void Receive(SimulatedReportStream stream, byte[] report)
@@ -239,14 +221,13 @@ namespace Evvovik.Stubs.FendeVanDevice
                 case 0x05: // GetLensPos
                     SetLens(payload);
                     break;
-                case 0x06: // GetStillImage
-                    StillImageCount++;
-                    break;
                 case 0x07: // SetLED
                     SetFlag(CameraOperationState.Led, report[2] != 0);
                     break;
+                case 0x06: // GetStillImage
                 case 0x08: // GetStatus
                 case 0x09: // SetWhiteBalance
+                case 0x54: // SetFocusFrame
                     break;
                 case 0x0A: // SetImageMirror
                     SetFlag(CameraOperationState.Mirror, report[2] != 0);
@@ -266,9 +247,6 @@ namespace Evvovik.Stubs.FendeVanDevice
                     payload[2] = (byte)SerialNumber;
                     payload[3] = ProductionMonth;
                     payload[4] = ProductionYear;
-                    break;
-                case 0x54: // SetFocusFrame
-                    FocusFrameVisible = report[2] != 0;
                     break;
                 case 0x5E: // ActivateBootloader
                     Send(command, payload);
