@@ -3,10 +3,8 @@
 namespace Evvovik.Stubs.FendeVanDevice
 {
     using System;
-    using System.Threading;
+    using System.IO;
     using Evvovik.Camera.FendeVan;
-    using Evvovik.Diagnostics;
-    using Evvovik.IO.Usb.Hid;
 
     /// <summary>
     /// The boot loader client, unchanged, on the simulated device: it connects whenever the
@@ -14,79 +12,32 @@ namespace Evvovik.Stubs.FendeVanDevice
     /// </summary>
     public class SimulatedFendeVanBootLoader : FendeVanBootLoader
     {
-        private static readonly IAppLog Log = AppLogManager.GetLogger(typeof(SimulatedFendeVanBootLoader));
-
-        private readonly object _ConnectLock = new object();
-        private SimulatedFendeVanDevice _Device;
-
-        public SimulatedFendeVanBootLoader()
-            : this(SimulatedFendeVanDevice.Default, null)
-        {
-        }
+        private readonly SimulatedDeviceLink _Link;
 
         public SimulatedFendeVanBootLoader(SimulatedFendeVanDevice device, EventHandler connected)
             : base(connected)
         {
-            _Device = device;
-            device.Arrived += Device_Arrived;
-            Device_Arrived(device, EventArgs.Empty);
+            _Link = new SimulatedDeviceLink(this, device, SimulatedDeviceMode.BootLoader, Attach, () => Disconnect(false));
         }
 
         public override void Connect(string deviceName)
         {
-            lock (_ConnectLock)
-            {
-                AssertNotDisposed(true);
-                if (IsConnected)
-                    return;
-                var device = _Device;
-                var stream = device == null ? null : device.Open(SimulatedDeviceMode.BootLoader);
-                if (stream == null)
-                    throw new HidException("Device '" + deviceName + "' not found.", new ArgumentException(deviceName));
-
-                DisconnectSignal.Reset();
-                FullDeviceName = SimulatedFendeVanDevice.GetDevicePath(SimulatedDeviceMode.BootLoader);
-                InputReportLength = SimulatedFendeVanDevice.ReportLength;
-                OutputReportLength = SimulatedFendeVanDevice.ReportLength;
-                File = stream;
-                try
-                {
-                    BeginRead(true);
-                    OnConnected(EventArgs.Empty);
-                    if (!IsConnected)
-                        throw new Exception("Connection closed abnormally while handling OnConnected event");
-                }
-                catch
-                {
-                    Disconnect(false);
-                    throw;
-                }
-            }
+            // Null while the base constructor's first attempt runs; the link connects once made.
+            if (_Link != null)
+                _Link.Connect(deviceName);
         }
 
-        private void Device_Arrived(object sender, EventArgs e)
+        /// <summary>
+        /// Goes on as the HID device does once its file is open: the read loop, then Connected.
+        /// </summary>
+        private void Attach(Stream file, string path)
         {
-            var device = (SimulatedFendeVanDevice)sender;
-            if (!AutoConnect || IsDisposed || IsConnected || device.Mode != SimulatedDeviceMode.BootLoader)
-                return;
-            ThreadPool.QueueUserWorkItem(state =>
-            {
-                try
-                {
-                    Connect();
-                }
-                catch (Exception exc)
-                {
-                    Log.WriteEntry(this, AppLogEntryType.Warning, "Could not connect to the simulated boot loader. Reason: " + exc.Message);
-                }
-            });
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (_Device != null)
-                _Device.Arrived -= Device_Arrived;
-            base.Dispose(disposing);
+            DisconnectSignal.Reset();
+            FullDeviceName = path;
+            InputReportLength = OutputReportLength = SimulatedFendeVanDevice.ReportLength;
+            File = file;
+            BeginRead(true);
+            OnConnected(EventArgs.Empty);
         }
     }
 }
