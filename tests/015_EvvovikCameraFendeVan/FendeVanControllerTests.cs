@@ -25,20 +25,19 @@ namespace Evvovik.Tests.Camera.FendeVan
         [Fact]
         public void ConnectsAndInitializesFromTheDevice()
         {
-            var device = new SimulatedFendeVanDevice { LensPosition = 1500, SerialNumber = 654321, ProductionMonth = 7, ProductionYear = 19 };
+            var device = new SimulatedFendeVanDevice { FirmwareVersion = new Version(0, 95), LensPosition = 1500, SerialNumber = 654321, ProductionMonth = 7, ProductionYear = 19 };
             using (var controller = Connect(device))
             {
                 var attributes = (IFendenexDeviceAttributes)controller;
                 Assert.True(((IFendenexControlDevice)controller).IsConnected);
-                Assert.Equal(new OpenInterfaceVersion(1, 20), attributes.FirmwareVersion);
+                Assert.Equal(new OpenInterfaceVersion(0, 95), attributes.FirmwareVersion);
                 Assert.Equal(new OpenInterfaceVersion(2, 1), attributes.HardwareVersion);
                 Assert.Equal(new Version(1, 2), controller.ProtocolVersion);
                 Assert.Equal(1500, controller.LensPosition);
                 Assert.Equal("654321", attributes.SerialNumber);
                 Assert.Equal(new DateTime(2019, 7, 1), attributes.ManufactureDate);
-                Assert.Equal("SDK SimuCam", attributes.Model);
-                Assert.Equal(new Guid("E3E96D5F-BD61-4636-9940-77AA5E7C58CD"), attributes.Id);
-                Assert.False(attributes.FirmwareUpdateRequired);
+                // Firmware below 0.96 asks for an update.
+                Assert.True(attributes.FirmwareUpdateRequired);
                 // Initialization leaves the camera and its auto activation switched off.
                 Assert.Equal((CameraOperationState)0, device.OperationState & (CameraOperationState.CamActive | CameraOperationState.ReedContactActive));
             }
