@@ -10,11 +10,6 @@ namespace Peak.Can.Basic
     public enum TPCANStatus : uint
     {
         PCAN_ERROR_OK = 0,
-
-        /// <summary>
-        /// Returned by every call of this stand-in that needs the driver.
-        /// </summary>
-        PCAN_ERROR_NODRIVER = 1,
     }
 
     /// <summary>
