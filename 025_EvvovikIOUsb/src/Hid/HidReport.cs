@@ -1,7 +1,6 @@
 namespace Evvovik.IO.Usb.Hid
 {
     using System;
-    using System.Text;
 
     /// <summary>
     /// A HID report as the device file reads or writes it: byte 0 is the report ID, the payload
@@ -32,15 +31,6 @@ namespace Evvovik.IO.Usb.Hid
         public int ReportBufferLength
         {
             get { return Data == null ? 0 : Data.Length; }
-        }
-
-        public override string ToString()
-        {
-            var builder = new StringBuilder(GetType().Name).Append(':');
-            if (Data != null)
-                foreach (var b in Data)
-                    builder.AppendFormat(" {0:x2}", b);
-            return builder.ToString();
         }
     }
 
