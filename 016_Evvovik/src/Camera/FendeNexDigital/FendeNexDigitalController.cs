@@ -21,10 +21,6 @@ namespace Evvovik.Camera.FendeNexDigital
 
         public const string ModelName = "FendeNex digital";
 
-        public FendeNexDigitalController() : this(null)
-        {
-        }
-
         public FendeNexDigitalController(NameValueCollection settings) : base(settings)
         {
             Connected += (sender, e) => ConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(true));
