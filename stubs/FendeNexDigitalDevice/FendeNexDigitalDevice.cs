@@ -2,34 +2,28 @@
 // on one end of a pseudo-terminal pair (socat makes one), the commands that the native control
 // Evvovik.Camera.FendeNexDigital.NativeControl.FendeNexDigital sends, and sends picked up ('m') or put
 // down ('M') when asked. Run: FendeNexDigitalDevice.exe PTY; then a line "m" or "M" on standard input
-// sends that event; the commands received are printed.
+// sends that event; the commands received are printed. Its end of the pty is opened through the
+// serial library stand-in (CommStudio), as 016 opens the other end.
 using System;
-using System.IO;
-using System.Runtime.InteropServices;
+using System.IO.Ports;
 using System.Text;
 using System.Threading;
+using CommStudio.Connections;
 
 namespace Evvovik.Stubs
 {
     public class FendeNexDigitalDevice : IDisposable
     {
-        // Linux ioctl request that returns the number of bytes waiting to be read.
-        private const int FIONREAD = 0x541B;
-
-        private readonly FileStream Stream;
-
-        private readonly Thread Reader;
-
-        private volatile bool Running = true;
+        private readonly SerialConnection Connection;
 
         // A command byte that waits for its argument byte ('d' or 'a'), else 0.
         private byte PendingCommand;
 
         public FendeNexDigitalDevice(string path)
         {
-            Stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            Reader = new Thread(Read) { IsBackground = true, Name = "FendeNexDigitalDevice " + path };
-            Reader.Start();
+            Connection = new SerialConnection { Options = new SerialOptions(path, 9600, Parity.Even) };
+            Connection.DataAvailable += (sender, e) => Read();
+            Connection.Open();
         }
 
         public string Signature { get; set; } = "FendeNex digital";
@@ -63,30 +57,16 @@ namespace Evvovik.Stubs
 
         public void Send(params byte[] data)
         {
-            lock (Stream)
-            {
-                Stream.Write(data, 0, data.Length);
-                Stream.Flush();
-            }
+            lock (Connection)
+                Connection.Write(data, 0, data.Length);
         }
 
         private void Read()
         {
-            var buffer = new byte[256];
-
-            while (Running)
-            {
-                int count;
-                if (ioctl(Stream.SafeFileHandle.DangerousGetHandle().ToInt32(), FIONREAD, out count) == -1 || count == 0)
-                {
-                    Thread.Sleep(5);
-                    continue;
-                }
-
-                var read = Stream.Read(buffer, 0, Math.Min(count, buffer.Length));
-                for (var i = 0; i < read && Running; i++)
-                    Handle(buffer[i]);
-            }
+            var buffer = new byte[Connection.Available];
+            Connection.Read(buffer, 0, buffer.Length);
+            foreach (var b in buffer)
+                Handle(b);
         }
 
         private void Handle(byte b)
@@ -152,14 +132,8 @@ namespace Evvovik.Stubs
 
         public void Dispose()
         {
-            Running = false;
-            if (Reader != Thread.CurrentThread)
-                Reader.Join(1000);
-            Stream.Dispose();
+            Connection.Dispose();
         }
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int ioctl(int fd, int request, out int count);
 
         public static int Main(string[] args)
         {
