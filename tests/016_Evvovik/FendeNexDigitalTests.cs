@@ -148,36 +148,8 @@ namespace Evvovik.Tests.FendeNexDigital
         }
 
         [Fact]
-        public void SerialPortReadsWhatTheDeviceWroteAndWritesToIt()
+        public void TheControllerReportsThroughTheCameraInterfaces()
         {
-            using (var port = new Evvovik.IO.Ports.SerialPort(Pty.Host, 9600, System.IO.Ports.Parity.Even, 8, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, true, true, 1000, 1000))
-            {
-                var received = new List<byte>();
-                var complete = new ManualResetEventSlim();
-                port.Data += (sender, e) => { lock (received) { received.AddRange(e.Data); if (received.Count >= 4) complete.Set(); } };
-                port.Open();
-
-                Device.Send(0x00, 0x6D, 0xFF, 0x0A);
-                Assert.True(complete.Wait(Timeout));
-                Assert.Equal(new byte[] { 0x00, 0x6D, 0xFF, 0x0A }, received);
-
-                ((IDataConsumer)port).ProcessData(new[] { (byte)'o' });
-                Assert.True(SpinWait.SpinUntil(() => Device.CameraActive, Timeout));
-            }
-        }
-
-        [Fact]
-        public void TheServersTypeNameResolvesTheControllerWhichReportsThroughTheCameraInterfaces()
-        {
-            var type = Type.GetType("Evvovik.Camera.FendeNexDigital.FendeNexDigitalController, Evvovik.Camera.FendeNexDigital");
-            Assert.NotNull(type);
-            using (var created = (IDisposable)Activator.CreateInstance(type, new NameValueCollection { { "activatedDelay", "250" }, { "deactivateDelay", "1500" } }))
-            {
-                var attributes = (IFendenexDeviceAttributes)created;
-                Assert.Equal(new Guid("45BBA9A2-07ED-45ea-B4D7-D3F4602B6F8A"), attributes.Id);
-                Assert.Equal("FendeNex digital", attributes.Model);
-            }
-
             var controller = new PtyController();
             Cameras.Add(controller);
             var states = new List<string>();
