@@ -24,7 +24,7 @@ namespace Evvovik.DentalUnitControl.CanoIP
         Task ControlAsync(CanoIPFrame message, Boolean startNew = true, CancellationToken ct = default(CancellationToken));
 
         event CanoIPViolationEventHandler CanoIPViolation;
-        new event CanoIPFrameEventHandler Data;
+        event CanoIPFrameEventHandler Data;
         event EventHandler Overload;
         event EventHandler Disposed;
         /// <summary>
