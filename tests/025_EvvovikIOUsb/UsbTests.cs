@@ -19,12 +19,12 @@ namespace Evvovik.Tests.IO.Usb
         }
 
         [Fact]
-        public void NotifierWithoutWmiEventsStaysInertAndHalts()
+        public void HaltSwitchesOffEveryNotifier()
         {
-            using (var notifier = new DeviceChangeNotifier { SearchPattern = @"HID\\VID_0927&PID_701C" })
+            // Without WMI events (Mono) switching on only logs that; the server's Halt at shutdown
+            // switches it off again.
+            using (var notifier = new DeviceChangeNotifier { IsEnabled = true })
             {
-                notifier.IsEnabled = true;
-                Assert.True(notifier.IsEnabled);
                 DeviceChangeNotifier.Halt();
                 Assert.False(notifier.IsEnabled);
             }
