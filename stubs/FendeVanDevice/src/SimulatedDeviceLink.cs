@@ -79,7 +79,8 @@ namespace Evvovik.Stubs.FendeVanDevice
             {
                 try
                 {
-                    _Client.Connect();
+                    // Not through the client's Connect: its link field may not be set yet.
+                    Connect(_Client.DeviceName);
                 }
                 catch (Exception exc)
                 {
