@@ -12,6 +12,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     public partial class AboutBox : UserControl
     {
         private object _Management;
+        private readonly BoxRefresh Refresher;
         private IContainer components;
         private PictureBox pictureBox1;
         private Label labelApplicationName;
@@ -21,6 +22,9 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
 
         public AboutBox()
         {
+            Refresher = new BoxRefresh(this, RefreshData,
+                callback => callback.ServerConnectionStateChanged += ServerConnectionStateChanged,
+                callback => callback.ServerConnectionStateChanged -= ServerConnectionStateChanged);
             InitializeComponent();
             if (!DesignMode)
             {
@@ -37,27 +41,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             {
                 return _Management;
             }
-            set
-            {
-                // The panel follows the server through the client's callbacks.
-                var client = _Management as SivisionConnectManagementClient;
-                if (client != null)
-                    client.Callback.ServerConnectionStateChanged -= ServerConnectionStateChanged;
-                _Management = value;
-                client = value as SivisionConnectManagementClient;
-                if (client != null)
-                    client.Callback.ServerConnectionStateChanged += ServerConnectionStateChanged;
-                RefreshData();
-            }
-        }
-
-        /// <summary>
-        /// The box reads the server once it has a window (see <see cref="BoxRefresh"/>).
-        /// </summary>
-        protected override void OnHandleCreated(EventArgs e)
-        {
-            base.OnHandleCreated(e);
-            RefreshData();
+            set { Refresher.Management(_Management = value); }
         }
 
         /// <summary>

@@ -11,11 +11,15 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     public partial class ApplicationBox : UserControl
     {
         private object _Management;
+        private readonly BoxRefresh Refresher;
         private IContainer components;
         private ListBox listBox_Applications;
 
         public ApplicationBox()
         {
+            Refresher = new BoxRefresh(this, RefreshData,
+                callback => callback.CameraClientsChanged += CameraClientsChanged,
+                callback => callback.CameraClientsChanged -= CameraClientsChanged);
             this.InitializeComponent();
             // The designer fills the list with sample entries "1" to "8". They are removed only at
             // run time, so the designer keeps showing them.
@@ -28,27 +32,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         public object Management
         {
             get => this._Management;
-            set
-            {
-                // The list follows the server through the client's callbacks.
-                var client = this._Management as SivisionConnectManagementClient;
-                if (client != null)
-                    client.Callback.CameraClientsChanged -= CameraClientsChanged;
-                this._Management = value;
-                client = value as SivisionConnectManagementClient;
-                if (client != null)
-                    client.Callback.CameraClientsChanged += CameraClientsChanged;
-                RefreshData();
-            }
-        }
-
-        /// <summary>
-        /// The box reads the server once it has a window (see <see cref="BoxRefresh"/>).
-        /// </summary>
-        protected override void OnHandleCreated(EventArgs e)
-        {
-            base.OnHandleCreated(e);
-            RefreshData();
+            set { Refresher.Management(this._Management = value); }
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     public partial class CameraBox : UserControl
     {
         private object _Management;
+        private readonly BoxRefresh Refresher;
         private IContainer components;
         private Label label3;
         private TextBox textBox_FavoriteCameraApplication;
@@ -38,6 +39,9 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
 
         public CameraBox()
         {
+            Refresher = new BoxRefresh(this, () => RefreshData(true),
+                callback => { callback.DeviceInformationChanged += DeviceInformationChanged; callback.ConfigurationChanged += ConfigurationChanged; },
+                callback => { callback.DeviceInformationChanged -= DeviceInformationChanged; callback.ConfigurationChanged -= ConfigurationChanged; });
             InitializeComponent();
             if (!(DesignMode || (LicenseManager.UsageMode == LicenseUsageMode.Designtime)))
             {
@@ -56,24 +60,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             {
                 return _Management;
             }
-            set
-            {
-                // The box follows the server through the client's callbacks.
-                var client = _Management as SivisionConnectManagementClient;
-                if (client != null)
-                {
-                    client.Callback.DeviceInformationChanged -= DeviceInformationChanged;
-                    client.Callback.ConfigurationChanged -= ConfigurationChanged;
-                }
-                _Management = value;
-                client = value as SivisionConnectManagementClient;
-                if (client != null)
-                {
-                    client.Callback.DeviceInformationChanged += DeviceInformationChanged;
-                    client.Callback.ConfigurationChanged += ConfigurationChanged;
-                }
-                RefreshData(true);
-            }
+            set { Refresher.Management(_Management = value); }
         }
 
         private IDictionary<DeviceKey, DeviceInformation> CachedDeviceInformation { get; set; }
@@ -117,15 +104,6 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             }
         }
 
-
-        /// <summary>
-        /// The box reads the server once it has a window (see <see cref="BoxRefresh"/>).
-        /// </summary>
-        protected override void OnHandleCreated(EventArgs e)
-        {
-            base.OnHandleCreated(e);
-            RefreshData(true);
-        }
 
         /// <summary>
         /// With reload the devices are read from the server again, else only the filter of the

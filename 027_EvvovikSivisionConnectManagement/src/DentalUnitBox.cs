@@ -4,7 +4,6 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
-    using Evvovik.SivisionConnect.Client.Management;
 
     using Management = Evvovik.SivisionConnect.Management;
 
@@ -12,10 +11,14 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     {
         #region Fields
         object _Management;
+        readonly BoxRefresh Refresher;
         #endregion
 
         public DentalUnitBox()
         {
+            Refresher = new BoxRefresh(this, RefreshData,
+                callback => callback.ServerConnectionStateChanged += ServerConnectionStateChanged,
+                callback => callback.ServerConnectionStateChanged -= ServerConnectionStateChanged);
             InitializeComponent();
             // DesignMode is still false inside a constructor, so LicenseManager.UsageMode is
             // checked as well to detect the designer.
@@ -27,27 +30,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         public object Management
         {
             get { return _Management; }
-            set
-            {
-                // The box follows the server through the client's callbacks.
-                var client = _Management as SivisionConnectManagementClient;
-                if (client != null)
-                    client.Callback.ServerConnectionStateChanged -= ServerConnectionStateChanged;
-                _Management = value;
-                client = value as SivisionConnectManagementClient;
-                if (client != null)
-                    client.Callback.ServerConnectionStateChanged += ServerConnectionStateChanged;
-                RefreshData();
-            }
-        }
-
-        /// <summary>
-        /// The box reads the server once it has a window (see <see cref="BoxRefresh"/>).
-        /// </summary>
-        protected override void OnHandleCreated(EventArgs e)
-        {
-            base.OnHandleCreated(e);
-            RefreshData();
+            set { Refresher.Management(_Management = value); }
         }
 
         /// <summary>
@@ -59,14 +42,9 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         {
             if (BoxRefresh.Deferred(this, new Action(RefreshData)))
                 return;
-            var client = _Management as SivisionConnectManagementClient;
-            var configuration = client.Synchronized(service => service.GetConfiguration(), true);
-            var connectionState = client.Synchronized(service => service.GetServerConnectionState(), true);
-            var connected = (connectionState != null) && connectionState.IsDentalUnitConnected;
-
-            textBox_IpAddress.Text = (configuration != null) ? configuration.CurrentDentalUnitIpAddress : string.Empty;
-            textBox_ConnectionStateDentalUnit.Text = connected ? Properties.Resources.NetworkConnectionStateConnected : Properties.Resources.NetworkConnectionStateNotConnected;
-            textBox_ConnectionStateDentalUnit.BackColor = connected ? Color.Green : Color.Red;
+            BoxRefresh.Show(_Management, textBox_IpAddress, configuration => configuration.CurrentDentalUnitIpAddress,
+                textBox_ConnectionStateDentalUnit, connectionState => connectionState.IsDentalUnitConnected,
+                Properties.Resources.NetworkConnectionStateConnected, Properties.Resources.NetworkConnectionStateNotConnected);
         }
 
         /// <summary>

@@ -18,6 +18,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
 
         bool _UserIsAdmin;
         object _Management;
+        readonly BoxRefresh Refresher;
         private bool HostingWindowsServiceNotFoundLogged;
         #endregion
 
@@ -25,6 +26,9 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
 
         public ServerAdministrationBox()
         {
+            Refresher = new BoxRefresh(this, () => RefreshData(true),
+                callback => callback.ConfigurationChanged += ConfigurationChanged,
+                callback => callback.ConfigurationChanged -= ConfigurationChanged);
             InitializeComponent();
             if (this.DesignMode || LicenseManager.UsageMode == LicenseUsageMode.Designtime) {
                 return;
@@ -84,27 +88,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
         public object Management
         {
             get { return _Management; }
-            set
-            {
-                // The box follows the server's configuration through the client's callbacks.
-                var client = _Management as SivisionConnectManagementClient;
-                if (client != null)
-                    client.Callback.ConfigurationChanged -= ConfigurationChanged;
-                _Management = value;
-                client = value as SivisionConnectManagementClient;
-                if (client != null)
-                    client.Callback.ConfigurationChanged += ConfigurationChanged;
-                RefreshData(true);
-            }
-        }
-
-        /// <summary>
-        /// The box reads the server once it has a window (see <see cref="BoxRefresh"/>).
-        /// </summary>
-        protected override void OnHandleCreated(EventArgs e)
-        {
-            base.OnHandleCreated(e);
-            RefreshData(true);
+            set { Refresher.Management(_Management = value); }
         }
 
         /// <summary>
