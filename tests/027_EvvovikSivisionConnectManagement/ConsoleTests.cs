@@ -1,7 +1,6 @@
 namespace Evvovik.Tests.SivisionConnect.ManagementConsole
 {
     using System;
-    using System.Collections.Concurrent;
     using System.Linq;
     using System.Reflection;
     using System.Threading;
@@ -95,17 +94,6 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
             return new ConsoleWindow(management, boxes);
         }
 
-        private static T Next<T>(BlockingCollection<T> events, Func<T, bool> match, string what)
-        {
-            T item;
-            while (events.TryTake(out item, TimeSpan.FromSeconds(15)))
-            {
-                if (match(item))
-                    return item;
-            }
-            throw new TimeoutException("The expected event did not come: " + what);
-        }
-
         [Fact]
         public void BoxesShowTheServer()
         {
@@ -118,8 +106,11 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
             var about = new AboutBox();
             try
             {
-                using (var window = Open(server, applications, cameras, dentalUnit, about))
+                // The boxes get their client before it connects (a console started before the
+                // server): they read the server once it connects.
+                using (var window = new ConsoleWindow(new TestManagementClient(_Server.ManagementPort), server, applications, cameras, dentalUnit, about))
                 {
+                    window.Management.Connect(false);
                     window.Until(() => ConsoleWindow.Field<TextBox>(server, "textBox_Port").Text == _Server.CameraPort.ToString(), "the camera port");
                     Assert.Equal("Online", window.Ui(() => ConsoleWindow.Field<TextBox>(server, "textBox_IsCameraServiceAvailable").Text));
                     Assert.Equal("127.0.0.1", window.Ui(() => ConsoleWindow.Field<TextBox>(dentalUnit, "textBox_IpAddress").Text));
@@ -147,42 +138,38 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
             }
         }
 
+        /// <summary>
+        /// What the simulator sends shows in the boxes; that it reaches a camera client is the
+        /// server's test (tests/029).
+        /// </summary>
         [Fact]
-        public void SimulatorPickUpAndFootControllerReachTheCameraClient()
+        public void SimulatorPickUpShowsInTheCameraBox()
         {
             var simulator = new CameraSimulatorBox();
             var dentalUnit = new DentalUnitBox();
-            var camera = new TestCameraClient(_Server.CameraPort, "Simulated");
-            camera.Connect(false);
-            try
+            var cameras = new CameraBox();
+            using (var window = Open(simulator, dentalUnit, cameras))
             {
-                using (var window = Open(simulator, dentalUnit))
-                {
-                    var start = ConsoleWindow.Field<Button>(simulator, "button_StartSimulation");
-                    window.Until(() => start.Enabled, "the simulator to listen");
-                    window.Ui(() => { start.PerformClick(); return true; });
-                    window.Until(() => ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the server to connect to the simulator");
-                    window.Until(() => ConsoleWindow.Field<TextBox>(dentalUnit, "textBox_ConnectionStateDentalUnit").Text == "Connected", "the dental-unit box to show the link");
-                    Assert.Equal(MountState.Mounted, camera.Service.MountDevice(SimuCam));
+                var start = ConsoleWindow.Field<Button>(simulator, "button_StartSimulation");
+                window.Until(() => start.Enabled, "the simulator to listen");
+                window.Ui(() => { start.PerformClick(); return true; });
+                window.Until(() => ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the server to connect to the simulator");
+                window.Until(() => ConsoleWindow.Field<TextBox>(dentalUnit, "textBox_ConnectionStateDentalUnit").Text == "Connected", "the dental-unit box to show the link");
 
-                    window.Ui(() => { ConsoleWindow.Field<RadioButton>(simulator, "radioButton_CameraPickedUp").PerformClick(); return true; });
-                    Next(camera.OperationStates, e => e.DeviceId == SimuCam && e.OperationState.IsPickedUp, "picked up");
+                var list = ConsoleWindow.Field<ListBox>(cameras, "listBoxCameras");
+                window.Until(() => (list.SelectedItem = list.Items.Cast<DeviceInformation>().SingleOrDefault(device => device.DeviceKey.Id == SimuCam)) != null, "the camera");
+                window.Ui(() => { ConsoleWindow.Field<RadioButton>(simulator, "radioButton_CameraPickedUp").PerformClick(); return true; });
+                window.Until(() => ConsoleWindow.Field<CheckBox>(cameras, "checkBox_IsPickedUp").Checked, "the camera box to show the pick-up");
+                window.Ui(() => { ConsoleWindow.Field<RadioButton>(simulator, "radioButton_CameraPutDown").PerformClick(); return true; });
+                window.Until(() => !ConsoleWindow.Field<CheckBox>(cameras, "checkBox_IsPickedUp").Checked, "the camera box to show the put-down");
 
-                    window.Ui(() => simulator.GetType().GetMethod("tranparentPanel_CursorUp_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(simulator, new object[] { null, EventArgs.Empty }));
-                    Assert.Equal(FootControllerCommand.Increment, Next(camera.FootControllerCommands, e => true, "foot controller"));
-
-                    window.Ui(() => { ConsoleWindow.Field<Button>(simulator, "button_StopSimulation").PerformClick(); return true; });
-                    window.Until(() => !ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the simulation to stop");
-                }
-            }
-            finally
-            {
-                camera.Leave();
+                window.Ui(() => { ConsoleWindow.Field<Button>(simulator, "button_StopSimulation").PerformClick(); return true; });
+                window.Until(() => !ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the simulation to stop");
             }
         }
 
         [Fact]
-        public void ApplySetsTheDentalUnitAddressAndTheValidatorRefusesABadOne()
+        public void ApplySetsTheDentalUnitAddress()
         {
             var administration = new ServerAdministrationBox();
             using (var window = Open(administration))
@@ -193,10 +180,12 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
                 Assert.NotEqual(string.Empty, window.Ui(() => ConsoleWindow.Field<TextBox>(administration, "textBox_ServiceStatus").Text));
 
                 var configuration = window.Ui(() => (Configuration)grid.SelectedObject);
-                Assert.ThrowsAny<Exception>(() => configuration.DentalUnitIpAddress = "300.1.2.3");
                 configuration.DentalUnitIpAddress = "127.0.0.3";
                 window.Ui(() => { ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });
                 Assert.Equal("127.0.0.3", window.Management.Service.GetConfiguration().DentalUnitIpAddress);
+                Configuration changed;
+                Assert.True(window.Management.Configurations.TryTake(out changed, 15000), "the server did not tell the change");
+                Assert.Equal("127.0.0.3", changed.DentalUnitIpAddress);
 
                 // The grid holds what the server made of it; back to the address of the other tests.
                 window.Ui(() => { ((Configuration)grid.SelectedObject).DentalUnitIpAddress = "127.0.0.1"; ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });

@@ -215,7 +215,7 @@ namespace Evvovik.Tests.SivisionConnect.Server
         }
 
         [Fact]
-        public void ManagementClientReadsTheServerAndSetsTheDentalUnitAddress()
+        public void ManagementClientReadsTheServer()
         {
             var camera = ConnectCameraClient("Watched");
             var management = new TestManagementClient(_Server.ManagementPort);
@@ -235,11 +235,6 @@ namespace Evvovik.Tests.SivisionConnect.Server
                 var configuration = management.Service.GetConfiguration();
                 Assert.Equal("127.0.0.1", configuration.DentalUnitIpAddress);
                 Assert.Equal(_Server.CameraPort, configuration.CameraServicePortNumber);
-                configuration.DentalUnitIpAddress = "127.0.0.2";
-                Assert.Equal("127.0.0.2", management.Service.SetConfiguration(configuration).DentalUnitIpAddress);
-                Assert.Equal("127.0.0.2", Next(management.Configurations, e => true).DentalUnitIpAddress);
-                configuration.DentalUnitIpAddress = "127.0.0.1";
-                management.Service.SetConfiguration(configuration);
             }
             finally
             {
