@@ -2,7 +2,6 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
 {
     using System;
     using System.Linq;
-    using System.Reflection;
     using System.Threading;
     using System.Windows.Forms;
     using Evvovik.SivisionConnect;
@@ -63,7 +62,7 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
 
         public static T Field<T>(object box, string name)
         {
-            return (T)box.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+            return (T)(object)((Control)box).Controls.Find(name, true).Single();
         }
 
         public void Dispose()
