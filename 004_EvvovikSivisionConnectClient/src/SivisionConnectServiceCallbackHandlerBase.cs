@@ -155,8 +155,16 @@ namespace Evvovik.SivisionConnect.Client
 				ThreadPool.QueueUserWorkItem(state =>
 				{
 					this.Cleanup();
-					if (channel != null)
-						channel.Abort();
+					try
+					{
+						if (channel != null)
+							channel.Abort();
+					}
+					catch (Exception exception)
+					{
+						// Mono's Abort can throw when the server has already shut the socket.
+						LoggerDelegateHelper.Log(Log, this, TraceLevel.Warning, () => "Error aborting the channel. Reason: " + exception);
+					}
 				});
 			}
 		}
