@@ -3,8 +3,8 @@ namespace Evvovik.Diagnostics
     using System;
 
     /// <summary>
-    /// The WriteEntry methods are plain static methods, since their first parameter has no "this"
-    /// modifier; callers pass the log explicitly. The Log family below are extension methods.
+    /// These are plain static methods, not extension methods, since the first parameter has no
+    /// "this" modifier; callers pass the log explicitly.
     /// </summary>
     public static class AppLogExtensions
     {
