@@ -7,7 +7,7 @@ namespace Evvovik.SivisionConnect
     /// Identity rests on Id alone: two models with the same Id compare equal and hash alike even
     /// when Name or Enabled differ, so lists and sets treat them as one camera.
     /// </summary>
-    public class CameraModel : INotifyPropertyChanged
+    public class CameraModel
     {
         #region Private fields
 
