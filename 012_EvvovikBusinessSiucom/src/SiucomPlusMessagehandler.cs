@@ -77,8 +77,9 @@ namespace Evvovik.Business.Siucom
 
             // get message text
             var msg = param[0];
-            // The camera parameter is optional here: a CAMERA OFF may come with two elements.
-            _logger.Debug("Handle Siucom plus message: {0} cam: {1}", msg, param.Length > 2 ? param[2] : null);
+            // Assumes at least three elements; a shorter array throws IndexOutOfRangeException on
+            // the pipe thread.
+            _logger.Debug("Handle Siucom plus message: {0} cam: {1}", msg, param[2]);
 
             // handle messages
             if (SiucomEvents.IsCameraEvent(msg))

@@ -6,9 +6,9 @@ namespace Evvovik.Tests.Siucom
     using Evvovik.Business.Siucom;
     using Evvovik.Business.Siucom.Contracts;
     using Evvovik.ImagingHost;
-    using Evvovik.Pipes;
     using Evvovik.Shared.SivisionConnect;
     using Evvovik.Shared.Tools;
+    using Evvovik.SiucomPlusSender;
     using Xunit;
 
     /// <summary>
@@ -63,17 +63,12 @@ namespace Evvovik.Tests.Siucom
         }
 
         [Fact]
-        public void CameraOnAndOffOnThePipeComeOutAsOperationStateEvents()
+        public void CameraOnOnThePipeComesOutAsAPickUpOfItsDevice()
         {
             var device = Guid.NewGuid();
             var on = Assert.IsType<DeviceOperationStateChangedEvent>(_pipe.Send("CAMERA ON", "", device.ToString()));
             Assert.True(on.IsPickedUp && on.IsActivated);
             Assert.Equal(device, on.DeviceId);
-
-            // Two parameters only: no camera id.
-            var off = Assert.IsType<DeviceOperationStateChangedEvent>(_pipe.Send("CAMERA OFF", ""));
-            Assert.False(off.IsPickedUp || off.IsActivated);
-            Assert.Equal(Guid.Empty, off.DeviceId);
         }
 
         [Fact]

@@ -5,7 +5,7 @@ namespace Evvovik.Pipes
     public enum MessageID
     {
         /// <summary>
-        /// The payload is an object serialized with MessageSerializers.SerializeObject.
+        /// The payload is an object in binary serialization.
         /// </summary>
         DataMessage
     }

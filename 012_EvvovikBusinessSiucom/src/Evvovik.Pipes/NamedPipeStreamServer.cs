@@ -9,7 +9,7 @@ namespace Evvovik.Pipes
     /// <summary>
     /// Receives messages on a named pipe, one client after the other, on a background thread that
     /// the constructor starts; MessageReceived is raised on that thread for each message. A message
-    /// is a 4-byte little-endian length and that many bytes (NamedPipeStreamClient writes them).
+    /// is a 4-byte little-endian length and that many bytes.
     /// </summary>
     public class NamedPipeStreamServer
     {

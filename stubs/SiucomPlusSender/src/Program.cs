@@ -1,8 +1,7 @@
-// Stand-in for the dental unit's remote-control program (not to be had here): writes one command,
-// given as its parameters, to the remote-control module's named pipe, as a data message carrying a
-// string[] ("CAMERA ON" "" DEVICE-GUID, "CAMERA FREEZE", "ZOOM IN", ...).
+// Stand-in for the dental unit's remote-control program (not to be had here): writes one command to
+// the remote-control module's named pipe, as a data message carrying a string[] in the program's
+// three-part form: command, parameter, device ("CAMERA ON" "" DEVICE-GUID; "CAMERA FREEZE" "" "").
 using System;
-using Evvovik.Pipes;
 
 namespace Evvovik.SiucomPlusSender
 {
@@ -15,16 +14,18 @@ namespace Evvovik.SiucomPlusSender
 
         public static int Main(string[] args)
         {
-            if (args.Length == 0)
+            if (args.Length == 0 || args.Length > 3)
             {
                 Console.Error.WriteLine("usage: Evvovik.SiucomPlusSender.exe COMMAND [PARAM [DEVICE-GUID]]");
                 return 2;
             }
+            var command = new[] { args[0], string.Empty, string.Empty };
+            Array.Copy(args, command, args.Length);
             using (var client = new NamedPipeStreamClient(PipeName, 5000))
             {
-                client.Send(MessageSerializers.SerializeMessage(args));
+                client.Send(MessageSerializers.SerializeMessage(command));
             }
-            Console.WriteLine("sent: " + string.Join(" | ", args));
+            Console.WriteLine("sent: " + string.Join(" | ", command));
             return 0;
         }
     }

@@ -1,10 +1,13 @@
+// Part of the stand-in for the dental unit's remote-control program: its end of the named pipe
+// that 012's NamedPipeStreamServer reads.
 using System;
 using System.IO.Pipes;
 
-namespace Evvovik.Pipes
+namespace Evvovik.SiucomPlusSender
 {
     /// <summary>
-    /// Writes messages to a NamedPipeStreamServer on this machine.
+    /// Writes messages to a NamedPipeStreamServer on this machine: a 4-byte little-endian length and
+    /// that many bytes each.
     /// </summary>
     public class NamedPipeStreamClient : IDisposable
     {
