@@ -18,7 +18,7 @@ namespace Evvovik.Api.Common.V1.Settings
     }
 
     /// <summary>
-    /// A settings page: the host creates its view on demand and calls save or load with it.
+    /// A settings page: its scope, title and order among the section's pages.
     /// </summary>
     public abstract class SettingsCategoryConfiguration
     {
@@ -34,43 +34,19 @@ namespace Evvovik.Api.Common.V1.Settings
         public string Title { get; private set; }
 
         public int Order { get; private set; }
-
-        public abstract object CreateView(ISettingsContentController controller);
-
-        public abstract void Save(object view);
-
-        public abstract void Load(object view);
     }
 
+    /// <summary>
+    /// A page with a view of type TView. The host stand-in shows no settings pages: it keeps their
+    /// titles and never calls the view's factory, save or load.
+    /// </summary>
     public class SettingsCategoryConfiguration<TView> : SettingsCategoryConfiguration
     {
-        private readonly Func<ISettingsContentController, TView> _createView;
-        private readonly Action<TView> _save;
-        private readonly Action<TView> _load;
-
         public SettingsCategoryConfiguration(SettingsScope scope, string title, int order,
                                              Func<ISettingsContentController, TView> createView,
                                              Action<TView> save, Action<TView> load)
             : base(scope, title, order)
         {
-            _createView = createView;
-            _save = save;
-            _load = load;
-        }
-
-        public override object CreateView(ISettingsContentController controller)
-        {
-            return _createView(controller);
-        }
-
-        public override void Save(object view)
-        {
-            _save((TView)view);
-        }
-
-        public override void Load(object view)
-        {
-            _load((TView)view);
         }
     }
 
