@@ -1,32 +1,30 @@
 using System;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Windows;
 using System.Windows.Threading;
 
 namespace Evvovik.Shared.Tools
 {
     /// <summary>
-    /// Runs actions on the UI dispatcher, also when created on a background thread: the UI
-    /// dispatcher is the one of the first thread that created a DispatcherContext while running a
-    /// dispatcher. Where no UI dispatcher exists (no UI), Invoke runs the action on the calling
+    /// Runs actions on the UI dispatcher, the one of the host's application, also when called on a
+    /// background thread. Where no application runs (no UI), Invoke runs the action on the calling
     /// thread and BeginInvoke on the thread pool.
     /// </summary>
     public class DispatcherContext
     {
-        private static Dispatcher _uiDispatcher;
-
-        public DispatcherContext()
+        private static Dispatcher UiDispatcher
         {
-            var current = Dispatcher.FromThread(Thread.CurrentThread);
-            if (current != null)
+            get
             {
-                Interlocked.CompareExchange(ref _uiDispatcher, current, null);
+                var application = Application.Current;
+                return application == null ? null : application.Dispatcher;
             }
         }
 
         public void Invoke(Action action)
         {
-            var dispatcher = _uiDispatcher;
+            var dispatcher = UiDispatcher;
             if (dispatcher == null || dispatcher.CheckAccess())
             {
                 action();
@@ -64,7 +62,7 @@ namespace Evvovik.Shared.Tools
 
         public void BeginInvoke(Action action)
         {
-            var dispatcher = _uiDispatcher;
+            var dispatcher = UiDispatcher;
             if (dispatcher == null)
             {
                 ThreadPool.QueueUserWorkItem(state => action());

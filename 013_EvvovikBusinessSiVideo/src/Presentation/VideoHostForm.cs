@@ -46,14 +46,9 @@ namespace Evvovik.Business.SiVideo.Presentation
         public VideoOptionsModel OptionsModel { get; set; }
 
         public VideoHostForm(ILogger logger, System.Windows.Window owner)
-            : this(logger, owner == null ? IntPtr.Zero : new WindowInteropHelper(owner).Handle)
-        {
-        }
-
-        internal VideoHostForm(ILogger logger, IntPtr ownerHandle)
         {
             _logger = logger;
-            _ownerHandle = ownerHandle;
+            _ownerHandle = new WindowInteropHelper(owner).Handle;
 
             Size = new Size(1000, 640);
             StartPosition = FormStartPosition.CenterScreen;

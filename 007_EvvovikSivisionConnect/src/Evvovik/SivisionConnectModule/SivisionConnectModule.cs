@@ -3,7 +3,7 @@ using Evvovik.SivisionConnect;
 
 namespace Evvovik.SivisionConnectModule
 {
-    public class SivisionConnectModule : IGenericClientStub
+    class SivisionConnectModule : IGenericClientStub
     {
         #region members
 

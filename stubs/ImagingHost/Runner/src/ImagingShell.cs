@@ -62,24 +62,27 @@ namespace Evvovik.ImagingHost
         }
 
         /// <summary>
-        /// A click on the tray icon with the given number (from 1).
+        /// What a click on the tray icon with the given number (from 1) does; no such icon throws.
         /// </summary>
-        public void ClickTrayIcon(int number)
+        public Action TrayIconClick(int number)
         {
             Action execute;
             lock (_sync)
             {
                 execute = _trayActions[number - 1];
             }
-            _logger.Info("Tray icon {0} clicked", number);
-            try
+            return () =>
             {
-                execute();
-            }
-            catch (Exception ex)
-            {
-                _logger.Error("Tray icon " + number + " failed:", ex);
-            }
+                _logger.Info("Tray icon {0} clicked", number);
+                try
+                {
+                    execute();
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error("Tray icon " + number + " failed:", ex);
+                }
+            };
         }
 
         public IDisposable Lock()

@@ -1,9 +1,13 @@
 // Stand-in for the imaging host program: loads the module assemblies and runs their three steps
-// in one Autofac container shared by all modules.
+// in one Autofac container shared by all modules, on its UI thread, under its application and main
+// window, until it quits.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
 using Autofac;
 using Autofac.Builder;
 using Evvovik.Api.Common.V1;
@@ -19,6 +23,9 @@ namespace Evvovik.ImagingHost
         private readonly List<object> _modules = new List<object>();
         private readonly List<string> _moduleFolders = new List<string>();
         private readonly ILogger _logger;
+        private readonly DispatcherFrame _frame = new DispatcherFrame();
+        private Dispatcher _dispatcher;
+        private IContainer _container;
 
         public ModuleHost()
         {
@@ -58,7 +65,7 @@ namespace Evvovik.ImagingHost
         }
 
         /// <summary>
-        /// The public module classes (V1 or V2 IGenericClientStub) of the assembly, in the order
+        /// The module classes (V1 or V2 IGenericClientStub, of any visibility) of the assembly, in the order
         /// they are given; a module's steps run in the order its assembly was added.
         /// </summary>
         public void AddModules(string assemblyPath)
@@ -77,13 +84,13 @@ namespace Evvovik.ImagingHost
             {
                 types = ex.Types.Where(type => type != null).ToArray();
             }
-            var moduleTypes = types.Where(type => type.IsPublic && type.IsClass && !type.IsAbstract &&
+            var moduleTypes = types.Where(type => type.IsClass && !type.IsAbstract &&
                                                   (typeof(IGenericClientStub).IsAssignableFrom(type) ||
                                                    typeof(Api.Common.V2.IGenericClientStub).IsAssignableFrom(type)))
                                    .ToList();
             if (moduleTypes.Count == 0)
             {
-                _logger.Warn("No public module in {0}", assemblyPath);
+                _logger.Warn("No module in {0}", assemblyPath);
             }
             foreach (var type in moduleTypes)
             {
@@ -100,9 +107,60 @@ namespace Evvovik.ImagingHost
         {
             var registrar = new ServiceRegistrar(_builder);
             ForEachModule("RegisterComponents", m => m.RegisterComponents(registrar), m => m.RegisterComponents(registrar));
-            var locator = new ServiceLocator(_builder.Build());
+            _container = _builder.Build();
+            var locator = new ServiceLocator(_container);
             ForEachModule("WireComponents", m => m.WireComponents(locator), m => m.WireComponents(locator));
             ForEachModule("ActivateComponents", m => m.ActivateComponents(locator), m => m.ActivateComponents(locator));
+        }
+
+        /// <summary>
+        /// The host's UI thread: makes the application and its main window on the calling thread,
+        /// starts the modules there and runs its loop until Quit. The loop also runs the Windows
+        /// Forms windows (drawing, timers, keys), as the real host's loop does.
+        /// </summary>
+        public void Run()
+        {
+            _dispatcher = Dispatcher.CurrentDispatcher;
+            new Application { MainWindow = new Window() };
+            var pump = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
+                                           (s, e) => System.Windows.Forms.Application.DoEvents(), _dispatcher);
+            pump.Start();
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+            {
+                Start();
+                _logger.Info("Modules started");
+            }));
+            // A frame of its own: Mono's Dispatcher.Run can run on one thread of the process only.
+            Dispatcher.PushFrame(_frame);
+            pump.Stop();
+        }
+
+        /// <summary>
+        /// Ends the host the way the real one ends when its main window closes: Closed is raised,
+        /// the modules' container is disposed, and Run returns. A dispose that hangs (a WCF channel
+        /// under Mono) is left after 10 s.
+        /// </summary>
+        public void Quit()
+        {
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+            {
+                Application.Current.Shutdown();
+                var container = _container;
+                if (container != null && !Task.Run(() => container.Dispose()).Wait(TimeSpan.FromSeconds(10)))
+                {
+                    _logger.Warn("The modules' container is not disposed after 10 s");
+                }
+                _frame.Continue = false;
+            }));
+        }
+
+        /// <summary>
+        /// A click on the tray icon with the given number (from 1), on the UI thread; no such icon
+        /// throws here.
+        /// </summary>
+        public void ClickTrayIcon(int number)
+        {
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, Shell.TrayIconClick(number));
         }
 
         private void ForEachModule(string step, Action<IGenericClientStub> v1, Action<Api.Common.V2.IGenericClientStub> v2)

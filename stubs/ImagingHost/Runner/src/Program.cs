@@ -1,11 +1,10 @@
 // Stand-in for the imaging host program: starts the modules given on the command line on its UI
-// thread (a WPF dispatcher loop) and takes a few commands on standard input.
+// thread (a WPF dispatcher loop that also runs the Windows Forms windows) and takes a few commands
+// on standard input.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using System.Windows.Threading;
 using Evvovik.Api.Common.V2.RemoteControl;
 
 namespace Evvovik.ImagingHost
@@ -22,31 +21,25 @@ namespace Evvovik.ImagingHost
                 return 2;
             }
             AppDomain.CurrentDomain.AssemblyResolve += ResolveWpfStandIn;
-
             var host = new ModuleHost();
-            var dispatcher = Dispatcher.CurrentDispatcher;
-            dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+            foreach (var path in args)
             {
-                foreach (var path in args)
+                try
                 {
-                    try
-                    {
-                        host.AddModules(Path.GetFullPath(path));
-                    }
-                    catch (Exception ex)
-                    {
-                        Console.WriteLine("Host: cannot load modules from " + path + ": " + ex);
-                    }
+                    host.AddModules(Path.GetFullPath(path));
                 }
-                host.Start();
-                Console.WriteLine("Host: modules started");
-            }));
-            new Thread(() => ReadCommands(host, dispatcher)) { IsBackground = true }.Start();
-            Dispatcher.Run();
+                catch (Exception ex)
+                {
+                    Console.WriteLine("Host: cannot load modules from " + path + ": " + ex);
+                }
+            }
+            new Thread(() => ReadCommands(host)) { IsBackground = true }.Start();
+            host.Run();
+            Console.WriteLine("Host: ended");
             return 0;
         }
 
-        private static void ReadCommands(ModuleHost host, Dispatcher dispatcher)
+        private static void ReadCommands(ModuleHost host)
         {
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -60,11 +53,9 @@ namespace Evvovik.ImagingHost
                 {
                     if (words[0] == "quit")
                     {
-                        // Ended at once: Mono's orderly exit can wait for ever on the modules'
-                        // WCF channels.
                         Console.WriteLine("Host: quit");
-                        Console.Out.Flush();
-                        Process.GetCurrentProcess().Kill();
+                        host.Quit();
+                        return;
                     }
                     else if (words[0] == "wm" && words.Length == 4)
                     {
@@ -72,7 +63,7 @@ namespace Evvovik.ImagingHost
                     }
                     else if (words[0] == "tray" && words.Length == 2)
                     {
-                        dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => host.Shell.ClickTrayIcon(int.Parse(words[1]))));
+                        host.ClickTrayIcon(int.Parse(words[1]));
                     }
                     else if (words[0] == "patient")
                     {
