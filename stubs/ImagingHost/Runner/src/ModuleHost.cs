@@ -65,8 +65,8 @@ namespace Evvovik.ImagingHost
         }
 
         /// <summary>
-        /// The module classes (V1 or V2 IGenericClientStub, of any visibility) of the assembly, in the order
-        /// they are given; a module's steps run in the order its assembly was added.
+        /// The module classes (V1 or V2 IGenericClientStub, of any visibility) of the assembly, in
+        /// the order they are given; a module's steps run in the order its assembly was added.
         /// </summary>
         public void AddModules(string assemblyPath)
         {
@@ -137,8 +137,8 @@ namespace Evvovik.ImagingHost
 
         /// <summary>
         /// Ends the host the way the real one ends when its main window closes: Closed is raised,
-        /// the modules' container is disposed, and Run returns. A dispose that hangs (a WCF channel
-        /// under Mono) is left after 10 s.
+        /// the modules' container is disposed, and Run returns. A dispose that hangs (as a channel's
+        /// close can under Mono) is left after 10 s.
         /// </summary>
         public void Quit()
         {
