@@ -85,7 +85,7 @@ namespace Evvovik.ImagingHost
         /// <summary>
         /// Mono has no WPF: the modules' WPF types come from the stand-in beside the host.
         /// </summary>
-        public static Assembly ResolveWpfStandIn(object sender, ResolveEventArgs args)
+        private static Assembly ResolveWpfStandIn(object sender, ResolveEventArgs args)
         {
             var name = new AssemblyName(args.Name).Name;
             var path = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "wpf-standin", name + ".dll");
