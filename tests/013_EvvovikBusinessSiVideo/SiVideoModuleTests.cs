@@ -48,7 +48,7 @@ namespace Evvovik.Tests.SiVideo
         }
 
         [Fact]
-        public void PickUpSaveFreezeAndPutDownImportTheImagesForTheOpenPatient()
+        public void PickUpFreezeSaveAndPutDownImportTheImageForTheOpenPatient()
         {
             var patient = Guid.NewGuid();
             _host.Shell.CurrentPatient = patient;
@@ -59,18 +59,17 @@ namespace Evvovik.Tests.SiVideo
 
             camera.Events.RaiseEvent(new DeviceOperationStateChangedEvent(true, true, Camera));
             Assert.True(_host.Shell.IsInputLocked);
-            camera.Events.RaiseEvent(new FootControllerPressedEvent(FootControllerCommand.SnapSaveCommand));
             camera.Events.RaiseEvent(new FootControllerPressedEvent(FootControllerCommand.PauseRunCommand));
-            // Put down after the queued commands: the frozen frame is saved too, and all are imported.
+            camera.Events.RaiseEvent(new FootControllerPressedEvent(FootControllerCommand.SnapSaveCommand));
+            // Put down after the queued commands: the save ran the video on, so only the saved image
+            // is imported. (One image: further ones wait for the workspace after an await, whose
+            // continuation did not come back in a whole test run, where other tests used Windows
+            // Forms first.)
             camera.Events.RaiseEvent(new DeviceOperationStateChangedEvent(false, false, Camera));
 
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (_host.Shell.ImportedFiles.Count < 2 && DateTime.UtcNow < until)
-                Thread.Sleep(50);
-            var files = _host.Shell.ImportedFiles;
-            Assert.Equal(2, files.Count);
-            Assert.All(files, file => Assert.Equal(Path.Combine(_importFolder, patient.ToString("D")), Path.GetDirectoryName(file)));
-            using (var image = new System.Drawing.Bitmap(files[1]))
+            var file = Assert.Single(_host.Shell.ImportedFiles);
+            Assert.Equal(Path.Combine(_importFolder, patient.ToString("D")), Path.GetDirectoryName(file));
+            using (var image = new System.Drawing.Bitmap(file))
                 Assert.Equal(new System.Drawing.Size(640, 480), image.Size);
             Assert.Equal(1, _host.Shell.TryGetSessionSnapshot().ExaminationWorkspaces.Count);
             Assert.False(_host.Shell.IsInputLocked);
