@@ -5,69 +5,160 @@ namespace Evvovik.Tests.SivisionConnectModule
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Reflection;
-    using Evvovik.ImagingHost;
+    using System.Net;
+    using System.Threading;
     using Evvovik.Api.Common.V1.Settings;
+    using Evvovik.Api.Common.V2;
+    using Evvovik.DentalUnitControl.Camera;
+    using Evvovik.ImagingHost;
+    using Evvovik.Net.TcpIp;
+    using Evvovik.Shared.Module;
     using Evvovik.Shared.Settings;
     using Evvovik.Shared.SivisionConnect;
     using Evvovik.Shared.Tools;
     using Evvovik.SivisionConnect;
-    using Evvovik.SivisionConnect.Camera;
-    using Evvovik.SivisionConnect.Management;
+    using Evvovik.SivisionConnect.Configuration;
+    using Evvovik.Tests.SivisionConnect.Server;
+    using Microsoft.Win32;
     using Xunit;
-    using CameraCommand = Evvovik.SivisionConnect.Camera.FootControllerCommand;
     using FootControllerCommand = Evvovik.Shared.SivisionConnect.FootControllerCommand;
+    using UnitFootControllerCommand = Evvovik.DentalUnitControl.Camera.FootControllerCommand;
 
     /// <summary>
-    /// The module's client models, with the server's callbacks handed to their clients' callback
-    /// handlers as WCF hands them in.
+    /// The module as the imaging host runs it, against a started server and a dental unit.
     /// </summary>
     public class SivisionConnectModuleTests
     {
-        private static T Callback<T>(object model, string clientField)
+        private static readonly Guid SimuCam = new Guid(ServerProcess.SimuCamId);
+
+        private static T Next<T>(BlockingCollection<object> events, Func<T, bool> match)
         {
-            var client = model.GetType().GetField(clientField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(model);
-            return (T)client.GetType().GetProperty("Callback").GetValue(client);
+            var end = DateTime.UtcNow.AddSeconds(20);
+            object item;
+            while (events.TryTake(out item, TimeSpan.FromTicks(Math.Max(0, (end - DateTime.UtcNow).Ticks))))
+            {
+                if (item is T && match((T)item))
+                    return (T)item;
+            }
+            throw new TimeoutException("No " + typeof(T).Name + " came");
         }
 
         [Fact]
-        public void CameraCallbacksComeOutAsPickUpAndFootControllerEventsThatTheVideoModuleActsOn()
+        public void DentalUnitAndServerConfigurationComeOutOnTheHostsEventAggregator()
         {
-            var aggregator = new EventAggregator(new ConsoleLoggerFactory());
-            var events = new BlockingCollection<object>();
-            aggregator.RegisterFor<DeviceOperationStateChangedEvent>(events.Add);
-            aggregator.RegisterFor<FootControllerPressedEvent>(events.Add);
-            var model = new CameraClientModel(new ConsoleLoggerFactory(), aggregator);
-            var callback = Callback<ISivisionConnectCameraServiceCallback>(model, "_cameraClient");
-            var device = Guid.NewGuid();
+            using (var started = new StartedServer())
+            using (new AlternatePorts(started.Server))
+            {
+                int port = ServerProcess.FreePort(0);
+                var tcpIpServer = new TcpIpServer((DucpServicePort)port, true);
+                var unit = new CameraControlServer(tcpIpServer);
+                unit.RegisterCameraReceived += (s, e) => unit.SendCameraRegisteredResponse(true);
+                unit.ChangeCameraStatusReceived += (s, e) => unit.SendCameraStatusResponse(e.PickedUp, true);
+                tcpIpServer.OpenAsync(IPAddress.Loopback);
+                var management = new TestManagementClient(started.Server.ManagementPort);
+                management.Connect(false);
+                var host = new ModuleHost();
+                host.AddModules(typeof(SharedModule).Assembly.Location);
+                host.AddModules(typeof(CameraClientModel).Assembly.Location);
+                host.AddModules(typeof(VideoModule).Assembly.Location);
+                var video = host.Modules.OfType<VideoModule>().Single();
+                var ui = new Thread(host.Run) { IsBackground = true };
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+                try
+                {
+                    management.Service.ConnectCameraSimulator(true, (ushort)port);
+                    Assert.Equal("127.0.0.1", Next<DentalUnitIpAddressChangedEvent>(video.Events, e => true).DentalUnitIpAddress);
+                    // The module mounts the cameras its settings enable: every new one.
+                    ServerProcess.WaitFor(() => management.Service.GetServerConnectionState().IsDentalUnitConnected &&
+                                                management.Service.GetDeviceInformation(new[] { SimuCam }).Single().MountQueue.Any(), "the dental unit and the module's mount");
 
-            callback.OperationStateChanged(new OperationStateChangedEventArgs(device, new OperationState(true, true)));
-            callback.FootControllerPressed(new FootControllerPressedEventArgs(CameraCommand.Shutdown));
-            callback.FootControllerPressed(new FootControllerPressedEventArgs(CameraCommand.Increment));
-            callback.FootControllerPressed(new FootControllerPressedEventArgs(CameraCommand.Decrement));
-
-            var pickUp = Assert.IsType<DeviceOperationStateChangedEvent>(events.Take());
-            Assert.Equal(device, pickUp.DeviceId);
-            Assert.True(pickUp.IsPickedUp && pickUp.IsActivated);
-            Assert.Equal(FootControllerCommand.SnapSaveCommand, Assert.IsType<FootControllerPressedEvent>(events.Take()).Command);
-            Assert.Equal(FootControllerCommand.PauseRunCommand, Assert.IsType<FootControllerPressedEvent>(events.Take()).Command);
-            Assert.Equal(0, events.Count);
+                    unit.SendUserInteractionCameraEvent(true, true);
+                    Next<DeviceOperationStateChangedEvent>(video.Events, e => e.DeviceId == SimuCam && e.IsPickedUp);
+                    unit.SendUserInteractionFootcontrollerEvent(UnitFootControllerCommand.ShowNextPictureUp);
+                    Assert.Equal(FootControllerCommand.SnapSaveCommand, Next<FootControllerPressedEvent>(video.Events, e => true).Command);
+                    unit.SendUserInteractionFootcontrollerEvent(UnitFootControllerCommand.ShowNextPictureDown);
+                    Assert.Equal(FootControllerCommand.PauseRunCommand, Next<FootControllerPressedEvent>(video.Events, e => true).Command);
+                }
+                finally
+                {
+                    video.Activated.Wait(20000);
+                    host.Quit();
+                    management.Service.ConnectCameraSimulator(false, (ushort)port);
+                    management.Leave();
+                    tcpIpServer.Dispose();
+                    Assert.True(ui.Join(20000), "the host does not end");
+                }
+            }
         }
 
-        [Fact]
-        public void ServerConfigurationIsPublishedAsTheDentalUnitAddressAndAgainOnRequest()
+        /// <summary>
+        /// Stands for the video module: takes the module's events from the host's event aggregator.
+        /// </summary>
+        private class VideoModule : IGenericClientStub
         {
-            var aggregator = new EventAggregator(new ConsoleLoggerFactory());
-            var addresses = new BlockingCollection<string>();
-            aggregator.RegisterFor<DentalUnitIpAddressChangedEvent>(e => addresses.Add(e.DentalUnitIpAddress));
-            var model = new ManagementClient(new ConsoleLoggerFactory(), aggregator);
-            var callback = Callback<ISivisionConnectManagementServiceCallback>(model, "_managementClient");
+            public readonly BlockingCollection<object> Events = new BlockingCollection<object>();
 
-            aggregator.RaiseEvent(new IpAddressRequestedEvent());
-            callback.ConfigurationChanged(new ConfigurationChangedEventArgs(new Configuration { DentalUnitIpAddress = "127.0.0.1" }));
-            aggregator.RaiseEvent(new IpAddressRequestedEvent());
+            public readonly ManualResetEventSlim Activated = new ManualResetEventSlim();
 
-            Assert.Equal(new[] { "127.0.0.1", "127.0.0.1" }, addresses.ToArray());
+            public void RegisterComponents(IServiceRegistrar serviceRegistrar)
+            {
+            }
+
+            public void WireComponents(IServiceLocator serviceLocator)
+            {
+                var aggregator = serviceLocator.Resolve<EventAggregator>();
+                aggregator.RegisterFor<DeviceOperationStateChangedEvent>(Events.Add);
+                aggregator.RegisterFor<FootControllerPressedEvent>(Events.Add);
+                aggregator.RegisterFor<DentalUnitIpAddressChangedEvent>(Events.Add);
+            }
+
+            public void ActivateComponents(IServiceLocator serviceLocator)
+            {
+                Activated.Set();
+            }
+        }
+
+        /// <summary>
+        /// The registry's alternate ports, where a started server publishes its ports and where the
+        /// clients without a configured port find them, set to the test server's; what stood there
+        /// before is put back.
+        /// </summary>
+        private sealed class AlternatePorts : IDisposable
+        {
+            private const string Key = @"SOFTWARE\Evvovik Dental Systems\SIVISION connect";
+            private readonly List<Tuple<RegistryKey, string, object>> _saved = new List<Tuple<RegistryKey, string, object>>();
+
+            public AlternatePorts(ServerProcess server)
+            {
+                foreach (var hive in new[] { Registry.LocalMachine, Registry.CurrentUser })
+                {
+                    using (var key = hive.OpenSubKey(Key))
+                    {
+                        foreach (var service in new[] { "Management", "Camera" })
+                        {
+                            foreach (var name in new[] { "alternate" + service + "PortNumber", "alternate" + service + "PortNumber.timestamp" })
+                                _saved.Add(Tuple.Create(hive, name, key == null ? null : key.GetValue(name)));
+                        }
+                    }
+                }
+                WcfConfiguration.Instance.SetAlternatePortNumber(WcfConfiguration.Instance.DefaultManagementServiceName, server.ManagementPort);
+                WcfConfiguration.Instance.SetAlternatePortNumber(WcfConfiguration.Instance.DefaultCameraServiceName, server.CameraPort);
+            }
+
+            public void Dispose()
+            {
+                foreach (var saved in _saved)
+                {
+                    using (var key = saved.Item1.OpenSubKey(Key, true))
+                    {
+                        if (key != null && saved.Item3 == null)
+                            key.DeleteValue(saved.Item2, false);
+                        else if (key != null)
+                            key.SetValue(saved.Item2, saved.Item3);
+                    }
+                }
+            }
         }
 
         private class CameraList : CameraClientModel
