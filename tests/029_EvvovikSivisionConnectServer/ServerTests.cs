@@ -12,6 +12,7 @@ namespace Evvovik.Tests.SivisionConnect.Server
     using Evvovik.SivisionConnect.Client;
     using Evvovik.SivisionConnect.Client.Camera;
     using Evvovik.SivisionConnect.Client.Management;
+    using Evvovik.SivisionConnect.Configuration;
     using Evvovik.SivisionConnect.Management;
     using Xunit;
     using FootControllerCommand = Evvovik.SivisionConnect.Camera.FootControllerCommand;
@@ -213,6 +214,33 @@ namespace Evvovik.Tests.SivisionConnect.Server
             {
                 management.Leave();
                 Disconnect(first, second, reference);
+            }
+        }
+
+        [Fact]
+        public void ClientWhoseConnectionEndsIsUnregisteredAndItsKeyRegistersAgain()
+        {
+            var again = new TestCameraClient(_Server.CameraPort, "Ended");
+            // A client process that ends closes its connection without unregistering.
+            var factory = new DuplexChannelFactory<ISivisionConnectCameraService>(new InstanceContext(again.Callback), WcfConfiguration.Instance.DefaultBinding,
+                WcfConfiguration.Instance.GetEndpointAddress(_Server.CameraPort, WcfConfiguration.Instance.DefaultCameraServiceName));
+            var management = new TestManagementClient(_Server.ManagementPort);
+            management.Connect(false);
+            try
+            {
+                var ended = factory.CreateChannel();
+                ended.Register(again.ClientKey);
+                Assert.Contains(management.Service.GetCameraClients(), client => client == again.ClientKey);
+                ((ICommunicationObject)ended).Abort();
+                ServerProcess.WaitFor(() => !management.Service.GetCameraClients().Contains(again.ClientKey), "the ended client's removal", 10);
+                again.Connect(false);
+                Assert.Equal(ClientState.Connected, again.State);
+            }
+            finally
+            {
+                factory.Abort();
+                management.Leave();
+                Disconnect(again);
             }
         }
 

@@ -31,6 +31,15 @@ namespace Evvovik.SivisionConnect.Server.Clients
                 comObjCallback.Faulted += this.CallbackFaulted;
                 comObjCallback.Closed += this.CallbackClosed;
             }
+
+            // Under Mono the callback channel raises neither event when the client's connection
+            // ends; the session's InstanceContext is closed then, so it is watched as well.
+            this.Session = OperationContext.Current != null ? OperationContext.Current.InstanceContext : null;
+            if (this.Session != null)
+            {
+                this.Session.Faulted += this.CallbackFaulted;
+                this.Session.Closed += this.CallbackClosed;
+            }
         }
 
         /// <summary>
@@ -61,6 +70,12 @@ namespace Evvovik.SivisionConnect.Server.Clients
                     comObjCallback.Faulted -= this.CallbackFaulted;
                     comObjCallback.Closed -= this.CallbackClosed;
                 }
+
+                if (this.Session != null)
+                {
+                    this.Session.Faulted -= this.CallbackFaulted;
+                    this.Session.Closed -= this.CallbackClosed;
+                }
             }
         }
 
@@ -68,6 +83,11 @@ namespace Evvovik.SivisionConnect.Server.Clients
         #region Properties/Indexers/Events
 
         internal ClientCallbackRegistry<TCallback> Registry { get; private set; }
+
+        /// <summary>
+        /// The InstanceContext of the WCF session that registered the callback, if any
+        /// </summary>
+        private InstanceContext Session { get; set; }
 
         /// <summary>
         /// Gets the reference to the callback
