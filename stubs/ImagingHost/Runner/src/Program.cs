@@ -36,6 +36,9 @@ namespace Evvovik.ImagingHost
             new Thread(() => ReadCommands(host)) { IsBackground = true }.Start();
             host.Run();
             Console.WriteLine("Host: ended");
+            // The real host's process ends with its main window, whatever threads the modules left
+            // running; here that also lets the finalizers of 007's clients unregister at once.
+            Environment.Exit(0);
             return 0;
         }
 
