@@ -154,16 +154,26 @@ namespace Evvovik.SivisionConnect.Client
 				ICommunicationObject channel = this.ServiceChannel;
 				ThreadPool.QueueUserWorkItem(state =>
 				{
-					this.Cleanup();
-					try
+					// Under the client's SyncRoot (this handler), so that no call of the client starts
+					// between the Unregister and the server's end of the session: under Mono such a
+					// call waits for its timeout (1 min), and the client's reconnect waits as long.
+					lock (this)
 					{
-						if (channel != null)
-							channel.Abort();
+						this.Cleanup();
 					}
-					catch (Exception exception)
+					// Mono's Abort throws when the server has already shut the socket, and leaves the
+					// channel open with no Closed; its failed write has marked the socket as
+					// disconnected, so the second Abort closes the channel.
+					for (int attempt = 0; attempt < 2 && channel != null && channel.State != CommunicationState.Closed; attempt++)
 					{
-						// Mono's Abort can throw when the server has already shut the socket.
-						LoggerDelegateHelper.Log(Log, this, TraceLevel.Warning, () => "Error aborting the channel. Reason: " + exception);
+						try
+						{
+							channel.Abort();
+						}
+						catch (Exception exception)
+						{
+							LoggerDelegateHelper.Log(Log, this, TraceLevel.Warning, () => "Error aborting the channel. Reason: " + exception);
+						}
 					}
 				});
 			}

@@ -128,6 +128,8 @@ namespace Evvovik.Tests.SivisionConnect.Server
         public ServerProcess Start()
         {
             var lockFile = Path.Combine(Folder, "server.lock");
+            // A restart must not read the stopped service's pid.
+            File.Delete(lockFile);
             using (var process = Process.Start(StartInfo("mono-service", "-l:" + lockFile + " -d:" + Folder + " " + ExeName, false)))
             {
                 process.WaitForExit(30000);
