@@ -5,13 +5,10 @@ namespace Evvovik.Tests.SivisionConnectModule
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Net;
     using System.Threading;
     using Evvovik.Api.Common.V1.Settings;
     using Evvovik.Api.Common.V2;
-    using Evvovik.DentalUnitControl.Camera;
     using Evvovik.ImagingHost;
-    using Evvovik.Net.TcpIp;
     using Evvovik.Shared.Module;
     using Evvovik.Shared.Settings;
     using Evvovik.Shared.SivisionConnect;
@@ -49,12 +46,8 @@ namespace Evvovik.Tests.SivisionConnectModule
             using (var started = new StartedServer())
             using (new AlternatePorts(started.Server))
             {
-                int port = ServerProcess.FreePort(0);
-                var tcpIpServer = new TcpIpServer((DucpServicePort)port, true);
-                var unit = new CameraControlServer(tcpIpServer);
-                unit.RegisterCameraReceived += (s, e) => unit.SendCameraRegisteredResponse(true);
-                unit.ChangeCameraStatusReceived += (s, e) => unit.SendCameraStatusResponse(e.PickedUp, true);
-                tcpIpServer.OpenAsync(IPAddress.Loopback);
+                var dentalUnit = new SimulatedDentalUnit();
+                var unit = dentalUnit.Unit;
                 var management = new TestManagementClient(started.Server.ManagementPort);
                 management.Connect(false);
                 var host = new ModuleHost();
@@ -67,7 +60,7 @@ namespace Evvovik.Tests.SivisionConnectModule
                 ui.Start();
                 try
                 {
-                    management.Service.ConnectCameraSimulator(true, (ushort)port);
+                    management.Service.ConnectCameraSimulator(true, (ushort)dentalUnit.Port);
                     Assert.Equal("127.0.0.1", Next<DentalUnitIpAddressChangedEvent>(video.Events, e => true).DentalUnitIpAddress);
                     // The module mounts the cameras its settings enable: every new one.
                     ServerProcess.WaitFor(() => management.Service.GetServerConnectionState().IsDentalUnitConnected &&
@@ -84,9 +77,9 @@ namespace Evvovik.Tests.SivisionConnectModule
                 {
                     video.Activated.Wait(20000);
                     host.Quit();
-                    management.Service.ConnectCameraSimulator(false, (ushort)port);
+                    management.Service.ConnectCameraSimulator(false, (ushort)dentalUnit.Port);
                     management.Leave();
-                    tcpIpServer.Dispose();
+                    dentalUnit.Dispose();
                     Assert.True(ui.Join(20000), "the host does not end");
                 }
             }

@@ -95,6 +95,34 @@ namespace Evvovik.Tests.SivisionConnect.Server
         }
     }
 
+    /// <summary>
+    /// A dental unit on a free loopback port that confirms the server's camera registration and
+    /// status changes; the tests send its user interactions through Unit.
+    /// </summary>
+    public sealed class SimulatedDentalUnit : IDisposable
+    {
+        private readonly TcpIpServer _TcpIpServer;
+
+        public SimulatedDentalUnit()
+        {
+            Port = ServerProcess.FreePort(0);
+            _TcpIpServer = new TcpIpServer((DucpServicePort)Port, true);
+            Unit = new CameraControlServer(_TcpIpServer);
+            Unit.RegisterCameraReceived += (s, e) => Unit.SendCameraRegisteredResponse(true);
+            Unit.ChangeCameraStatusReceived += (s, e) => Unit.SendCameraStatusResponse(e.PickedUp, true);
+            _TcpIpServer.OpenAsync(IPAddress.Loopback);
+        }
+
+        public int Port { get; private set; }
+
+        public CameraControlServer Unit { get; private set; }
+
+        public void Dispose()
+        {
+            _TcpIpServer.Dispose();
+        }
+    }
+
     public static class TestClients
     {
         /// <summary>
@@ -276,18 +304,14 @@ namespace Evvovik.Tests.SivisionConnect.Server
         [Fact]
         public void DentalUnitPickUpAndFootControllerReachTheCameraClient()
         {
-            int port = ServerProcess.FreePort(0);
-            var tcpIpServer = new TcpIpServer((DucpServicePort)port, true);
-            var unit = new CameraControlServer(tcpIpServer);
-            unit.RegisterCameraReceived += (s, e) => unit.SendCameraRegisteredResponse(true);
-            unit.ChangeCameraStatusReceived += (s, e) => unit.SendCameraStatusResponse(e.PickedUp, true);
-            tcpIpServer.OpenAsync(IPAddress.Loopback);
+            var dentalUnit = new SimulatedDentalUnit();
+            var unit = dentalUnit.Unit;
             var management = new TestManagementClient(_Server.ManagementPort);
             management.Connect(false);
             var camera = ConnectCameraClient("Picker");
             try
             {
-                management.Service.ConnectCameraSimulator(true, (ushort)port);
+                management.Service.ConnectCameraSimulator(true, (ushort)dentalUnit.Port);
                 ServerProcess.WaitFor(() => management.Service.GetServerConnectionState().IsDentalUnitConnected, "the dental unit link");
                 Assert.Equal(MountState.Mounted, camera.Service.MountDevice(SimuCam));
 
@@ -303,10 +327,10 @@ namespace Evvovik.Tests.SivisionConnect.Server
             }
             finally
             {
-                management.Service.ConnectCameraSimulator(false, (ushort)port);
+                management.Service.ConnectCameraSimulator(false, (ushort)dentalUnit.Port);
                 management.Leave();
                 Disconnect(camera);
-                tcpIpServer.Dispose();
+                dentalUnit.Dispose();
             }
         }
     }
