@@ -106,9 +106,9 @@ namespace Evvovik.SivisionConnect.Management
 		public override string ToString()
 		{
 			StringBuilder sb = new StringBuilder();
-			// MountQueue must not be null here, or the loop throws. An empty array prints as
+			// A null MountQueue is treated as empty. An empty array prints as
 			// "MountQueue=()".
-			foreach (ClientKey key in MountQueue)
+			foreach (ClientKey key in MountQueue ?? new ClientKey[0])
 			{
 				// The separator goes only before the second and later keys, giving "a, b".
 				if (sb.Length > 0)
