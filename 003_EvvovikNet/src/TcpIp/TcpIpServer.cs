@@ -28,6 +28,8 @@ namespace Evvovik.Net.TcpIp
         /// </summary>
         private static Int64 _NameCounter = 0;
 
+        private Int32 _MaxNumberOfConnections;
+
         #endregion
 
         #region EventHandlers
@@ -60,8 +62,9 @@ namespace Evvovik.Net.TcpIp
             // necessary for testing with zero-based-counters...
             Name = ((Char)(_NameCounter++ % 26 + (Int32)'A')).ToString();
 
-            // The capacity given here is read back as MaxNumberOfConnections; a maximum of 0 gives
-            // capacity 0, which the limit checks treat as unlimited.
+            // The maximum given here is read back as MaxNumberOfConnections; a maximum of 0 is
+            // treated as unlimited by the limit checks.
+            _MaxNumberOfConnections = maxNumberOfConnections;
             Clients = new List<TcpIpClient>(maxNumberOfConnections);
 
             _IPAddress = ipAddress;
@@ -78,14 +81,13 @@ namespace Evvovik.Net.TcpIp
         #region collection/maximum counting
 
         /// <summary>
-        /// Reads List.Capacity, so it holds only while nothing grows the list past its initial
-        /// capacity; adding beyond it raises Capacity and so the limit.
+        /// Returns the maximum given to the constructor; 0 means unlimited.
         /// </summary>
         protected Int32 MaxNumberOfConnections
         {
             get {
                 var clients = Clients;
-                return clients == null ? 0 : clients.Capacity;
+                return clients == null ? 0 : _MaxNumberOfConnections;
             }
         }
 
@@ -166,6 +168,10 @@ namespace Evvovik.Net.TcpIp
             else
             {
                 client = null;
+
+                var listener = Listener;
+                if (_CloseRequested == false && listener != null && ConnectionState == EndpointConnectionState.Listening)
+                    listener.ListenAsync();
             }
 
             if (client != null)
