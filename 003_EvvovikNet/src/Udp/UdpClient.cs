@@ -381,6 +381,8 @@ namespace Evvovik.Net.Udp
             }
         }
 
+        private System.Net.Sockets.UdpClient _ReceivingClient;
+
         /// <summary>
         /// Posts a single receive; the callback re-arms it, so only one receive is outstanding per
         /// socket.
@@ -388,8 +390,19 @@ namespace Evvovik.Net.Udp
         protected void InnerUdpClientBeginReceive()
         {
             var udpClient = InnerUdpClient;
-            if (!ReferenceEquals(udpClient, null) && Enabled)
-                udpClient.BeginReceive(new AsyncCallback(InnerUdpClientEndReceive), udpClient);
+            if (!ReferenceEquals(udpClient, null) && Enabled
+                && !ReferenceEquals(Interlocked.Exchange(ref _ReceivingClient, udpClient), udpClient))
+            {
+                try
+                {
+                    udpClient.BeginReceive(new AsyncCallback(InnerUdpClientEndReceive), udpClient);
+                }
+                catch
+                {
+                    Interlocked.CompareExchange(ref _ReceivingClient, null, udpClient);
+                    throw;
+                }
+            }
         }
 
         #endregion
@@ -398,6 +411,7 @@ namespace Evvovik.Net.Udp
         {
             var innerUdpClient = InnerUdpClient;
             var udpClient = asyncResult.AsyncState as System.Net.Sockets.UdpClient;
+            Interlocked.CompareExchange(ref _ReceivingClient, null, udpClient);
             // Results from a replaced or disposed socket are ignored and not re-armed, which ends
             // that socket's receive loop.
             if(!ReferenceEquals(udpClient, innerUdpClient))
