@@ -100,9 +100,9 @@ namespace Evvovik.SivisionConnect.Client.Configuration
                 ? sectionName
                 : "evvovik.sivisionconnect.client";
 
-            // The shared all-users file only replaces an explicitly given file name. Load() passes
-            // null, so it never consults the shared file.
-            if (!string.IsNullOrEmpty(exeConfigFilename))
+            // The shared all-users file is used only when no file name is given, as Load() does. An
+            // explicitly given file name is always kept.
+            if (string.IsNullOrEmpty(exeConfigFilename))
             {
                 // Replace file name with one in all users (AppData/..) if it exists.
                 string allUsersExeConfigFilename = AllUsersExeConfigFilename;
@@ -213,8 +213,8 @@ namespace Evvovik.SivisionConnect.Client.Configuration
                     }
                 }
 
-                // This uses the parameterless Load, so the executable's own configuration is
-                // changed, not the shared all-users file.
+                // This uses the parameterless Load, so the shared all-users file is changed if it
+                // exists, otherwise the executable's own configuration.
                 ClientConfigurationSection clientSection = Load();
                 if (mgmtPort.HasValue)
                 {
