@@ -96,9 +96,9 @@ namespace Evvovik.SivisionConnect
         {
             if (_cameraConfiguration != null)
             {
-                // The live collection replaces the stored one, so cameras missing from the current
-                // list are dropped from the saved configuration.
-                _cameraConfiguration.CameraConfigurations = CameraCollection;
+                // A copy of the live collection replaces the stored one, so cameras missing from the
+                // current list are dropped from the saved configuration.
+                _cameraConfiguration.CameraConfigurations = new ObservableCollection<CameraModel>(CameraCollection);
                 _settingsGateway.Save("CameraConfiguration", _cameraConfiguration, SettingsScope.Station);
             }
             else
