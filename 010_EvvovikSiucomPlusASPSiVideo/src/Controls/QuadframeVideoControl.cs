@@ -432,10 +432,10 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 		// Set default images for all clients
 		private void SetDefaultImage()
 		{
-			pictureBoxVideo1.Image = Resources.DefaultImage;
-			pictureBoxVideo2.Image = Resources.DefaultImage;
-			pictureBoxVideo3.Image = Resources.DefaultImage;
-			pictureBoxVideo4.Image = Resources.DefaultImage;
+			if (pictureBoxVideo1.Image == null) pictureBoxVideo1.Image = Resources.DefaultImage;
+			if (pictureBoxVideo2.Image == null) pictureBoxVideo2.Image = Resources.DefaultImage;
+			if (pictureBoxVideo3.Image == null) pictureBoxVideo3.Image = Resources.DefaultImage;
+			if (pictureBoxVideo4.Image == null) pictureBoxVideo4.Image = Resources.DefaultImage;
 		}
 
 		// Pause video display
@@ -583,8 +583,13 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 		{
 			// Wraps 1 back to 4, but steps by plain numbers, not in the reverse of the 1, 2, 4, 3
 			// order used by NextImage.
-			m_nVideoControl--;
-			if (m_nVideoControl < 1) m_nVideoControl = 4;
+			int nPrev = m_nVideoControl - 1;
+			if (nPrev < 1) nPrev = 4;
+			if (this.Visible == true && cam.IsStopped == false)
+			{
+				SwitchVideoControl(nPrev);
+			}
+			else m_nVideoControl = nPrev;
 
 			m_ctrlOverlay.SwitchTo(m_nVideoControl);
 		}
