@@ -427,6 +427,7 @@ namespace Evvovik.Camera.FendeVan.Forms
         {
           // Asks the host to switch the device into loader mode, then waits off the UI thread for
           // a connection-state change.
+          LoaderIsConnectedSignalled.Reset();
           this.OnActivateBootLoader(System.EventArgs.Empty);
           buttonUpdate.Enabled = false;
 
