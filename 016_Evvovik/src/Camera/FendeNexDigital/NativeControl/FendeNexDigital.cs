@@ -808,7 +808,10 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             }
 
             if (IsConnected)
+            {
+                IsConnecting = false;
                 throw new InvalidOperationException("Already connected");
+            }
 
             Log.WriteEntry(this, AppLogEntryType.Debug, "Connect(" + portName + ", " + forceReconnect + ")");
 
