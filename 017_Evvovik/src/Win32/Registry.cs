@@ -70,7 +70,7 @@ namespace Evvovik.Win32
                                 // The port is stored as a DWORD; the timestamp lets the reader
                                 // pick the newest entry across hives.
                                 productKey.SetValue(valueName, (object)portNumber, RegistryValueKind.DWord);
-                                productKey.SetValue(valueName + ".timestamp", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), RegistryValueKind.String);
+                                productKey.SetValue(valueName + ".timestamp", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture), RegistryValueKind.String);
                             }
                             if (productKey != null) productKey.Close();
                             if (companyKey != null) companyKey.Close();
@@ -115,7 +115,7 @@ namespace Evvovik.Win32
                 DateTime timestampNew;
                 // Paths that have no stored timestamp get MinValue plus 1 to 4 seconds, so a later
                 // path without a timestamp still outranks an earlier one.
-                string defaultTimestamp = DateTime.MinValue.AddSeconds(i + 1).ToString("dd.MM.yyyy HH:mm:ss");
+                string defaultTimestamp = DateTime.MinValue.AddSeconds(i + 1).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                 // The timestamp must use the exact pattern the setter writes; any other format
                 // makes ParseExact throw FormatException.
                 timestampNew = DateTime.ParseExact((string)Microsoft.Win32.Registry.GetValue(path, valueName + ".timestamp", defaultTimestamp) ?? defaultTimestamp, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal);
