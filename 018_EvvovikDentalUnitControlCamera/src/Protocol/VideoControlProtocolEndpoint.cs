@@ -41,7 +41,7 @@ namespace Evvovik.DentalUnitControl.Camera.Protocol
       // Check wheter TCP/IP client is mounted
       // Check protocol condition
 
-      if (m_TcpIpEndpoint.ConnectionState == EndpointConnectionState.Connected)
+      if (m_TcpIpEndpoint != null && m_TcpIpEndpoint.ConnectionState == EndpointConnectionState.Connected)
       {
         // Create message buffer
         MemoryStream messageStream = new MemoryStream();
