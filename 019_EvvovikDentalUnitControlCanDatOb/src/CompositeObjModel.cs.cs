@@ -247,12 +247,16 @@ namespace Evvovik.DentalUnitControl.CanDatObj
 
             var rawValueType = DatObj.GetRawValueTypeByLength(datObj.Length);
             // Constructed message types are cached per data object in a static dictionary shared
-            // by all instances; the dictionary has no lock.
-            var type = DatObjTypes.ContainsKey(@object) ? DatObjTypes[@object] : null;
-            if (type == null)
+            // by all instances; access is locked on the dictionary.
+            Type type;
+            lock (DatObjTypes)
             {
-                type = typeof(DatObjMessage<,,>).MakeGenericType(datObj.GetType(), datObj.Type, rawValueType);
-                DatObjTypes[@object] = type;
+                type = DatObjTypes.ContainsKey(@object) ? DatObjTypes[@object] : null;
+                if (type == null)
+                {
+                    type = typeof(DatObjMessage<,,>).MakeGenericType(datObj.GetType(), datObj.Type, rawValueType);
+                    DatObjTypes[@object] = type;
+                }
             }
 
             // A null data buffer decodes as raw value 0 converted to the raw type that fits the
@@ -587,12 +591,13 @@ namespace Evvovik.DentalUnitControl.CanDatObj
             {
                 // Only when tx is not included in RTR queries, each tx object that has a data
                 // object named ending in RESET_STATUS gets that value set from a single 0x01 byte.
-                // Objects is read without a null check here, unlike elsewhere.
+                // Objects that are null are skipped here, as elsewhere.
                 foreach (var canObjMessage in tx)
                 {
                     ct.ThrowIfCancellationRequested();
                     //init reset status
-                    var resetStatusDatObj = canObjMessage.Object.Objects.FirstOrDefault(row => row.Name.EndsWith("RESET_STATUS"));
+                    var resetStatusDatObj = !ReferenceEquals(canObjMessage.Object.Objects, null)
+                        ? canObjMessage.Object.Objects.FirstOrDefault(row => row.Name.EndsWith("RESET_STATUS")) : null;
                     var resetStatusDatObjMessage = !ReferenceEquals(resetStatusDatObj, null)
                         ? CreateDatObjMessage(tag: null, @object: resetStatusDatObj, timestamp: DateTime.UtcNow,
                                                         data: new Byte[] { 0x01 }) : null;
