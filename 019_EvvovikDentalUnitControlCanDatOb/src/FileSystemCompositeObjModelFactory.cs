@@ -317,9 +317,13 @@ namespace Evvovik.DentalUnitControl.CanDatObj
 
         public ICompositeObjModel CreateCompositeObjModel(string name, Version version = null, DateTime asOf = default(DateTime))
         {
-            // Registry is read without the lock that Register takes.
-            ObjDefinitionAttribute attribute = Registry.Keys.FindNearest(name, version, asOf);
-            Type type = Equals(attribute, null) == false ? Registry[attribute] : null;
+            // Registry is read under the lock that Register takes.
+            Type type;
+            lock (Registry)
+            {
+                ObjDefinitionAttribute attribute = Registry.Keys.FindNearest(name, version, asOf);
+                type = Equals(attribute, null) == false ? Registry[attribute] : null;
+            }
             // When no model matches, a version-warning model is returned instead of null.
             var result = type != null ? (ICompositeObjModel) Activator.CreateInstance(type) : new NotifyVersionCompositeObjModel();
             return result;
