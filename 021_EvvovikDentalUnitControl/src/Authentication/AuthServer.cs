@@ -151,9 +151,14 @@ namespace Evvovik.DentalUnitControl.Authentication
             var id = challengeMessage.Id;
             lock (s)
             {
+                if (s.ContainsKey(id))
+                {
+                    throw new ArgumentException("challengeMessage.Id");
+                }
+
                 // Each server has at most one pending challenge; starting a new one drops the old
                 // entry and reports it as cancelled.
-                var kvp = s.FirstOrDefault(item => ReferenceEquals(item.Value.Item1, this));
+                var kvp = s.FirstOrDefault(item => item.Value != null && ReferenceEquals(item.Value.Item1, this));
                 if (kvp.Value != null)
                 {
                     s.Remove(kvp.Key);
