@@ -305,6 +305,10 @@ namespace Evvovik.DentalUnitControl.CanoIP
 				AssertNotDisposed(true);
 				return _Can;
 			}
+			private set
+			{
+				_Can = value;
+			}
 		}
 
 		private void _Can_CanMessageFaulted(object sender, CanMessageFaultedEventArgs e)
@@ -320,6 +324,10 @@ namespace Evvovik.DentalUnitControl.CanoIP
 			get
 			{
 				return _CompositeObjModel;
+			}
+			private set
+			{
+				_CompositeObjModel = value;
 			}
 		}
 
@@ -528,6 +536,10 @@ namespace Evvovik.DentalUnitControl.CanoIP
 					{
 						AppLogHelper.Log(Log, this, AppLogEntryType.Verbose, () => "Closing current connection...");
 						tcpIpClient.CloseAsync();
+					}
+					else
+					{
+						closedSignal.Set();
 					}
 					if (!IsDisposing && !IsDisposed)
 					{
