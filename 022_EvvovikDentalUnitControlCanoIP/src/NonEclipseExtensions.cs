@@ -72,8 +72,8 @@ namespace Evvovik.DentalUnitControl.CanoIP
 
 		public override String ToString()
 		{
-			// "hh" is the 12-hour clock without an AM/PM marker, so 13:05 and 01:05 print alike.
-			return String.Format("{0:dd.MM.yyyy hh:mm:ss.fff};{1};{2}[{3}]", this.TimeStamp, this.EventType, this.Message, ((this.Tag != null) ? this.Tag.ToString() : String.Empty));
+			// "HH" is the 24-hour clock, so 13:05 and 01:05 print differently.
+			return String.Format("{0:dd.MM.yyyy HH:mm:ss.fff};{1};{2}[{3}]", this.TimeStamp, this.EventType, this.Message, ((this.Tag != null) ? this.Tag.ToString() : String.Empty));
 		}
 	}
 
