@@ -89,7 +89,7 @@ namespace Evvovik.DentalUnitControl.Pcan
 		{
 			try
 			{
-				var sb = new System.Text.StringBuilder();
+				var sb = new System.Text.StringBuilder(256);
 				// The cast goes through uint, so negative codes keep their bit pattern instead of
 				// failing. For example, -1 becomes 0xFFFFFFFF.
 				PCANBasic.GetErrorText((TPCANStatus)(uint)returnCode, 0, sb);
