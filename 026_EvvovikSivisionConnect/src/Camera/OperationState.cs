@@ -93,9 +93,9 @@ namespace Evvovik.SivisionConnect.Camera
     /// <returns>true if the instance are equal</returns>
     public static bool operator ==(OperationState a, OperationState b)
     {
-      // This uses the inherited ValueType.Equals, which compares every field. Two states are equal
-      // only when both flags and the ExtensionData reference match.
-      return a.Equals(b);
+      // Compares only the two flags. Two states are equal when both flags match, whatever their
+      // ExtensionData.
+      return a._IsPickedUp == b._IsPickedUp && a._IsActivated == b._IsActivated;
     }
 
     /// <summary>
