@@ -196,8 +196,8 @@ namespace Evvovik.SivisionConnect.Configuration
         return Empty;
       }
 
-      // Whitespace-only input trims to "" and has no comma, so Substring gets -1 and the call ends
-      // in FormatException.
+      // Whitespace-only input trims to "" and has no Guid text, so the call ends in
+      // FormatException.
       value = value.Trim();
       if (value.ToUpperInvariant() == "EMPTY")
       {
@@ -217,6 +217,7 @@ namespace Evvovik.SivisionConnect.Configuration
       int i = value.IndexOf(',');
       if (i < 0)
       {
+        value = value + ",";
         i = value.Length - 1;
       }
 
