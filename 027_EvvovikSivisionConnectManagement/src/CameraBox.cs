@@ -198,7 +198,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
             // A camera in use is not resting in the holder, hence the inversion. An unknown state
             // shows as indeterminate.
             this.checkBox_IsPutDownInMagneticHolder.CheckState = (item != null) && item.InUse.HasValue ? (item.InUse.Value ? CheckState.Unchecked : CheckState.Checked) : CheckState.Indeterminate;
-            this.checkBox_ConfiguredInMagneticHolder.CheckState = (item != null) && item.ConfiguredInActiveDeviceHolder.HasValue ? (item.ConfiguredInActiveDeviceHolder.Value ? CheckState.Unchecked : CheckState.Checked) : CheckState.Indeterminate;
+            this.checkBox_ConfiguredInMagneticHolder.CheckState = (item != null) && item.ConfiguredInActiveDeviceHolder.HasValue ? (item.ConfiguredInActiveDeviceHolder.Value ? CheckState.Checked : CheckState.Unchecked) : CheckState.Indeterminate;
             this.listBox_MountQueue.Items.Clear();
             if ((item != null) && (item.MountQueue != null))
             {
