@@ -8,7 +8,7 @@ namespace Evvovik.SivisionConnect.ManagementConsole.Controls
     /// Holds the server ports and the dental unit IP address for editing in a property grid. Each
     /// setter raises PropertyChanged only when the value really changes.
     /// </summary>
-    internal class ConfigurationSettings
+    internal class ConfigurationSettings : INotifyPropertyChanged
     {
         #region Fields
         string _DentalUnitIpAddress;
