@@ -19,7 +19,7 @@ namespace Evvovik.SivisionConnect.ClientExample
     {
         private IdName _ClientKey = IdName.Parse("(E40E3743-D444-4dd3-9EBC-BABD5D2CF5C8, SIVISION connect Client Example)");
         private ClientConfigurationSettings _ClientConfigurationSettings = new ClientConfigurationSettings();
-        private IdName _DeviceKey = IdName.Parse("E3E96D5F-BD61-4636-9940-77AA5E7C58CD, SDK SimuCam)");
+        private IdName _DeviceKey = IdName.Parse("(E3E96D5F-BD61-4636-9940-77AA5E7C58CD, SDK SimuCam)");
 
         [System.Runtime.Serialization.DataMember]
         [Category("Client Settings")]
