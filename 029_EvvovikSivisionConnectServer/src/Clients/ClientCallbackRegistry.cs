@@ -72,8 +72,11 @@ namespace Evvovik.SivisionConnect.Server.Clients
         /// <returns>True if callback found</returns>
         public bool Contains(TCallback key)
         {
-            // Contains and Count read the dictionary without taking the lock.
-            return this.Subscribers.ContainsKey(key);
+            // Contains and Count read the dictionary under the same lock as registration.
+            lock (this.Subscribers)
+            {
+                return this.Subscribers.ContainsKey(key);
+            }
         }
 
         /// <summary>
@@ -83,7 +86,10 @@ namespace Evvovik.SivisionConnect.Server.Clients
         {
             get
             {
-                return this.Subscribers.Count;
+                lock (this.Subscribers)
+                {
+                    return this.Subscribers.Count;
+                }
             }
         }
 
@@ -307,13 +313,14 @@ namespace Evvovik.SivisionConnect.Server.Clients
             {
                 // copy to avoid collection modification inside of action
                 items = this.Subscribers.Values.ToArray();
-                // The action runs while the lock is still held, so each call blocks other
-                // registrations, unregistrations and lookups until it returns, and an exception
-                // from one item stops the loop for the items after it.
-                foreach (ClientCallbackRegistryItem<TCallback> item in items)
-                {
-                    item.PerformAction(action);
-                }
+            }
+
+            // The action runs after the lock is released, so calls do not block other
+            // registrations, unregistrations and lookups; an exception from one item stops
+            // the loop for the items after it.
+            foreach (ClientCallbackRegistryItem<TCallback> item in items)
+            {
+                item.PerformAction(action);
             }
         }
     }
