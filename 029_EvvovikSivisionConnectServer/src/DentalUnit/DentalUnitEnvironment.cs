@@ -77,7 +77,7 @@ namespace Evvovik.SivisionConnect.Server.DentalUnit
             }
         }
 
-        private bool IpAddressChanging;
+        private volatile bool IpAddressChanging;
 
         private IPAddress _IpAddress;
 
@@ -217,6 +217,7 @@ namespace Evvovik.SivisionConnect.Server.DentalUnit
                     if (IsShuttingDown || !IsSimulationActive && IpAddress == null)
                     {
                         client.CloseAsync();
+                        IpAddressChanging = false;
                     }
                     else
                     {
