@@ -19,7 +19,7 @@ namespace Evvovik.SivisionConnect.Server.Shared
     {
         /// <summary>
         /// Items[0] is the active item. The list object doubles as the lock target and SyncRoot, so
-        /// replacing it, as Sort and NeglectedItem do, moves later locks to the new list.
+        /// Sort and NeglectedItem update its contents in place instead of replacing it.
         /// </summary>
         private List<T> _Items = null;
         private T _neglectedItem = default(T);
@@ -100,12 +100,12 @@ namespace Evvovik.SivisionConnect.Server.Shared
                     {
                         var changeArgs = new ActiveItemChangeEventArgs<T>(oldActiveItem, newActiveItem);
                         OnActiveItemChanging(changeArgs);
-                        Items = newCollection;
+                        ReplaceItems(newCollection);
                         OnActiveItemChanged(changeArgs);
                     }
                     else
                     {
-                        Items = newCollection;
+                        ReplaceItems(newCollection);
                     }
                 }
             }
@@ -135,6 +135,13 @@ namespace Evvovik.SivisionConnect.Server.Shared
                 return false;
             }
             return true;
+        }
+
+        private void ReplaceItems(List<T> newCollection)
+        {
+            Items.Clear();
+            Items.AddRange(newCollection);
+            AppLogHelper.Log(Log, this, AppLogEntryType.Information, () => ItemsAsString);
         }
 
         /// <summary>
@@ -191,8 +198,16 @@ namespace Evvovik.SivisionConnect.Server.Shared
                     return result;
                 });
 
-                // The change events fire only when the head actually differs. The new list is
-                // swapped in between Changing and Changed so that each handler sees the matching
+                // move neglected item to the end, if present
+                if (newCollection.Contains(NeglectedItem))
+                {
+                    var neglectedItem = NeglectedItem;
+                    newCollection.Remove(neglectedItem);
+                    newCollection.Add(neglectedItem);
+                }
+
+                // The change events fire only when the head actually differs. The new order is
+                // copied in between Changing and Changed so that each handler sees the matching
                 // state.
                 var oldActiveItem = Items.Select(item => item).FirstOrDefault();
                 var newActiveItem = newCollection.Select(item => item).FirstOrDefault();
@@ -200,12 +215,12 @@ namespace Evvovik.SivisionConnect.Server.Shared
                 {
                     var changeArgs = new ActiveItemChangeEventArgs<T>(oldActiveItem, newActiveItem);
                     OnActiveItemChanging(changeArgs);
-                    Items = newCollection;
+                    ReplaceItems(newCollection);
                     OnActiveItemChanged(changeArgs);
                 }
                 else
                 {
-                    Items = newCollection;
+                    ReplaceItems(newCollection);
                 }
             }
         }
@@ -313,9 +328,10 @@ namespace Evvovik.SivisionConnect.Server.Shared
                     // prepend item only if there are less items or another item has less or equal preference when already present
                     var oldItemIndex = (ActiveItem == null) ? -1 : PreferredItems.IndexOf(ActiveItem);
                     var newItemIndex = PreferredItems.IndexOf(item);
-                    // A new item takes the front only if the queue is empty or it is preferred and
+                    // A new item takes the front only if the queue is empty, or it is not the
+                    // neglected item and either the head is the neglected item or it is preferred and
                     // ranks ahead of the current head; otherwise it is appended at the end.
-                    if (Items.Count == 0 || (newItemIndex >= 0 && (oldItemIndex < 0 || newItemIndex < oldItemIndex)))
+                    if (Items.Count == 0 || (!AreEqual(item, NeglectedItem) && (AreEqual(Items[0], NeglectedItem) || (newItemIndex >= 0 && (oldItemIndex < 0 || newItemIndex < oldItemIndex)))))
                     {
                         // insert new item at front (fires changed events)
                         var oldActiveItem = (Items.Count <= 0) ? default(T) : Items[0];
