@@ -86,6 +86,10 @@ namespace Evvovik.SivisionConnect.Server.Host
                             if (stopOnly)
                             {
                                 controller.Stop();
+                                if (startOnly)
+                                {
+                                    controller.WaitForStatus(ServiceControllerStatus.Stopped);
+                                }
                             }
 
                             if (startOnly)
