@@ -87,13 +87,13 @@ namespace Evvovik.DentalUnitControl.CanDatObj
         #endregion Properties
 
         /// <summary>
-        /// Format is "dd.MM.yyyy hh:mm:ss.fff value@object"; hh is the 12-hour clock with no AM/PM
-        /// marker, and a missing timestamp prints "? ".
+        /// Format is "dd.MM.yyyy HH:mm:ss.fff value@object"; HH is the 24-hour clock, as in
+        /// ObjMessageBase, and a missing timestamp prints "? ".
         /// </summary>
         public override string ToString()
         {
             return
-                (Timestamp.HasValue ? Timestamp.Value.ToString("dd.MM.yyyy hh:mm:ss.fff ") : "? ") +
+                (Timestamp.HasValue ? Timestamp.Value.ToString("dd.MM.yyyy HH:mm:ss.fff ") : "? ") +
                 Value + "@" + Object;
         }
     }
