@@ -90,5 +90,25 @@ namespace Evvovik.Tests.DentalUnitControl
             Assert.Equal(new StatusMessage { Id = challenge.Id, Status = StatusCode.Failure | StatusCode.Timeout }, Assert.Single(sent));
             Assert.NotEqual(AuthClientState.Authenticated, server.AuthenticationState);
         }
+
+        [Fact]
+        public void ChallengeLeftToTimeOutDoesNotBlockTheNextAuthentication()
+        {
+            var sent = new List<object>();
+            var server = Create(sent);
+            server.ChallengeResponseTimeout = TimeSpan.FromMilliseconds(50);
+
+            Challenge(server, sent);
+            for (var i = 0; i < 100 && server.AuthenticationState == AuthClientState.Authenticating; i++)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.IsType<TimeoutException>(server.AuthenticationError);
+
+            server.ChallengeResponseTimeout = null;
+            var challenge = Challenge(server, sent);
+            server.Process(new ResponseMessage { Id = challenge.Id, Response = Answer(challenge) });
+            Assert.Equal(AuthClientState.Authenticated, server.AuthenticationState);
+        }
     }
 }

@@ -44,6 +44,8 @@ namespace Evvovik.Tests.SivisionConnect
 
             var idName = IdName.Parse("(11111111-2222-3333-4444-555555555555, Foo)");
             Assert.Equal(idName, RoundTripAs<IdName>(idName));
+            Assert.Equal(idName.Id, IdName.Parse("11111111-2222-3333-4444-555555555555").Id);
+            Assert.Equal(idName.Id, IdName.Parse("(11111111-2222-3333-4444-555555555555)").Id);
         }
     }
 }

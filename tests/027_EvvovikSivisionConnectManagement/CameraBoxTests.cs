@@ -3,6 +3,7 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Windows.Forms;
     using Evvovik.SivisionConnect.Camera;
     using Evvovik.SivisionConnect.Management;
     using Evvovik.SivisionConnect.ManagementConsole.Controls;
@@ -37,6 +38,23 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
             Assert.Equal(new[] { fresh }, CameraBox.GetCamerasToUpdate(previous, currents).ToArray());
             Assert.Equal(new[] { already, fresh }, CameraBox.GetCamerasToUpdate(null, currents).ToArray());
             Assert.Empty(CameraBox.GetCamerasToUpdate(previous, null));
+        }
+
+        [Fact]
+        public void HolderCheckBoxesShowTheSelectedCamera()
+        {
+            var cameras = new CameraBox();
+            var list = (ListBox)cameras.Controls.Find("listBoxCameras", true).Single();
+            var configured = (CheckBox)cameras.Controls.Find("checkBox_ConfiguredInMagneticHolder", true).Single();
+            var putDown = (CheckBox)cameras.Controls.Find("checkBox_IsPutDownInMagneticHolder", true).Single();
+            var device = Device("held", true, false);
+            device.ConfiguredInActiveDeviceHolder = true;
+            device.InUse = true;
+            list.Items.Add(device);
+
+            list.SelectedItem = device;
+            Assert.Equal(CheckState.Checked, configured.CheckState);
+            Assert.Equal(CheckState.Unchecked, putDown.CheckState);
         }
     }
 }
