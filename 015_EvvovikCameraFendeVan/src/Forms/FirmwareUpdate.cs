@@ -73,32 +73,32 @@ namespace Evvovik.Camera.FendeVan.Forms
       get { return _Loader; }
       set
       {
-        FendeVanBootLoader EXISTING = _Loader;
-        if (value != EXISTING)
+        FendeVanBootLoader loader = _Loader;
+        if (value != loader)
         {
-          if (null != EXISTING)
+          if (null != loader)
           {
             // Swapping the loader in the middle of a write would orphan that write's events.
             // Dispose is exempt so it can clear the loader after cancelling.
-            if (EXISTING.IsWritingImage && !IsDisposing)
+            if (loader.IsWritingImage && !IsDisposing)
             { throw new System.InvalidOperationException(global::Evvovik.Camera.FendeVan.Properties.Resources.WriteOperationAlreadyInProgress); }
-            EXISTING.WriteImageCompleted -= Loader_WriteImageCompleted;
-            EXISTING.WriteImageFailed -= Loader_WriteImageFailed;
-            EXISTING.WriteImageProgressChanged -= Loader_WriteImageProgressChanged;
-            EXISTING.Connected -= Loader_ConnectionStateChanged;
-            EXISTING.Disconnected -= Loader_ConnectionStateChanged;
+            loader.WriteImageCompleted -= Loader_WriteImageCompleted;
+            loader.WriteImageFailed -= Loader_WriteImageFailed;
+            loader.WriteImageProgressChanged -= Loader_WriteImageProgressChanged;
+            loader.Connected -= Loader_ConnectionStateChanged;
+            loader.Disconnected -= Loader_ConnectionStateChanged;
           }
           _Loader = value;
-          if (null != (EXISTING = _Loader))
+          if (null != (loader = _Loader))
           {
-            EXISTING.WriteImageCompleted += Loader_WriteImageCompleted;
-            EXISTING.WriteImageFailed += Loader_WriteImageFailed;
-            EXISTING.WriteImageProgressChanged += Loader_WriteImageProgressChanged;
+            loader.WriteImageCompleted += Loader_WriteImageCompleted;
+            loader.WriteImageFailed += Loader_WriteImageFailed;
+            loader.WriteImageProgressChanged += Loader_WriteImageProgressChanged;
             // Removing before adding keeps the handler from being attached twice, because the
             // constructor may already have attached it.
-            EXISTING.Connected -= Loader_ConnectionStateChanged;
-            EXISTING.Connected += Loader_ConnectionStateChanged;
-            EXISTING.Disconnected += Loader_ConnectionStateChanged;
+            loader.Connected -= Loader_ConnectionStateChanged;
+            loader.Connected += Loader_ConnectionStateChanged;
+            loader.Disconnected += Loader_ConnectionStateChanged;
           }
           
           System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(() =>
