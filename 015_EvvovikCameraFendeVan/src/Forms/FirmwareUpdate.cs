@@ -101,7 +101,7 @@ namespace Evvovik.Camera.FendeVan.Forms
             loader.Disconnected += Loader_ConnectionStateChanged;
           }
           
-          System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(() =>
+          System.Windows.Forms.MethodInvoker updateControls = new System.Windows.Forms.MethodInvoker(() =>
           {
             // Reads Image before the buttons are recomputed; the value is discarded.
             _ = this.Image;
@@ -115,8 +115,8 @@ namespace Evvovik.Camera.FendeVan.Forms
           // The setter may run on a worker thread, so the UI refresh is marshalled to the
           // control's thread.
           if (this.InvokeRequired)
-          { this.Invoke(SET); }
-          else { SET(); }
+          { this.Invoke(updateControls); }
+          else { updateControls(); }
         }
       }
     }
@@ -265,7 +265,7 @@ namespace Evvovik.Camera.FendeVan.Forms
       {
         if (value != textBox1.Text)
         {
-          System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(
+          System.Windows.Forms.MethodInvoker loadImage = new System.Windows.Forms.MethodInvoker(
           () =>
           {
             // An empty or null path clears the image. Any load error is reported, and the image is
@@ -284,8 +284,8 @@ namespace Evvovik.Camera.FendeVan.Forms
           });
           
           if (this.InvokeRequired)
-          { this.Invoke(SET); }
-          else { SET(); }
+          { this.Invoke(loadImage); }
+          else { loadImage(); }
         }
       }
     }
@@ -304,7 +304,7 @@ namespace Evvovik.Camera.FendeVan.Forms
         if (value != image)
         {
           image = value;
-          System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(() =>
+          System.Windows.Forms.MethodInvoker showImage = new System.Windows.Forms.MethodInvoker(() =>
           {
             FendeVanBootLoader ldr = this.Loader;
             propertyGrid1.SelectedObject = value;
@@ -326,8 +326,8 @@ namespace Evvovik.Camera.FendeVan.Forms
           });
           
           if (this.InvokeRequired)
-          { this.Invoke(SET); }
-          else { SET(); }
+          { this.Invoke(showImage); }
+          else { showImage(); }
         }
       }
     }
@@ -350,7 +350,7 @@ namespace Evvovik.Camera.FendeVan.Forms
       {
         if (value != AllowActivateBootLoader)
         {
-          System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(() =>
+          System.Windows.Forms.MethodInvoker updateControls = new System.Windows.Forms.MethodInvoker(() =>
           {
             _ = this.Loader;
             _ = this.Image;
@@ -360,8 +360,8 @@ namespace Evvovik.Camera.FendeVan.Forms
           });
           
           if (this.InvokeRequired)
-          { this.Invoke(SET); }
-          else { SET(); }
+          { this.Invoke(updateControls); }
+          else { updateControls(); }
         }
       }
     }
@@ -454,7 +454,7 @@ namespace Evvovik.Camera.FendeVan.Forms
                 FendeVanBootLoader connectedLoader = this.Loader;
                 if (!this.IsDisposed && !IsDisposing && this.Visible && DetermineUpdate(false))
                 {
-                  System.Windows.Forms.MethodInvoker SET2 = new System.Windows.Forms.MethodInvoker(() =>
+                  System.Windows.Forms.MethodInvoker startWrite = new System.Windows.Forms.MethodInvoker(() =>
                   {
                     try
                     {
@@ -481,7 +481,7 @@ namespace Evvovik.Camera.FendeVan.Forms
                   });
                   // The write is started on the UI thread because the handlers it fires update
                   // controls directly.
-                  this.Invoke(SET2);
+                  this.Invoke(startWrite);
                 }
               }
             }
