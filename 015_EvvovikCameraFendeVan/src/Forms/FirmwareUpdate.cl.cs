@@ -104,7 +104,7 @@ namespace Evvovik.Camera.FendeVan.Forms
       resources.ApplyResources(this.buttonCancelUpdate, "buttonCancelUpdate");
       this.buttonCancelUpdate.Name = "buttonCancelUpdate";
       this.buttonCancelUpdate.UseVisualStyleBackColor = true;
-      this.buttonCancelUpdate.Click += new System.EventHandler(this.buttonCancelWriteImage_Click);
+      this.buttonCancelUpdate.Click += new System.EventHandler(this.buttonCancelUpdate_Click);
             
       resources.ApplyResources(this.textBox1, "textBox1");
       this.textBox1.Name = "textBox1";
@@ -124,7 +124,7 @@ namespace Evvovik.Camera.FendeVan.Forms
       resources.ApplyResources(this.buttonUpdate, "buttonUpdate");
       this.buttonUpdate.Name = "buttonUpdate";
       this.buttonUpdate.UseVisualStyleBackColor = true;
-      this.buttonUpdate.Click += new System.EventHandler(this.buttonWriteImage_Click);
+      this.buttonUpdate.Click += new System.EventHandler(this.buttonUpdate_Click);
             
       resources.ApplyResources(this.label1, "label1");
       this.label1.Name = "label1";

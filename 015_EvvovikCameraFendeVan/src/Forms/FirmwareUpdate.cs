@@ -567,13 +567,13 @@ namespace Evvovik.Camera.FendeVan.Forms
       this.SelectFirmwareImage();
     }
 
-    private void buttonWriteImage_Click(object sender, System.EventArgs e)
+    private void buttonUpdate_Click(object sender, System.EventArgs e)
     { this.BeginFirmwareUpdate(); }
 
     private void buttonActivateBootloader_Click(object sender, System.EventArgs e)
     { this.OnActivateBootLoader(e); }
 
-    private void buttonCancelWriteImage_Click(object sender, System.EventArgs e)
+    private void buttonCancelUpdate_Click(object sender, System.EventArgs e)
     {
       FendeVanBootLoader ldr = Loader;
       if (null != ldr && ldr.IsWritingImage)
