@@ -103,8 +103,6 @@ namespace Evvovik.Camera.FendeVan.Forms
           
           System.Windows.Forms.MethodInvoker updateControls = new System.Windows.Forms.MethodInvoker(() =>
           {
-            // Reads Image before the buttons are recomputed; the value is discarded.
-            _ = this.Image;
             buttonCancelUpdate.Visible = false;
             label1.Visible = false;
             progressBar1.Visible = false;
@@ -246,7 +244,6 @@ namespace Evvovik.Camera.FendeVan.Forms
           , new object[] { sender, e });
         return;
       }
-      _ = this.Image;
       buttonActivateBootloader.Enabled = DetermineCanActivateBootLoader();
       buttonUpdate.Enabled = DetermineUpdate(false);
       // Releases the worker in BeginFirmwareUpdate waiting for the device to reappear in loader
@@ -352,8 +349,6 @@ namespace Evvovik.Camera.FendeVan.Forms
         {
           System.Windows.Forms.MethodInvoker updateControls = new System.Windows.Forms.MethodInvoker(() =>
           {
-            _ = this.Loader;
-            _ = this.Image;
             buttonActivateBootloader.Tag = value;
             buttonActivateBootloader.Enabled = DetermineCanActivateBootLoader();
             buttonUpdate.Enabled = DetermineUpdate(false);
