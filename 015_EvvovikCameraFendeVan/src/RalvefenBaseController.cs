@@ -96,7 +96,7 @@ namespace Evvovik.Camera.FendeVan
 
 		protected internal RalvefenBaseController(NameValueCollection settings, EventHandler connected, string deviceName)
 		{
-			_lockThis = new object();
+			_requestLock = new object();
 			_responseFinishedEvent = new AutoResetEvent(false);
 			_taskStateEvent = new AutoResetEvent(false);
 
@@ -162,7 +162,7 @@ namespace Evvovik.Camera.FendeVan
 			}
 		}
 
-		private object _lockThis;
+		private object _requestLock;
 		private CameraOperationState? _operationState;
 
 		private void FendeVanController_Disconnected(object sender, EventArgs e)
@@ -215,7 +215,7 @@ namespace Evvovik.Camera.FendeVan
 			// The flags are checked again under the lock, because two connect notifications can
 			// race past the first test. The lock is re-entered by AwaitResponse on the same
 			// thread, which Monitor allows.
-			lock (_lockThis) {
+			lock (_requestLock) {
 				if (IsConnected && !IsInitialized) {
 					Log.WriteEntry(this, AppLogEntryType.Information, "Initializing in " + CurrentInitializeDelay + "...");
 					// The wait ends early if the device disconnects during the delay.
@@ -488,12 +488,12 @@ namespace Evvovik.Camera.FendeVan
 		/// Sends one request and blocks until OnInputReportReceived calls FinishResponse with the
 		/// matching state or the timeout runs out. The timeout comes from ResponseTimeouts for this
 		/// state, else the Nop entry, else 2 s. For example, SetWhiteBalanceRequested waits 4 s and
-		/// GetStatusRequested waits 2 s. Holding _lockThis keeps at most one request in flight, so
+		/// GetStatusRequested waits 2 s. Holding _requestLock keeps at most one request in flight, so
 		/// TaskState always names the single pending command.
 		/// </summary>
 		private void AwaitResponse(HidOutputReport outputReport, ControllerTaskState stateBeforeTimeout, ControllerTaskState stateAfterTimeout)
 		{
-			lock (_lockThis) {
+			lock (_requestLock) {
 				ResponseTimeout = ResponseTimeouts.ContainsKey(stateBeforeTimeout) ? ResponseTimeouts[stateBeforeTimeout] : ResponseTimeouts.ContainsKey(ControllerTaskState.Nop) ? ResponseTimeouts[ControllerTaskState.Nop] : TimeSpan.FromSeconds(2);
 				_taskStateEvent.Reset();
 				_responseFinishedEvent.Reset();
