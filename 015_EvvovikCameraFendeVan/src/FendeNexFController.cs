@@ -11,7 +11,7 @@ namespace Evvovik.Camera.FendeVan
     {
         public static readonly VidPid VidPid = "Vid_0927&Pid_701e";
 
-        public FendeNexFController() : this((NameValueCollection)null)
+        public FendeNexFController() : this(null)
         {
         }
 
