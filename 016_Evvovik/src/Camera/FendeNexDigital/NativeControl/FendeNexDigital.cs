@@ -103,9 +103,9 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             // 250 ms.
             if (settings != null && (!string.IsNullOrEmpty(settings["wdmDetectDelay"]) || !string.IsNullOrEmpty(settings["activatedDelay"])))
             {
-                var d1 = GetSettingsValue(settings, "wdmDetectDelay", 0U);
-                var d2 = GetSettingsValue(settings, "activatedDelay", 0U);
-                ActivatedDelay = TimeSpan.FromMilliseconds(Math.Max(d1, d2));
+                var wdmDetectDelay = GetSettingsValue(settings, "wdmDetectDelay", 0U);
+                var activatedDelay = GetSettingsValue(settings, "activatedDelay", 0U);
+                ActivatedDelay = TimeSpan.FromMilliseconds(Math.Max(wdmDetectDelay, activatedDelay));
             }
             else
             {
