@@ -595,17 +595,17 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
         /// "USB Serial Port (COM3)" gives "COM3". Null or empty input gives an empty string; text
         /// without a parenthesised part gives null.
         /// </summary>
-        internal static string GetPortName(string s)
+        internal static string GetPortName(string deviceName)
         {
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(deviceName))
                 return string.Empty;
 
-            var index1 = string.IsNullOrEmpty(s) ? new int?() : s.IndexOf("(");
-            var index2 = string.IsNullOrEmpty(s) ? new int?() : s.IndexOf(")");
+            var index1 = string.IsNullOrEmpty(deviceName) ? new int?() : deviceName.IndexOf("(");
+            var index2 = string.IsNullOrEmpty(deviceName) ? new int?() : deviceName.IndexOf(")");
 
             if (index1.HasValue && index2.HasValue && index2.Value > index1.Value)
             {
-                return s.Substring(index1.Value + 1, index2.Value - index1.Value - 1).Trim();
+                return deviceName.Substring(index1.Value + 1, index2.Value - index1.Value - 1).Trim();
             }
 
             return null;
