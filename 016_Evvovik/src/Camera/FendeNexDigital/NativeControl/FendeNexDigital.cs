@@ -623,12 +623,12 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             {
                 foreach (ManagementObject win32PnPEntity in deviceManagement.Get())
                 {
-                    var text1 = (string)win32PnPEntity["Name"]; // USB Serial Port (COM3)
-                    var text2 = GetPortName(text1);
+                    var deviceName = (string)win32PnPEntity["Name"]; // USB Serial Port (COM3)
+                    var devicePortName = GetPortName(deviceName);
 
-                    if (string.IsNullOrEmpty(portName) || portName.Trim() == text2.Trim())
+                    if (string.IsNullOrEmpty(portName) || portName.Trim() == devicePortName.Trim())
                     {
-                        devices.Add(text2.Trim()); // COM3
+                        devices.Add(devicePortName.Trim()); // COM3
                     }
                 }
             }
