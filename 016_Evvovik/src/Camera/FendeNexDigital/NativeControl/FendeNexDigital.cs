@@ -699,10 +699,10 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                                          (ReferenceEquals(producer, null) || string.IsNullOrEmpty(port) || producer.PortName == port);
                             break;
                         case DeviceChangeEvent.Deletion:
-                            var port2 = GetPortName(e.Name);
-                            var producer2 = DataProducer as SerialPort;
+                            var removedPort = GetPortName(e.Name);
+                            var serialPort = DataProducer as SerialPort;
                             disconnect = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital") && 
-                                         (ReferenceEquals(producer2, null) || string.IsNullOrEmpty(port2) || producer2.PortName == port2);
+                                         (ReferenceEquals(serialPort, null) || string.IsNullOrEmpty(removedPort) || serialPort.PortName == removedPort);
                             break;
                     }
 
