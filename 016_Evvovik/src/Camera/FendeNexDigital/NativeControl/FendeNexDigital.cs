@@ -54,17 +54,17 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
 
         private readonly object AwaitSyncRoot = new object();
 
-        private string MmBuffer;
+        private string PickUpBuffer;
 
-        private string AaBuffer;
+        private string SwitchRequestBuffer;
 
-        private DateTime MmBufferLastUpdate;
+        private DateTime PickUpBufferLastUpdate;
 
-        private DateTime AaBufferLastUpdate;
+        private DateTime SwitchRequestBufferLastUpdate;
 
-        private object MmBufferSync = new object();
+        private object PickUpBufferSync = new object();
 
-        private object AaBufferSync = new object();
+        private object SwitchRequestBufferSync = new object();
 
         private readonly AutoResetEvent ResponseFinishedEvent = new AutoResetEvent(false);
 
@@ -350,9 +350,9 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                 case ControllerTaskState.Nop:
                     if (e.Data != null && e.Data.Length > 0)
                     {
-                        lock (MmBufferSync)
+                        lock (PickUpBufferSync)
                         {
-                            MmBufferLastUpdate = DateTime.Now;
+                            PickUpBufferLastUpdate = DateTime.Now;
                             var line = string.Empty;
 
                             foreach (var b in e.Data)
@@ -369,7 +369,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                                 }
                             }
 
-                            MmBuffer += line;
+                            PickUpBuffer += line;
                         }
                     }
                     break;
@@ -489,16 +489,16 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                 string line;
                 bool doProcess;
 
-                lock (MmBufferSync)
+                lock (PickUpBufferSync)
                 {
                     var isActivating = IsActivating;
                     var isDeactivating = IsDeactivating;
-                    mmLastUpdate = MmBufferLastUpdate;
-                    line = MmBuffer;
+                    mmLastUpdate = PickUpBufferLastUpdate;
+                    line = PickUpBuffer;
                     doProcess = now - mmLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
 
                     if (doProcess)
-                        MmBuffer = string.Empty;
+                        PickUpBuffer = string.Empty;
                 }
 
                 if (doProcess)
@@ -527,16 +527,16 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                     }
                 }
 
-                lock (AaBufferSync)
+                lock (SwitchRequestBufferSync)
                 {
                     var isActivating = IsActivating;
                     var isDeactivating = IsDeactivating;
-                    aaLastUpdate = AaBufferLastUpdate;
-                    line = AaBuffer;
+                    aaLastUpdate = SwitchRequestBufferLastUpdate;
+                    line = SwitchRequestBuffer;
                     doProcess = now - aaLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
 
                     if (doProcess)
-                        AaBuffer = string.Empty;
+                        SwitchRequestBuffer = string.Empty;
                 }
 
                 if (doProcess)
@@ -1440,7 +1440,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
         public bool IsActivating { get; private set; }
 
         /// <summary>
-        /// Deferred: the request is appended to AaBuffer and carried out by ConsumeBuffers after
+        /// Deferred: the request is appended to SwitchRequestBuffer and carried out by ConsumeBuffers after
         /// ClawDelay of quiet.
         /// </summary>
         public void SwitchOnAsync()
@@ -1451,11 +1451,11 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             if (IsDisposing)
                 return;
 
-            lock (AaBufferSync)
+            lock (SwitchRequestBufferSync)
             {
                 Log.WriteEntry(this, AppLogEntryType.Info, "Activation scheduled for deferred execution");
-                AaBufferLastUpdate = DateTime.Now;
-                AaBuffer += "A";
+                SwitchRequestBufferLastUpdate = DateTime.Now;
+                SwitchRequestBuffer += "A";
             }
         }
 
@@ -1494,11 +1494,11 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             AssertNotDisposed();
             AssertConnected();
 
-            lock (AaBufferSync)
+            lock (SwitchRequestBufferSync)
             {
                 Log.WriteEntry(this, AppLogEntryType.Info, "Activation scheduled for deferred execution");
-                AaBufferLastUpdate = DateTime.Now;
-                AaBuffer += andDisconnect ? "ä" : "a";
+                SwitchRequestBufferLastUpdate = DateTime.Now;
+                SwitchRequestBuffer += andDisconnect ? "ä" : "a";
             }
         }
 
