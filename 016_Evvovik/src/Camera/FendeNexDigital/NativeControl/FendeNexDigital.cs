@@ -484,8 +484,8 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             {
                 var delay = ClawDelay;
                 var now = DateTime.Now;
-                DateTime mmLastUpdate;
-                DateTime aaLastUpdate;
+                DateTime pickUpLastUpdate;
+                DateTime switchRequestLastUpdate;
                 string line;
                 bool doProcess;
 
@@ -493,9 +493,9 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                 {
                     var isActivating = IsActivating;
                     var isDeactivating = IsDeactivating;
-                    mmLastUpdate = PickUpBufferLastUpdate;
+                    pickUpLastUpdate = PickUpBufferLastUpdate;
                     line = PickUpBuffer;
-                    doProcess = now - mmLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
+                    doProcess = now - pickUpLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
 
                     if (doProcess)
                         PickUpBuffer = string.Empty;
@@ -506,10 +506,10 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                     // Only the last character decides. For example, "mMm" inside one quiet window
                     // means picked up, and raises PickedUp only if the handset was not already
                     // picked up.
-                    var lIndex = line.LastIndexOf("m");
-                    var hIndex = line.LastIndexOf("M");
-                    var isPickedUp = lIndex >= 0 && lIndex > hIndex && !IsPickedUp;
-                    var isPutDown = hIndex >= 0 && hIndex > lIndex && IsPickedUp;
+                    var lastPickedUpIndex = line.LastIndexOf("m");
+                    var lastPutDownIndex = line.LastIndexOf("M");
+                    var isPickedUp = lastPickedUpIndex >= 0 && lastPickedUpIndex > lastPutDownIndex && !IsPickedUp;
+                    var isPutDown = lastPutDownIndex >= 0 && lastPutDownIndex > lastPickedUpIndex && IsPickedUp;
                     // IsPickedUp changes only on a real transition. It is updated even when
                     // disconnected, but events are raised only while connected.
                     IsPickedUp = isPutDown || isPickedUp ? isPickedUp : IsPickedUp;
@@ -531,9 +531,9 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                 {
                     var isActivating = IsActivating;
                     var isDeactivating = IsDeactivating;
-                    aaLastUpdate = SwitchRequestBufferLastUpdate;
+                    switchRequestLastUpdate = SwitchRequestBufferLastUpdate;
                     line = SwitchRequestBuffer;
-                    doProcess = now - aaLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
+                    doProcess = now - switchRequestLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
 
                     if (doProcess)
                         SwitchRequestBuffer = string.Empty;
@@ -546,11 +546,11 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                     // 'A' comes from SwitchOnAsync, and 'a' or 'ä' from SwitchOffAsync. The last
                     // request wins, and 'ä' additionally asks for a disconnect after switching
                     // off.
-                    var aIndex = line.LastIndexOf("A");
-                    var alIndex = line.LastIndexOf("a");
-                    var aaIndex = line.LastIndexOf("ä");
-                    var isActivated = aIndex >= 0 && aIndex > Math.Max(alIndex, aaIndex);
-                    var isDeactivated = Math.Max(alIndex, aaIndex) >= 0 && Math.Max(alIndex, aaIndex) > aIndex;
+                    var lastOnIndex = line.LastIndexOf("A");
+                    var lastOffIndex = line.LastIndexOf("a");
+                    var lastOffAndDisconnectIndex = line.LastIndexOf("ä");
+                    var isActivated = lastOnIndex >= 0 && lastOnIndex > Math.Max(lastOffIndex, lastOffAndDisconnectIndex);
+                    var isDeactivated = Math.Max(lastOffIndex, lastOffAndDisconnectIndex) >= 0 && Math.Max(lastOffIndex, lastOffAndDisconnectIndex) > lastOnIndex;
 
                     if (IsConnected)
                     {
@@ -570,7 +570,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                             {
                                 IsActivating = false;
                                 IsDeactivating = true;
-                                SwitchOff(aaIndex > alIndex);
+                                SwitchOff(lastOffAndDisconnectIndex > lastOffIndex);
                             }
                         }
                         catch (Exception e)
@@ -585,7 +585,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                 // Sleeps for the time since the newest buffer update, capped at ClawDelay. With a
                 // 100 ms delay, an update 30 ms ago sleeps 30 ms; one 500 ms ago sleeps 100 ms.
                 now = DateTime.Now;
-                var compareDate = aaLastUpdate > mmLastUpdate ? aaLastUpdate : mmLastUpdate;
+                var compareDate = switchRequestLastUpdate > pickUpLastUpdate ? switchRequestLastUpdate : pickUpLastUpdate;
                 var timeToWait = (now - compareDate) > delay ? delay : (now - compareDate);
                 Thread.Sleep(timeToWait);
             }
