@@ -146,8 +146,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             try
             {
                 var converter = TypeDescriptor.GetConverter(typeof(T));
-                var value = converter != null ? (T)converter.ConvertFrom(settings[name]) : (T)Convert.ChangeType(settings[name], typeof(T));
-                return value;
+                return converter != null ? (T)converter.ConvertFrom(settings[name]) : (T)Convert.ChangeType(settings[name], typeof(T));
             }
             catch
             {
@@ -238,8 +237,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
 
         internal static SerialPort CreateSerialPort(string portName)
         {
-            var result = new SerialPort(portName, 9600, System.IO.Ports.Parity.Even, 8, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, true, true, 10000, 10000);
-            return result;
+            return new SerialPort(portName, 9600, System.IO.Ports.Parity.Even, 8, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, true, true, 10000, 10000);
         }
 
         protected virtual void InitializeDataIO(string portName, bool open = true, bool wire = true)
