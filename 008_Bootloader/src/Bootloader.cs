@@ -227,11 +227,11 @@ namespace Bootloader
                     privFehlerText = "1003: Die Image-Datei ist beschädigt oder hat ein falsches Format.";
                     return 1003;
                 }
-                ZielAdresse = (uint)(Buffer[Pos + 0] << 24) + (uint)(Buffer[Pos + 1] << 16) + (uint)(Buffer[Pos + 2] << 8) + (uint)Buffer[Pos + 3];
-                Datenlange = (uint)(Buffer[Pos + 8] << 24) + (uint)(Buffer[Pos + 9] << 16) + (uint)(Buffer[Pos + 10] << 8) + (uint)Buffer[Pos + 11];
+                ZielAdresse = (uint)(Buffer[Pos + 0] << 24) + (uint)(Buffer[Pos + 1] << 16) + (uint)(Buffer[Pos + 2] << 8) + Buffer[Pos + 3];
+                Datenlange = (uint)(Buffer[Pos + 8] << 24) + (uint)(Buffer[Pos + 9] << 16) + (uint)(Buffer[Pos + 10] << 8) + Buffer[Pos + 11];
                 // Computed in long so a length near 4 GB cannot wrap. The record's 12 header bytes
                 // and its data must end before the 4-byte checksum.
-                if ((long)Pos + 12L + (long)Datenlange > (long)(AnzBuffer - 4))
+                if ((long)Pos + 12L + Datenlange > (AnzBuffer - 4))
                 {
                     privFehlerText = "1003: Die Image-Datei ist beschädigt oder hat ein falsches Format.";
                     return 1003;
@@ -251,7 +251,7 @@ namespace Bootloader
                 }
 
                 //Platz im Paketbuffer prüfen (Löschpakete, Header, Programmierpakete, Footer und Ende)
-                if ((long)PosZielBuffer + (long)AnzPakete + 1L + ((long)Datenlange + 9L + 5L) / 6L + 2L > (long)ZielBuffer.GetLength(0))
+                if ((long)PosZielBuffer + AnzPakete + 1L + ((long)Datenlange + 9L + 5L) / 6L + 2L > ZielBuffer.GetLength(0))
                 {
                     // Reached when the erase packets, the header, ceil((Datenlange + 9) / 6) write
                     // packets and the footer and end packets would not fit in the 200001 rows. For
@@ -436,7 +436,7 @@ namespace Bootloader
             {
                 // A reply to reset carries the camera serial as 24 bits in bytes 3 to 5. For
                 // example, 01 02 03 gives 66051. Paket must hold at least 6 bytes.
-                UInt32 RetSn = (uint)(Paket[3] << 16) + (uint)(Paket[4] << 8) + (uint)(Paket[5]);
+                UInt32 RetSn = (uint)(Paket[3] << 16) + (uint)(Paket[4] << 8) + Paket[5];
                 // An image serial of 0 accepts any camera.
                 if ((RetSn != ImageInfo.SeriennummerKamera) & (ImageInfo.SeriennummerKamera != 0))
                 {
