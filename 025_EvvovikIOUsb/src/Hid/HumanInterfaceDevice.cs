@@ -622,8 +622,7 @@ namespace Evvovik.IO.Usb.Hid
         /// </summary>
         public virtual HidInputReport CreateInputReport(byte[] data)
         {
-            var report = new HidInputReport(InputReportLength) {Data = data};
-            return report;
+            return new HidInputReport(InputReportLength) {Data = data};
         }
 
         /// <summary>
