@@ -73,38 +73,36 @@ namespace Evvovik.Camera.FendeVan.Forms
       get { return _Loader; }
       set
       {
-        FendeVanBootLoader EXISTING = _Loader;
-        if (value != EXISTING)
+        FendeVanBootLoader loader = _Loader;
+        if (value != loader)
         {
-          if (null != EXISTING)
+          if (null != loader)
           {
             // Swapping the loader in the middle of a write would orphan that write's events.
             // Dispose is exempt so it can clear the loader after cancelling.
-            if (EXISTING.IsWritingImage && !IsDisposing)
+            if (loader.IsWritingImage && !IsDisposing)
             { throw new System.InvalidOperationException(global::Evvovik.Camera.FendeVan.Properties.Resources.WriteOperationAlreadyInProgress); }
-            EXISTING.WriteImageCompleted -= Loader_WriteImageCompleted;
-            EXISTING.WriteImageFailed -= Loader_WriteImageFailed;
-            EXISTING.WriteImageProgressChanged -= Loader_WriteImageProgressChanged;
-            EXISTING.Connected -= Loader_ConnectionStateChanged;
-            EXISTING.Disconnected -= Loader_ConnectionStateChanged;
+            loader.WriteImageCompleted -= Loader_WriteImageCompleted;
+            loader.WriteImageFailed -= Loader_WriteImageFailed;
+            loader.WriteImageProgressChanged -= Loader_WriteImageProgressChanged;
+            loader.Connected -= Loader_ConnectionStateChanged;
+            loader.Disconnected -= Loader_ConnectionStateChanged;
           }
           _Loader = value;
-          if (null != (EXISTING = _Loader))
+          if (null != (loader = _Loader))
           {
-            EXISTING.WriteImageCompleted += Loader_WriteImageCompleted;
-            EXISTING.WriteImageFailed += Loader_WriteImageFailed;
-            EXISTING.WriteImageProgressChanged += Loader_WriteImageProgressChanged;
+            loader.WriteImageCompleted += Loader_WriteImageCompleted;
+            loader.WriteImageFailed += Loader_WriteImageFailed;
+            loader.WriteImageProgressChanged += Loader_WriteImageProgressChanged;
             // Removing before adding keeps the handler from being attached twice, because the
             // constructor may already have attached it.
-            EXISTING.Connected -= Loader_ConnectionStateChanged;
-            EXISTING.Connected += Loader_ConnectionStateChanged;
-            EXISTING.Disconnected += Loader_ConnectionStateChanged;
+            loader.Connected -= Loader_ConnectionStateChanged;
+            loader.Connected += Loader_ConnectionStateChanged;
+            loader.Disconnected += Loader_ConnectionStateChanged;
           }
           
-          System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(() =>
+          System.Windows.Forms.MethodInvoker updateControls = new System.Windows.Forms.MethodInvoker(() =>
           {
-            // Reads Image before the buttons are recomputed; the value is discarded.
-            _ = this.Image;
             buttonCancelUpdate.Visible = false;
             label1.Visible = false;
             progressBar1.Visible = false;
@@ -115,8 +113,8 @@ namespace Evvovik.Camera.FendeVan.Forms
           // The setter may run on a worker thread, so the UI refresh is marshalled to the
           // control's thread.
           if (this.InvokeRequired)
-          { this.Invoke(SET); }
-          else { SET(); }
+          { this.Invoke(updateControls); }
+          else { updateControls(); }
         }
       }
     }
@@ -246,7 +244,6 @@ namespace Evvovik.Camera.FendeVan.Forms
           , new object[] { sender, e });
         return;
       }
-      _ = this.Image;
       buttonActivateBootloader.Enabled = DetermineCanActivateBootLoader();
       buttonUpdate.Enabled = DetermineUpdate(false);
       // Releases the worker in BeginFirmwareUpdate waiting for the device to reappear in loader
@@ -265,7 +262,7 @@ namespace Evvovik.Camera.FendeVan.Forms
       {
         if (value != textBox1.Text)
         {
-          System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(
+          System.Windows.Forms.MethodInvoker loadImage = new System.Windows.Forms.MethodInvoker(
           () =>
           {
             // An empty or null path clears the image. Any load error is reported, and the image is
@@ -284,8 +281,8 @@ namespace Evvovik.Camera.FendeVan.Forms
           });
           
           if (this.InvokeRequired)
-          { this.Invoke(SET); }
-          else { SET(); }
+          { this.Invoke(loadImage); }
+          else { loadImage(); }
         }
       }
     }
@@ -304,7 +301,7 @@ namespace Evvovik.Camera.FendeVan.Forms
         if (value != image)
         {
           image = value;
-          System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(() =>
+          System.Windows.Forms.MethodInvoker showImage = new System.Windows.Forms.MethodInvoker(() =>
           {
             FendeVanBootLoader ldr = this.Loader;
             propertyGrid1.SelectedObject = value;
@@ -326,8 +323,8 @@ namespace Evvovik.Camera.FendeVan.Forms
           });
           
           if (this.InvokeRequired)
-          { this.Invoke(SET); }
-          else { SET(); }
+          { this.Invoke(showImage); }
+          else { showImage(); }
         }
       }
     }
@@ -350,18 +347,16 @@ namespace Evvovik.Camera.FendeVan.Forms
       {
         if (value != AllowActivateBootLoader)
         {
-          System.Windows.Forms.MethodInvoker SET = new System.Windows.Forms.MethodInvoker(() =>
+          System.Windows.Forms.MethodInvoker updateControls = new System.Windows.Forms.MethodInvoker(() =>
           {
-            _ = this.Loader;
-            _ = this.Image;
             buttonActivateBootloader.Tag = value;
             buttonActivateBootloader.Enabled = DetermineCanActivateBootLoader();
             buttonUpdate.Enabled = DetermineUpdate(false);
           });
           
           if (this.InvokeRequired)
-          { this.Invoke(SET); }
-          else { SET(); }
+          { this.Invoke(updateControls); }
+          else { updateControls(); }
         }
       }
     }
@@ -454,7 +449,7 @@ namespace Evvovik.Camera.FendeVan.Forms
                 FendeVanBootLoader connectedLoader = this.Loader;
                 if (!this.IsDisposed && !IsDisposing && this.Visible && DetermineUpdate(false))
                 {
-                  System.Windows.Forms.MethodInvoker SET2 = new System.Windows.Forms.MethodInvoker(() =>
+                  System.Windows.Forms.MethodInvoker startWrite = new System.Windows.Forms.MethodInvoker(() =>
                   {
                     try
                     {
@@ -481,7 +476,7 @@ namespace Evvovik.Camera.FendeVan.Forms
                   });
                   // The write is started on the UI thread because the handlers it fires update
                   // controls directly.
-                  this.Invoke(SET2);
+                  this.Invoke(startWrite);
                 }
               }
             }
@@ -567,13 +562,13 @@ namespace Evvovik.Camera.FendeVan.Forms
       this.SelectFirmwareImage();
     }
 
-    private void buttonWriteImage_Click(object sender, System.EventArgs e)
+    private void buttonUpdate_Click(object sender, System.EventArgs e)
     { this.BeginFirmwareUpdate(); }
 
     private void buttonActivateBootloader_Click(object sender, System.EventArgs e)
     { this.OnActivateBootLoader(e); }
 
-    private void buttonCancelWriteImage_Click(object sender, System.EventArgs e)
+    private void buttonCancelUpdate_Click(object sender, System.EventArgs e)
     {
       FendeVanBootLoader ldr = Loader;
       if (null != ldr && ldr.IsWritingImage)

@@ -54,17 +54,17 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
 
         private readonly object AwaitSyncRoot = new object();
 
-        private string MmBuffer;
+        private string PickUpBuffer;
 
-        private string AaBuffer;
+        private string SwitchRequestBuffer;
 
-        private DateTime MmBufferLastUpdate;
+        private DateTime PickUpBufferLastUpdate;
 
-        private DateTime AaBufferLastUpdate;
+        private DateTime SwitchRequestBufferLastUpdate;
 
-        private object MmBufferSync = new object();
+        private object PickUpBufferSync = new object();
 
-        private object AaBufferSync = new object();
+        private object SwitchRequestBufferSync = new object();
 
         private readonly AutoResetEvent ResponseFinishedEvent = new AutoResetEvent(false);
 
@@ -103,9 +103,9 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             // 250 ms.
             if (settings != null && (!string.IsNullOrEmpty(settings["wdmDetectDelay"]) || !string.IsNullOrEmpty(settings["activatedDelay"])))
             {
-                var d1 = GetSettingsValue(settings, "wdmDetectDelay", 0U);
-                var d2 = GetSettingsValue(settings, "activatedDelay", 0U);
-                ActivatedDelay = TimeSpan.FromMilliseconds(Math.Max(d1, d2));
+                var wdmDetectDelay = GetSettingsValue(settings, "wdmDetectDelay", 0U);
+                var activatedDelay = GetSettingsValue(settings, "activatedDelay", 0U);
+                ActivatedDelay = TimeSpan.FromMilliseconds(Math.Max(wdmDetectDelay, activatedDelay));
             }
             else
             {
@@ -146,8 +146,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             try
             {
                 var converter = TypeDescriptor.GetConverter(typeof(T));
-                var value = converter != null ? (T)converter.ConvertFrom(settings[name]) : (T)Convert.ChangeType(settings[name], typeof(T));
-                return value;
+                return converter != null ? (T)converter.ConvertFrom(settings[name]) : (T)Convert.ChangeType(settings[name], typeof(T));
             }
             catch
             {
@@ -238,8 +237,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
 
         internal static SerialPort CreateSerialPort(string portName)
         {
-            var result = new SerialPort(portName, 9600, System.IO.Ports.Parity.Even, 8, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, true, true, 10000, 10000);
-            return result;
+            return new SerialPort(portName, 9600, System.IO.Ports.Parity.Even, 8, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None, true, true, 10000, 10000);
         }
 
         protected virtual void InitializeDataIO(string portName, bool open = true, bool wire = true)
@@ -350,9 +348,9 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                 case ControllerTaskState.Nop:
                     if (e.Data != null && e.Data.Length > 0)
                     {
-                        lock (MmBufferSync)
+                        lock (PickUpBufferSync)
                         {
-                            MmBufferLastUpdate = DateTime.Now;
+                            PickUpBufferLastUpdate = DateTime.Now;
                             var line = string.Empty;
 
                             foreach (var b in e.Data)
@@ -369,7 +367,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                                 }
                             }
 
-                            MmBuffer += line;
+                            PickUpBuffer += line;
                         }
                     }
                     break;
@@ -484,21 +482,21 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             {
                 var delay = ClawDelay;
                 var now = DateTime.Now;
-                DateTime mmLastUpdate;
-                DateTime aaLastUpdate;
+                DateTime pickUpLastUpdate;
+                DateTime switchRequestLastUpdate;
                 string line;
                 bool doProcess;
 
-                lock (MmBufferSync)
+                lock (PickUpBufferSync)
                 {
                     var isActivating = IsActivating;
                     var isDeactivating = IsDeactivating;
-                    mmLastUpdate = MmBufferLastUpdate;
-                    line = MmBuffer;
-                    doProcess = now - mmLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
+                    pickUpLastUpdate = PickUpBufferLastUpdate;
+                    line = PickUpBuffer;
+                    doProcess = now - pickUpLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
 
                     if (doProcess)
-                        MmBuffer = string.Empty;
+                        PickUpBuffer = string.Empty;
                 }
 
                 if (doProcess)
@@ -506,10 +504,10 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                     // Only the last character decides. For example, "mMm" inside one quiet window
                     // means picked up, and raises PickedUp only if the handset was not already
                     // picked up.
-                    var lIndex = line.LastIndexOf("m");
-                    var hIndex = line.LastIndexOf("M");
-                    var isPickedUp = lIndex >= 0 && lIndex > hIndex && !IsPickedUp;
-                    var isPutDown = hIndex >= 0 && hIndex > lIndex && IsPickedUp;
+                    var lastPickedUpIndex = line.LastIndexOf("m");
+                    var lastPutDownIndex = line.LastIndexOf("M");
+                    var isPickedUp = lastPickedUpIndex >= 0 && lastPickedUpIndex > lastPutDownIndex && !IsPickedUp;
+                    var isPutDown = lastPutDownIndex >= 0 && lastPutDownIndex > lastPickedUpIndex && IsPickedUp;
                     // IsPickedUp changes only on a real transition. It is updated even when
                     // disconnected, but events are raised only while connected.
                     IsPickedUp = isPutDown || isPickedUp ? isPickedUp : IsPickedUp;
@@ -527,16 +525,16 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                     }
                 }
 
-                lock (AaBufferSync)
+                lock (SwitchRequestBufferSync)
                 {
                     var isActivating = IsActivating;
                     var isDeactivating = IsDeactivating;
-                    aaLastUpdate = AaBufferLastUpdate;
-                    line = AaBuffer;
-                    doProcess = now - aaLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
+                    switchRequestLastUpdate = SwitchRequestBufferLastUpdate;
+                    line = SwitchRequestBuffer;
+                    doProcess = now - switchRequestLastUpdate > delay && !string.IsNullOrEmpty(line) && !isActivating && !isDeactivating;
 
                     if (doProcess)
-                        AaBuffer = string.Empty;
+                        SwitchRequestBuffer = string.Empty;
                 }
 
                 if (doProcess)
@@ -546,11 +544,11 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                     // 'A' comes from SwitchOnAsync, and 'a' or 'ä' from SwitchOffAsync. The last
                     // request wins, and 'ä' additionally asks for a disconnect after switching
                     // off.
-                    var aIndex = line.LastIndexOf("A");
-                    var alIndex = line.LastIndexOf("a");
-                    var aaIndex = line.LastIndexOf("ä");
-                    var isActivated = aIndex >= 0 && aIndex > Math.Max(alIndex, aaIndex);
-                    var isDeactivated = Math.Max(alIndex, aaIndex) >= 0 && Math.Max(alIndex, aaIndex) > aIndex;
+                    var lastOnIndex = line.LastIndexOf("A");
+                    var lastOffIndex = line.LastIndexOf("a");
+                    var lastOffAndDisconnectIndex = line.LastIndexOf("ä");
+                    var isActivated = lastOnIndex >= 0 && lastOnIndex > Math.Max(lastOffIndex, lastOffAndDisconnectIndex);
+                    var isDeactivated = Math.Max(lastOffIndex, lastOffAndDisconnectIndex) >= 0 && Math.Max(lastOffIndex, lastOffAndDisconnectIndex) > lastOnIndex;
 
                     if (IsConnected)
                     {
@@ -570,7 +568,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                             {
                                 IsActivating = false;
                                 IsDeactivating = true;
-                                SwitchOff(aaIndex > alIndex);
+                                SwitchOff(lastOffAndDisconnectIndex > lastOffIndex);
                             }
                         }
                         catch (Exception e)
@@ -585,7 +583,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                 // Sleeps for the time since the newest buffer update, capped at ClawDelay. With a
                 // 100 ms delay, an update 30 ms ago sleeps 30 ms; one 500 ms ago sleeps 100 ms.
                 now = DateTime.Now;
-                var compareDate = aaLastUpdate > mmLastUpdate ? aaLastUpdate : mmLastUpdate;
+                var compareDate = switchRequestLastUpdate > pickUpLastUpdate ? switchRequestLastUpdate : pickUpLastUpdate;
                 var timeToWait = (now - compareDate) > delay ? delay : (now - compareDate);
                 Thread.Sleep(timeToWait);
             }
@@ -595,17 +593,17 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
         /// "USB Serial Port (COM3)" gives "COM3". Null or empty input gives an empty string; text
         /// without a parenthesised part gives null.
         /// </summary>
-        internal static string GetPortName(string s)
+        internal static string GetPortName(string deviceName)
         {
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(deviceName))
                 return string.Empty;
 
-            var index1 = string.IsNullOrEmpty(s) ? new int?() : s.IndexOf("(");
-            var index2 = string.IsNullOrEmpty(s) ? new int?() : s.IndexOf(")");
+            var index1 = string.IsNullOrEmpty(deviceName) ? new int?() : deviceName.IndexOf("(");
+            var index2 = string.IsNullOrEmpty(deviceName) ? new int?() : deviceName.IndexOf(")");
 
             if (index1.HasValue && index2.HasValue && index2.Value > index1.Value)
             {
-                return s.Substring(index1.Value + 1, index2.Value - index1.Value - 1).Trim();
+                return deviceName.Substring(index1.Value + 1, index2.Value - index1.Value - 1).Trim();
             }
 
             return null;
@@ -623,12 +621,12 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             {
                 foreach (ManagementObject win32PnPEntity in deviceManagement.Get())
                 {
-                    var text1 = (string)win32PnPEntity["Name"]; // USB Serial Port (COM3)
-                    var text2 = GetPortName(text1);
+                    var deviceName = (string)win32PnPEntity["Name"]; // USB Serial Port (COM3)
+                    var devicePortName = GetPortName(deviceName);
 
-                    if (string.IsNullOrEmpty(portName) || portName.Trim() == text2.Trim())
+                    if (string.IsNullOrEmpty(portName) || portName.Trim() == devicePortName.Trim())
                     {
-                        devices.Add(text2.Trim()); // COM3
+                        devices.Add(devicePortName.Trim()); // COM3
                     }
                 }
             }
@@ -699,10 +697,10 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
                                          (ReferenceEquals(producer, null) || string.IsNullOrEmpty(port) || producer.PortName == port);
                             break;
                         case DeviceChangeEvent.Deletion:
-                            var port2 = GetPortName(e.Name);
-                            var producer2 = DataProducer as SerialPort;
+                            var removedPort = GetPortName(e.Name);
+                            var serialPort = DataProducer as SerialPort;
                             disconnect = !ReferenceEquals(e.Name, null) && e.Name.StartsWith("FendeNex digital") && 
-                                         (ReferenceEquals(producer2, null) || string.IsNullOrEmpty(port2) || producer2.PortName == port2);
+                                         (ReferenceEquals(serialPort, null) || string.IsNullOrEmpty(removedPort) || serialPort.PortName == removedPort);
                             break;
                     }
 
@@ -1440,7 +1438,7 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
         public bool IsActivating { get; private set; }
 
         /// <summary>
-        /// Deferred: the request is appended to AaBuffer and carried out by ConsumeBuffers after
+        /// Deferred: the request is appended to SwitchRequestBuffer and carried out by ConsumeBuffers after
         /// ClawDelay of quiet.
         /// </summary>
         public void SwitchOnAsync()
@@ -1451,11 +1449,11 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             if (IsDisposing)
                 return;
 
-            lock (AaBufferSync)
+            lock (SwitchRequestBufferSync)
             {
                 Log.WriteEntry(this, AppLogEntryType.Info, "Activation scheduled for deferred execution");
-                AaBufferLastUpdate = DateTime.Now;
-                AaBuffer += "A";
+                SwitchRequestBufferLastUpdate = DateTime.Now;
+                SwitchRequestBuffer += "A";
             }
         }
 
@@ -1494,11 +1492,11 @@ namespace Evvovik.Camera.FendeNexDigital.NativeControl
             AssertNotDisposed();
             AssertConnected();
 
-            lock (AaBufferSync)
+            lock (SwitchRequestBufferSync)
             {
                 Log.WriteEntry(this, AppLogEntryType.Info, "Activation scheduled for deferred execution");
-                AaBufferLastUpdate = DateTime.Now;
-                AaBuffer += andDisconnect ? "ä" : "a";
+                SwitchRequestBufferLastUpdate = DateTime.Now;
+                SwitchRequestBuffer += andDisconnect ? "ä" : "a";
             }
         }
 
