@@ -127,9 +127,9 @@ namespace Evvovik.DentalUnitControl.Camera
             {
                 this.ProtocolServer.SendCameraRegisteredResponse(isInInternalDeviceHolder);
             }
-            catch (Exception str)
+            catch (Exception exception)
             {
-                Log.WriteEntry(this, AppLogEntryType.Error, str.ToString());
+                Log.WriteEntry(this, AppLogEntryType.Error, exception.ToString());
                 throw;
             }
         }
@@ -140,9 +140,9 @@ namespace Evvovik.DentalUnitControl.Camera
             {
                 this.ProtocolServer.SendCameraResponse();
             }
-            catch (Exception str)
+            catch (Exception exception)
             {
-                Log.WriteEntry(this, AppLogEntryType.Error, str.ToString());
+                Log.WriteEntry(this, AppLogEntryType.Error, exception.ToString());
                 throw;
             }
         }
@@ -153,9 +153,9 @@ namespace Evvovik.DentalUnitControl.Camera
             {
                 this.ProtocolServer.SendCameraStatusResponse(isPickedUp, isActiveDevice);
             }
-            catch (Exception str)
+            catch (Exception exception)
             {
-                Log.WriteEntry(this, AppLogEntryType.Error, str.ToString());
+                Log.WriteEntry(this, AppLogEntryType.Error, exception.ToString());
                 throw;
             }
         }
@@ -166,9 +166,9 @@ namespace Evvovik.DentalUnitControl.Camera
             {
                 this.ProtocolServer.SendUserInteractionCameraEvent(isPickedUp, isActiveDevice);
             }
-            catch (Exception str)
+            catch (Exception exception)
             {
-                Log.WriteEntry(this, AppLogEntryType.Error, str.ToString());
+                Log.WriteEntry(this, AppLogEntryType.Error, exception.ToString());
                 throw;
             }
         }
@@ -179,9 +179,9 @@ namespace Evvovik.DentalUnitControl.Camera
             {
                 this.ProtocolServer.SendUserInteractionFootcontrollerEvent(command);
             }
-            catch (Exception str)
+            catch (Exception exception)
             {
-                Log.WriteEntry(this, AppLogEntryType.Error, str.ToString());
+                Log.WriteEntry(this, AppLogEntryType.Error, exception.ToString());
                 throw;
             }
         }
@@ -192,9 +192,9 @@ namespace Evvovik.DentalUnitControl.Camera
             {
                 this.ProtocolServer.SendUserInteractionPanelEvent(command);
             }
-            catch (Exception str)
+            catch (Exception exception)
             {
-                Log.WriteEntry(this, AppLogEntryType.Error, str.ToString());
+                Log.WriteEntry(this, AppLogEntryType.Error, exception.ToString());
                 throw;
             }
         }
