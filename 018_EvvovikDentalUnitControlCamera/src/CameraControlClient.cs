@@ -34,9 +34,9 @@ namespace Evvovik.DentalUnitControl.Camera
             ProtocolClient.SendAsync = true;
             // Handlers are attached in the constructor and never detached, so the protocol client
             // keeps this instance reachable while it lives.
-            ProtocolClient.UserInteractionCameraReceived += m_CameraControlProtocolClient_UserInteractionCameraReceived;
-            ProtocolClient.UserInteractionFootControllerReceived += m_CameraControlProtocolClient_UserInteractionFootControllerReceived;
-            ProtocolClient.UserInteractionPanelReceived += m_CameraControlProtocolClient_UserInteractionPanelReceived;
+            ProtocolClient.UserInteractionCameraReceived += ProtocolClient_UserInteractionCameraReceived;
+            ProtocolClient.UserInteractionFootControllerReceived += ProtocolClient_UserInteractionFootControllerReceived;
+            ProtocolClient.UserInteractionPanelReceived += ProtocolClient_UserInteractionPanelReceived;
 
             // Assigned last. ToString reads it and falls back to the default text when it is null.
             TcpIpClient = tcpIpClient;
@@ -123,7 +123,7 @@ namespace Evvovik.DentalUnitControl.Camera
 
         #endregion
 
-        private void m_CameraControlProtocolClient_UserInteractionPanelReceived(object sender, UserInteractionPanelEventArgs e)
+        private void ProtocolClient_UserInteractionPanelReceived(object sender, UserInteractionPanelEventArgs e)
         {
             // With no subscriber, the panel event is dropped silently.
             if (PanelUsed != null)
@@ -132,7 +132,7 @@ namespace Evvovik.DentalUnitControl.Camera
             }
         }
 
-        private void m_CameraControlProtocolClient_UserInteractionFootControllerReceived(object sender, UserInteractionFootControllerEventArgs e)
+        private void ProtocolClient_UserInteractionFootControllerReceived(object sender, UserInteractionFootControllerEventArgs e)
         {
             if (FootControllerUsed != null)
             {
@@ -140,7 +140,7 @@ namespace Evvovik.DentalUnitControl.Camera
             }
         }
 
-        private void m_CameraControlProtocolClient_UserInteractionCameraReceived(object sender, UserInteractionCameraEventArgs e)
+        private void ProtocolClient_UserInteractionCameraReceived(object sender, UserInteractionCameraEventArgs e)
         {
             if (CameraUsed != null)
             {

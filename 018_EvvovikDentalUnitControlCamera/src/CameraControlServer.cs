@@ -54,9 +54,9 @@ namespace Evvovik.DentalUnitControl.Camera
             // Handlers are attached before _tcpIpServer is stored, so the wrapper is fully wired
             // by the time the constructor returns.
             this.ProtocolServer = new VideoControlProtocolServer(tcpIpServer) { SendAsync = true };
-            this.ProtocolServer.ChangeCameraStatusReceived += new EventHandler<ChangeCameraStatusReceivedEventArgs>(this.m_CameraControlProtocolServer_ChangeCameraStatusReceived);
-            this.ProtocolServer.GetCameraStatusReceived += new EventHandler(this.m_CameraControlProtocolServer_GetCameraStatusReceived);
-            this.ProtocolServer.RegisterCameraReceived += new EventHandler<RegisterCameraReceivedEventArgs>(this.m_CameraControlProtocolServer_RegisterCameraReceived);
+            this.ProtocolServer.ChangeCameraStatusReceived += new EventHandler<ChangeCameraStatusReceivedEventArgs>(this.ProtocolServer_ChangeCameraStatusReceived);
+            this.ProtocolServer.GetCameraStatusReceived += new EventHandler(this.ProtocolServer_GetCameraStatusReceived);
+            this.ProtocolServer.RegisterCameraReceived += new EventHandler<RegisterCameraReceivedEventArgs>(this.ProtocolServer_RegisterCameraReceived);
             this._tcpIpServer = tcpIpServer;
         }
 
@@ -83,7 +83,7 @@ namespace Evvovik.DentalUnitControl.Camera
         /// The ChangeCameraStatusReceivedEventArgs is wrapped in a public
         /// ChangeCameraStatusEventArgs, so protocol types stay internal to subscribers.
         /// </summary>
-        private void m_CameraControlProtocolServer_ChangeCameraStatusReceived(object sender, ChangeCameraStatusReceivedEventArgs e)
+        private void ProtocolServer_ChangeCameraStatusReceived(object sender, ChangeCameraStatusReceivedEventArgs e)
         {
             if (this.ChangeCameraStatusReceived != null)
             {
@@ -95,7 +95,7 @@ namespace Evvovik.DentalUnitControl.Camera
         /// The incoming EventArgs is dropped and EventArgs.Empty passed on, since a status request
         /// carries no data.
         /// </summary>
-        private void m_CameraControlProtocolServer_GetCameraStatusReceived(object sender, EventArgs e)
+        private void ProtocolServer_GetCameraStatusReceived(object sender, EventArgs e)
         {
             if (this.GetCameraStatusReceived != null)
             {
@@ -107,7 +107,7 @@ namespace Evvovik.DentalUnitControl.Camera
         /// Raised only when a subscriber exists; with none the registration request is silently
         /// dropped here.
         /// </summary>
-        private void m_CameraControlProtocolServer_RegisterCameraReceived(object sender, RegisterCameraReceivedEventArgs e)
+        private void ProtocolServer_RegisterCameraReceived(object sender, RegisterCameraReceivedEventArgs e)
         {
             if (this.RegisterCameraReceived != null)
             {
