@@ -66,8 +66,7 @@ namespace Evvovik.DentalUnitControl.Camera
 
             try
             {
-                CameraRegistrationResponse x = ProtocolClient.RegisterCamera(typeId, firmwareVersionMajor, firmwareVersionMinor, autoFocusable);
-                cameraRegistration = new CameraRegistration(x);
+                cameraRegistration = new CameraRegistration(ProtocolClient.RegisterCamera(typeId, firmwareVersionMajor, firmwareVersionMinor, autoFocusable));
             }
             catch (Exception exception)
             {
@@ -88,8 +87,7 @@ namespace Evvovik.DentalUnitControl.Camera
 
             try
             {
-                CameraStatusResponse x = ProtocolClient.ChangeCameraStatus(pickedUp);
-                cameraStatus = new CameraStatus(x);
+                cameraStatus = new CameraStatus(ProtocolClient.ChangeCameraStatus(pickedUp));
             }
             catch (Exception exception)
             {
@@ -109,8 +107,7 @@ namespace Evvovik.DentalUnitControl.Camera
 
             try
             {
-                CameraStatusResponse x = ProtocolClient.GetCameraStatus();
-                cameraStatus = new CameraStatus(x);
+                cameraStatus = new CameraStatus(ProtocolClient.GetCameraStatus());
             }
             catch (Exception exception)
             {
