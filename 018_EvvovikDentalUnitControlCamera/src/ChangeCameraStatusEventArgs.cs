@@ -1,17 +1,35 @@
+using System;
+
 namespace Evvovik.DentalUnitControl.Camera
 {
-    using System;
-
     /// <summary>
-    /// Holds only the requested pick-up state from a ChangeCameraStatus command.
+    /// Describing the event args of the ChangeCameraStatus-Command.
     /// </summary>
     public class ChangeCameraStatusEventArgs : EventArgs
     {
-        public ChangeCameraStatusEventArgs(bool pickedUp)
+        /// <summary>
+        /// Gets a value indicating the pick up status of the camera.
+        /// </summary>
+        public Boolean PickedUp { get; private set; }
+
+        /// <summary>
+        /// Initializes a new instance of the ChangeCameraStatusEventArgs class.
+        /// </summary>
+        /// <param name="pickedUp">Camera is picked up.</param>
+        public ChangeCameraStatusEventArgs(Boolean pickedUp)
         {
-            this.PickedUp = pickedUp;
+            // Only the pick-up state is carried. The internal constructor takes it from
+            // Data.PickUpStatus of the received command.
+            PickedUp = pickedUp;
         }
 
-        public bool PickedUp { get; private set; }
+        /// <summary>
+        /// Initializes a new instance of the ChangeCameraStatusEventArgs class.
+        /// </summary>
+        /// <param name="eventArgs">ChangeCameraStatusReceivedEventArgs</param>
+        internal ChangeCameraStatusEventArgs(Protocol.ChangeCameraStatusReceivedEventArgs eventArgs)
+            : this(eventArgs.Data.PickUpStatus == Protocol.Serialization.VideoControlCameraPickUpStatus.IsPickedUp)
+        {
+        }
     }
 }
