@@ -43,7 +43,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
         }
 
         IDatObj IObjMessage<IDatObj>.Object {
-            get { return (IDatObj)Object; }
+            get { return Object; }
         }
 
         /// <summary>

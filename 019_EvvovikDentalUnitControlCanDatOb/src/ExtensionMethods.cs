@@ -107,10 +107,10 @@ namespace Evvovik.DentalUnitControl.CanDatObj
                 throw new ArgumentNullException("data");
             }
 
-            var byteOf1 = (uint) (position/8);
+            var byteOf1 = position/8;
             var bitNrOf1 = (byte) (position%8);
 
-            var byteOf2 = (uint) ((position + length - 1)/8);
+            var byteOf2 = (position + length - 1)/8;
             var bitNrOf2 = (byte) ((position + length - 1)%8);
 
             ulong result;
@@ -288,14 +288,14 @@ namespace Evvovik.DentalUnitControl.CanDatObj
                 if (rawValueType == typeof (UInt32))
                 {
                     return dateTime == default(DateTime)
-                        ? (uint) 0
+                        ? 0
                         : (uint) ((dateTime.Year - 2000) << 26 | dateTime.Month << 22 | dateTime.Day << 17 | dateTime.Hour << 12 | dateTime.Minute << 6 | dateTime.Second);
                 }
 
                 // Any raw type other than UInt32 gets a boxed ulong.
                 return dateTime == default(DateTime)
                     ? Convert.ToUInt64(0)
-                    : (ulong)(uint)((dateTime.Year - 2000) << 26 | dateTime.Month << 22 | dateTime.Day << 17 | dateTime.Hour << 12 | dateTime.Minute << 6 | dateTime.Second);
+                    : (uint)((dateTime.Year - 2000) << 26 | dateTime.Month << 22 | dateTime.Day << 17 | dateTime.Hour << 12 | dateTime.Minute << 6 | dateTime.Second);
             }
             if (value is Version)
             {

@@ -88,7 +88,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
     {
       // The reference check comes first so two nulls are equal; a null left side with a non-null
       // right side gives false.
-      return Object.ReferenceEquals(a, b) || !Object.ReferenceEquals(a, null) && a.Equals((IObj)b);
+      return Object.ReferenceEquals(a, b) || !Object.ReferenceEquals(a, null) && a.Equals(b);
     }
 
     public static Boolean operator !=(ObjBase a, ObjBase b)
