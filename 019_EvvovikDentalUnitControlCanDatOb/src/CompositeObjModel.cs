@@ -202,8 +202,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
             // the message.
             var source = !ReferenceEquals(canObjModel, null) ? canObjModel[canMessage.Id] : null;
             if (ReferenceEquals(source, null)) { return null; }
-            var canObjMessage = new CanObjMessage(source.Object, canMessage.Data, canMessage.Timestamp) { Tag = tag };
-            return canObjMessage;
+            return new CanObjMessage(source.Object, canMessage.Data, canMessage.Timestamp) { Tag = tag };
         }
 
         public void HandleCanMessage(object sender, CanMessageEventArgs e)
@@ -290,8 +289,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
                 type = typeof(DatObjMessageEventArgs<>).MakeGenericType(datObjMessageType);
                 DatObjMessageTypes[datObjMessageType] = type;
             }
-            var result = (DatObjMessageEventArgs)Activator.CreateInstance(type, BindingFlags.CreateInstance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { datObjMessage }, null);
-            return result;
+            return (DatObjMessageEventArgs)Activator.CreateInstance(type, BindingFlags.CreateInstance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { datObjMessage }, null);
         }
 
         /// <summary>

@@ -167,9 +167,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
                 throw new ArgumentNullException("datObj");
             }
 
-            var rawValue = GetRawValue(datObj.Position, datObj.Length, data);
-
-            return rawValue;
+            return GetRawValue(datObj.Position, datObj.Length, data);
         }
 
         /// <summary>

@@ -261,8 +261,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
 
         private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs e)
         {
-            Assembly resolved = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(assembly => assembly.FullName == e.Name);
-            return resolved;
+            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(assembly => assembly.FullName == e.Name);
         }
 
         public string[] Scan(IEnumerable<Assembly> assemblies, bool register = true)
@@ -325,8 +324,7 @@ namespace Evvovik.DentalUnitControl.CanDatObj
                 type = Equals(attribute, null) == false ? Registry[attribute] : null;
             }
             // When no model matches, a version-warning model is returned instead of null.
-            var result = type != null ? (ICompositeObjModel) Activator.CreateInstance(type) : new NotifyVersionCompositeObjModel();
-            return result;
+            return type != null ? (ICompositeObjModel) Activator.CreateInstance(type) : new NotifyVersionCompositeObjModel();
         }
 
         public void CopyIfNewer(string sourceFileName)
