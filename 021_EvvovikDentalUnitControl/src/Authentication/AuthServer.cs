@@ -109,14 +109,12 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         protected virtual ChallengeMessage CreateChallengeMessage(string user)
         {
-            var r = Random;
-            var s = Processes;
-            var b = (byte)r.Next(0xff);
+            var b = (byte)Random.Next(0xff);
             // Next(0xff) yields 0..254, so InvalidId (0xFF) is never drawn; the loop retries until
             // the id is not already in Processes.
-            while (s.ContainsKey(b) && (b != InvalidId))
+            while (Processes.ContainsKey(b) && (b != InvalidId))
             {
-                b = (byte)r.Next(0xff);
+                b = (byte)Random.Next(0xff);
             }
             var challengeMessage = new ChallengeMessage
                 {
@@ -134,8 +132,7 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         public void Challenge(string user, ChallengeMessage challengeMessage)
         {
-            var s = Processes;
-            if (s.ContainsKey(challengeMessage.Id))
+            if (Processes.ContainsKey(challengeMessage.Id))
             {
                 throw new ArgumentException("challengeMessage.Id");
             }
@@ -149,19 +146,19 @@ namespace Evvovik.DentalUnitControl.Authentication
             }
 
             var id = challengeMessage.Id;
-            lock (s)
+            lock (Processes)
             {
-                if (s.ContainsKey(id))
+                if (Processes.ContainsKey(id))
                 {
                     throw new ArgumentException("challengeMessage.Id");
                 }
 
                 // Each server has at most one pending challenge; starting a new one drops the old
                 // entry and reports it as cancelled.
-                var kvp = s.FirstOrDefault(item => item.Value != null && ReferenceEquals(item.Value.Item1, this));
+                var kvp = Processes.FirstOrDefault(item => item.Value != null && ReferenceEquals(item.Value.Item1, this));
                 if (kvp.Value != null)
                 {
-                    s.Remove(kvp.Key);
+                    Processes.Remove(kvp.Key);
                     AuthenticationError = new OperationCanceledException();
                 }
 
@@ -169,7 +166,7 @@ namespace Evvovik.DentalUnitControl.Authentication
                 // Authenticating.
                 CurrentUser = user;
                 AuthenticationState = AuthClientState.Authenticating;
-                s[id] = Tuple.Create(this, challengeMessage);
+                Processes[id] = Tuple.Create(this, challengeMessage);
             }
 
             // Runs on the thread pool, waits for TimeoutEvent, and on expiry nulls the entry
@@ -177,9 +174,8 @@ namespace Evvovik.DentalUnitControl.Authentication
             // status.
             WaitCallback timeoutDelegate = delegate(object obj)
                 {
-                    var kvp = Processes;
-                    var tuple = kvp.ContainsKey((byte)obj)
-                                    ? kvp[(byte)obj]
+                    var tuple = Processes.ContainsKey((byte)obj)
+                                    ? Processes[(byte)obj]
                                     : null;
                     if (tuple != null)
                     {
@@ -190,9 +186,9 @@ namespace Evvovik.DentalUnitControl.Authentication
                         {
                             if (AuthenticationState == AuthClientState.Authenticating)
                             {
-                                lock (kvp)
+                                lock (Processes)
                                 {
-                                    kvp[(byte)obj] = null;
+                                    Processes[(byte)obj] = null;
                                 }
                                 AuthenticationError = new TimeoutException();
                             }
@@ -238,14 +234,13 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         protected virtual StatusMessage CreateStatusMessage(ResponseMessage responseMessage)
         {
-            var s = Processes;
-            if (!s.ContainsKey(responseMessage.Id))
+            if (!Processes.ContainsKey(responseMessage.Id))
             {
                 throw new ArgumentException("responseMessage.Id");
             }
 
             var id = responseMessage.Id;
-            var t = s[id];
+            var t = Processes[id];
             try
             {
                 // A null entry means the timeout watcher expired this challenge.
@@ -295,19 +290,18 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         public void Status(StatusMessage statusMessage)
         {
-            var s = Processes;
             // InvalidId skips the lookup and the state change, so a failure can be sent for a
             // request that never got a challenge id.
             if ((statusMessage.Id != InvalidId) &&
-                !s.ContainsKey(statusMessage.Id))
+                !Processes.ContainsKey(statusMessage.Id))
             {
                 throw new ArgumentException("statusMessage.Id");
             }
             if (statusMessage.Id != InvalidId)
             {
-                lock (s)
+                lock (Processes)
                 {
-                    s.Remove(statusMessage.Id);
+                    Processes.Remove(statusMessage.Id);
                 }
 
                 // Only these exact flag combinations change the state or error; any other value
@@ -346,8 +340,7 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         public void Process(ResponseMessage responseMessage)
         {
-            var s = Processes;
-            if (!s.ContainsKey(responseMessage.Id))
+            if (!Processes.ContainsKey(responseMessage.Id))
             {
                 throw new ArgumentException("responseMessage.Id");
             }
