@@ -109,16 +109,16 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         protected virtual ChallengeMessage CreateChallengeMessage(string user)
         {
-            var b = (byte)Random.Next(0xff);
+            var id = (byte)Random.Next(0xff);
             // Next(0xff) yields 0..254, so InvalidId (0xFF) is never drawn; the loop retries until
             // the id is not already in Processes.
-            while (Processes.ContainsKey(b) && (b != InvalidId))
+            while (Processes.ContainsKey(id) && (id != InvalidId))
             {
-                b = (byte)Random.Next(0xff);
+                id = (byte)Random.Next(0xff);
             }
             var challengeMessage = new ChallengeMessage
                 {
-                    Id = b,
+                    Id = id,
                     Salt = GetCredentials(user).Salt,
                     Challenge = GetChallenge(user)
                 };
@@ -172,10 +172,10 @@ namespace Evvovik.DentalUnitControl.Authentication
             // Runs on the thread pool, waits for TimeoutEvent, and on expiry nulls the entry
             // rather than removing it, so a late response still finds the id and gets a Timeout
             // status.
-            WaitCallback timeoutDelegate = delegate(object obj)
+            WaitCallback timeoutDelegate = delegate(object challengeId)
                 {
-                    var tuple = Processes.ContainsKey((byte)obj)
-                                    ? Processes[(byte)obj]
+                    var tuple = Processes.ContainsKey((byte)challengeId)
+                                    ? Processes[(byte)challengeId]
                                     : null;
                     if (tuple != null)
                     {
@@ -188,7 +188,7 @@ namespace Evvovik.DentalUnitControl.Authentication
                             {
                                 lock (Processes)
                                 {
-                                    Processes[(byte)obj] = null;
+                                    Processes[(byte)challengeId] = null;
                                 }
                                 AuthenticationError = new TimeoutException();
                             }
@@ -197,7 +197,7 @@ namespace Evvovik.DentalUnitControl.Authentication
                 };
             var queued = false;
             // Up to 10 attempts, 10 ms apart, to queue the timeout watcher.
-            for (var h = 0; (h < 10) && !queued; ++h)
+            for (var attempt = 0; (attempt < 10) && !queued; ++attempt)
             {
                 queued = ThreadPool.QueueUserWorkItem(timeoutDelegate, id);
                 Thread.Sleep(10);
@@ -240,42 +240,42 @@ namespace Evvovik.DentalUnitControl.Authentication
             }
 
             var id = responseMessage.Id;
-            var t = Processes[id];
+            var entry = Processes[id];
             try
             {
                 // A null entry means the timeout watcher expired this challenge.
-                if (t == null)
+                if (entry == null)
                 {
                     return (new StatusMessage { Id = responseMessage.Id, Status = StatusCode.Failure | StatusCode.Timeout });
                 }
-                var u = new
+                var pending = new
                     {
-                        User = t.Item1.CurrentUser,
-                        Challenge = t.Item2.Challenge
+                        User = entry.Item1.CurrentUser,
+                        Challenge = entry.Item2.Challenge
                     };
                 {
                     // Reads back the tick count stored at offset 16 by GetChallenge; a challenge
                     // older than 5 minutes fails as a timeout regardless of
                     // ChallengeResponseTimeout.
-                    var dt = new DateTime(BitConverter.ToInt64(u.Challenge, 16), DateTimeKind.Utc);
-                    if ((DateTime.UtcNow - dt) > TimeSpan.FromMinutes(5))
+                    var issuedAt = new DateTime(BitConverter.ToInt64(pending.Challenge, 16), DateTimeKind.Utc);
+                    if ((DateTime.UtcNow - issuedAt) > TimeSpan.FromMinutes(5))
                     {
                         return (new StatusMessage { Id = responseMessage.Id, Status = StatusCode.Failure | StatusCode.Timeout });
                     }
 
 
-                    var k = responseMessage.Response;
-                    var p = GetCredentials(u.User).SaltedPasswordHash;
+                    var response = responseMessage.Response;
+                    var saltedPasswordHash = GetCredentials(pending.User).SaltedPasswordHash;
                     // The expected response is the hash of the salted password hash followed by
                     // the 24-byte challenge.
-                    var x = new byte[p.Length + u.Challenge.Length];
-                    p.CopyTo(x, 0);
-                    u.Challenge.CopyTo(x, p.Length);
+                    var hashInput = new byte[saltedPasswordHash.Length + pending.Challenge.Length];
+                    saltedPasswordHash.CopyTo(hashInput, 0);
+                    pending.Challenge.CopyTo(hashInput, saltedPasswordHash.Length);
 
-                    var a = HashAlgorithm ?? DefaultHashAlgorithm;
-                    var h = a.ComputeHash(x);
+                    var hashAlgorithm = HashAlgorithm ?? DefaultHashAlgorithm;
+                    var expected = hashAlgorithm.ComputeHash(hashInput);
 
-                    return (new StatusMessage { Id = responseMessage.Id, Status = k.Equal(h) ? StatusCode.Success : StatusCode.Failure });
+                    return (new StatusMessage { Id = responseMessage.Id, Status = response.Equal(expected) ? StatusCode.Success : StatusCode.Failure });
                 }
             }
             catch
