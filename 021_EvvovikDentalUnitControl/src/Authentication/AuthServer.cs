@@ -109,12 +109,12 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         protected virtual ChallengeMessage CreateChallengeMessage(string user)
         {
-            var id = (byte)Random.Next(0xff);
-            // Next(0xff) yields 0..254, so InvalidId (0xFF) is never drawn; the loop retries until
-            // the id is not already in Processes.
+            var id = (byte)Random.Next(InvalidId);
+            // Next(InvalidId) yields 0..254, so InvalidId (0xFF) is never drawn; the loop retries
+            // until the id is not already in Processes.
             while (Processes.ContainsKey(id) && (id != InvalidId))
             {
-                id = (byte)Random.Next(0xff);
+                id = (byte)Random.Next(InvalidId);
             }
             var challengeMessage = new ChallengeMessage
                 {
