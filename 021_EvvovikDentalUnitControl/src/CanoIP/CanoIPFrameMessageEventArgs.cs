@@ -1,7 +1,17 @@
 namespace Evvovik.DentalUnitControl.CanoIP
 {
+    using System;
+
     /// <summary>
-    /// Handler for events that deliver a CanoIP frame.
+    /// Carries a received CanoIP frame.
     /// </summary>
-    public delegate void CanoIPFrameEventHandler(object sender, CanoIPFrameMessageEventArgs e);
+    public class CanoIPFrameMessageEventArgs : EventArgs
+    {
+        public CanoIPFrameMessageEventArgs(CanoIPFrame frame)
+        {
+            Frame = frame;
+        }
+
+        public CanoIPFrame Frame { get; private set; }
+    }
 }

@@ -1,7 +1,17 @@
 namespace Evvovik.DentalUnitControl.CanoIP
 {
+    using System;
+
     /// <summary>
-    /// Handler for protocol violation events.
+    /// Carries what broke the CAN-over-IP protocol.
     /// </summary>
-    public delegate void CanoIPViolationEventHandler(object sender, CanoIPViolationEventArgs e);
+    public class CanoIPViolationEventArgs : EventArgs
+    {
+        public CanoIPViolationEventArgs(Exception exception)
+        {
+            Exception = exception;
+        }
+
+        public Exception Exception { get; private set; }
+    }
 }
