@@ -200,16 +200,16 @@ namespace Evvovik.Net.TcpIp
                 client.ConnectionStateChanged -= ClientConnectionStateChanged;
                 TcpIpListener listener = Listener;
 
-                Int32 num;
+                Int32 remainingClients;
                 lock (Clients)
                 {
                     // Count is captured inside the same lock as the removal so the limit check
                     // below uses a consistent value.
                     Clients.Remove(client);
-                    num = Clients.Count;
+                    remainingClients = Clients.Count;
                 }
 
-                if (MaxNumberOfConnections <= 0 || num < MaxNumberOfConnections)
+                if (MaxNumberOfConnections <= 0 || remainingClients < MaxNumberOfConnections)
                 {
                     if (listener != null)
                     {
