@@ -53,14 +53,14 @@ namespace Evvovik.Net.TcpIp
             : this(ipAddress, port, keepAlive, 1)
         {
             // necessary for testing with zero-based-counters...
-            Name = ((Char)(_NameCounter++ % 26 + (Int32)'A')).ToString();
+            Name = ((Char)(_NameCounter++ % 26 + 'A')).ToString();
         }
 
         public TcpIpServer(IPAddress ipAddress, Int32 port, Boolean keepAlive, UInt16 maxNumberOfConnections)
             : base(port, keepAlive)
         {
             // necessary for testing with zero-based-counters...
-            Name = ((Char)(_NameCounter++ % 26 + (Int32)'A')).ToString();
+            Name = ((Char)(_NameCounter++ % 26 + 'A')).ToString();
 
             // The maximum given here is read back as MaxNumberOfConnections; a maximum of 0 is
             // treated as unlimited by the limit checks.
@@ -103,7 +103,7 @@ namespace Evvovik.Net.TcpIp
                 // listening.
                 var innerClient = GetSafeSocket(_TcpClient);
                 return innerClient == null
-                    ? (IPEndPoint)null
+                    ? null
                     : (innerClient.LocalEndPoint as IPEndPoint);
             }
         }

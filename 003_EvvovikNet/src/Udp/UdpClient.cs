@@ -31,7 +31,7 @@ namespace Evvovik.Net.Udp
         { }
 
         public UdpClient(UInt16 port, IPAddress multicastAddress)
-            : this(port, (IPEndPoint)null, multicastAddress, null)
+            : this(port, null, multicastAddress, null)
         { }
 
         protected readonly Object SyncRoot = new Object();
@@ -254,7 +254,7 @@ namespace Evvovik.Net.Udp
                 var ipEndPoint = innerClient != null
                     && innerClient.Client != null
                     ? (IPEndPoint)innerClient.Client.LocalEndPoint
-                    : (IPEndPoint)null;
+                    : null;
                 return ipEndPoint;
             }
         }
