@@ -251,11 +251,10 @@ namespace Evvovik.Net.Udp
             get
             {
                 var innerClient = InnerUdpClient;
-                var ipEndPoint = innerClient != null
+                return innerClient != null
                     && innerClient.Client != null
                     ? (IPEndPoint)innerClient.Client.LocalEndPoint
                     : null;
-                return ipEndPoint;
             }
         }
 
