@@ -69,7 +69,7 @@ namespace Evvovik.Win32
                             {
                                 // The port is stored as a DWORD; the timestamp lets the reader
                                 // pick the newest entry across hives.
-                                productKey.SetValue(valueName, (object)portNumber, RegistryValueKind.DWord);
+                                productKey.SetValue(valueName, portNumber, RegistryValueKind.DWord);
                                 productKey.SetValue(valueName + ".timestamp", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture), RegistryValueKind.String);
                             }
                             if (productKey != null) productKey.Close();
