@@ -34,9 +34,9 @@ namespace Evvovik.DentalUnitControl.Camera
             ProtocolClient.SendAsync = true;
             // Handlers are attached in the constructor and never detached, so the protocol client
             // keeps this instance reachable while it lives.
-            ProtocolClient.UserInteractionCameraReceived += m_CameraControlProtocolClient_UserInteractionCameraReceived;
-            ProtocolClient.UserInteractionFootControllerReceived += m_CameraControlProtocolClient_UserInteractionFootControllerReceived;
-            ProtocolClient.UserInteractionPanelReceived += m_CameraControlProtocolClient_UserInteractionPanelReceived;
+            ProtocolClient.UserInteractionCameraReceived += ProtocolClient_UserInteractionCameraReceived;
+            ProtocolClient.UserInteractionFootControllerReceived += ProtocolClient_UserInteractionFootControllerReceived;
+            ProtocolClient.UserInteractionPanelReceived += ProtocolClient_UserInteractionPanelReceived;
 
             // Assigned last. ToString reads it and falls back to the default text when it is null.
             TcpIpClient = tcpIpClient;
@@ -66,8 +66,7 @@ namespace Evvovik.DentalUnitControl.Camera
 
             try
             {
-                CameraRegistrationResponse x = ProtocolClient.RegisterCamera(typeId, firmwareVersionMajor, firmwareVersionMinor, autoFocusable);
-                cameraRegistration = new CameraRegistration(x);
+                cameraRegistration = new CameraRegistration(ProtocolClient.RegisterCamera(typeId, firmwareVersionMajor, firmwareVersionMinor, autoFocusable));
             }
             catch (Exception exception)
             {
@@ -88,8 +87,7 @@ namespace Evvovik.DentalUnitControl.Camera
 
             try
             {
-                CameraStatusResponse x = ProtocolClient.ChangeCameraStatus(pickedUp);
-                cameraStatus = new CameraStatus(x);
+                cameraStatus = new CameraStatus(ProtocolClient.ChangeCameraStatus(pickedUp));
             }
             catch (Exception exception)
             {
@@ -109,8 +107,7 @@ namespace Evvovik.DentalUnitControl.Camera
 
             try
             {
-                CameraStatusResponse x = ProtocolClient.GetCameraStatus();
-                cameraStatus = new CameraStatus(x);
+                cameraStatus = new CameraStatus(ProtocolClient.GetCameraStatus());
             }
             catch (Exception exception)
             {
@@ -123,7 +120,7 @@ namespace Evvovik.DentalUnitControl.Camera
 
         #endregion
 
-        private void m_CameraControlProtocolClient_UserInteractionPanelReceived(object sender, UserInteractionPanelEventArgs e)
+        private void ProtocolClient_UserInteractionPanelReceived(object sender, UserInteractionPanelEventArgs e)
         {
             // With no subscriber, the panel event is dropped silently.
             if (PanelUsed != null)
@@ -132,7 +129,7 @@ namespace Evvovik.DentalUnitControl.Camera
             }
         }
 
-        private void m_CameraControlProtocolClient_UserInteractionFootControllerReceived(object sender, UserInteractionFootControllerEventArgs e)
+        private void ProtocolClient_UserInteractionFootControllerReceived(object sender, UserInteractionFootControllerEventArgs e)
         {
             if (FootControllerUsed != null)
             {
@@ -140,7 +137,7 @@ namespace Evvovik.DentalUnitControl.Camera
             }
         }
 
-        private void m_CameraControlProtocolClient_UserInteractionCameraReceived(object sender, UserInteractionCameraEventArgs e)
+        private void ProtocolClient_UserInteractionCameraReceived(object sender, UserInteractionCameraEventArgs e)
         {
             if (CameraUsed != null)
             {

@@ -31,7 +31,7 @@ namespace Evvovik.Net.Udp
         { }
 
         public UdpClient(UInt16 port, IPAddress multicastAddress)
-            : this(port, (IPEndPoint)null, multicastAddress, null)
+            : this(port, null, multicastAddress, null)
         { }
 
         protected readonly Object SyncRoot = new Object();
@@ -251,11 +251,10 @@ namespace Evvovik.Net.Udp
             get
             {
                 var innerClient = InnerUdpClient;
-                var ipEndPoint = innerClient != null
+                return innerClient != null
                     && innerClient.Client != null
                     ? (IPEndPoint)innerClient.Client.LocalEndPoint
-                    : (IPEndPoint)null;
-                return ipEndPoint;
+                    : null;
             }
         }
 

@@ -109,18 +109,16 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         protected virtual ChallengeMessage CreateChallengeMessage(string user)
         {
-            var r = Random;
-            var s = Processes;
-            var b = (byte)r.Next(0xff);
-            // Next(0xff) yields 0..254, so InvalidId (0xFF) is never drawn; the loop retries until
-            // the id is not already in Processes.
-            while (s.ContainsKey(b) && (b != InvalidId))
+            var id = (byte)Random.Next(InvalidId);
+            // Next(InvalidId) yields 0..254, so InvalidId (0xFF) is never drawn; the loop retries
+            // until the id is not already in Processes.
+            while (Processes.ContainsKey(id) && (id != InvalidId))
             {
-                b = (byte)r.Next(0xff);
+                id = (byte)Random.Next(InvalidId);
             }
             var challengeMessage = new ChallengeMessage
                 {
-                    Id = b,
+                    Id = id,
                     Salt = GetCredentials(user).Salt,
                     Challenge = GetChallenge(user)
                 };
@@ -134,8 +132,7 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         public void Challenge(string user, ChallengeMessage challengeMessage)
         {
-            var s = Processes;
-            if (s.ContainsKey(challengeMessage.Id))
+            if (Processes.ContainsKey(challengeMessage.Id))
             {
                 throw new ArgumentException("challengeMessage.Id");
             }
@@ -149,19 +146,19 @@ namespace Evvovik.DentalUnitControl.Authentication
             }
 
             var id = challengeMessage.Id;
-            lock (s)
+            lock (Processes)
             {
-                if (s.ContainsKey(id))
+                if (Processes.ContainsKey(id))
                 {
                     throw new ArgumentException("challengeMessage.Id");
                 }
 
                 // Each server has at most one pending challenge; starting a new one drops the old
                 // entry and reports it as cancelled.
-                var kvp = s.FirstOrDefault(item => item.Value != null && ReferenceEquals(item.Value.Item1, this));
+                var kvp = Processes.FirstOrDefault(item => item.Value != null && ReferenceEquals(item.Value.Item1, this));
                 if (kvp.Value != null)
                 {
-                    s.Remove(kvp.Key);
+                    Processes.Remove(kvp.Key);
                     AuthenticationError = new OperationCanceledException();
                 }
 
@@ -169,17 +166,16 @@ namespace Evvovik.DentalUnitControl.Authentication
                 // Authenticating.
                 CurrentUser = user;
                 AuthenticationState = AuthClientState.Authenticating;
-                s[id] = Tuple.Create(this, challengeMessage);
+                Processes[id] = Tuple.Create(this, challengeMessage);
             }
 
             // Runs on the thread pool, waits for TimeoutEvent, and on expiry nulls the entry
             // rather than removing it, so a late response still finds the id and gets a Timeout
             // status.
-            WaitCallback timeoutDelegate = delegate(object obj)
+            WaitCallback timeoutDelegate = delegate(object challengeId)
                 {
-                    var kvp = Processes;
-                    var tuple = kvp.ContainsKey((byte)obj)
-                                    ? kvp[(byte)obj]
+                    var tuple = Processes.ContainsKey((byte)challengeId)
+                                    ? Processes[(byte)challengeId]
                                     : null;
                     if (tuple != null)
                     {
@@ -190,9 +186,9 @@ namespace Evvovik.DentalUnitControl.Authentication
                         {
                             if (AuthenticationState == AuthClientState.Authenticating)
                             {
-                                lock (kvp)
+                                lock (Processes)
                                 {
-                                    kvp[(byte)obj] = null;
+                                    Processes[(byte)challengeId] = null;
                                 }
                                 AuthenticationError = new TimeoutException();
                             }
@@ -201,7 +197,7 @@ namespace Evvovik.DentalUnitControl.Authentication
                 };
             var queued = false;
             // Up to 10 attempts, 10 ms apart, to queue the timeout watcher.
-            for (var h = 0; (h < 10) && !queued; ++h)
+            for (var attempt = 0; (attempt < 10) && !queued; ++attempt)
             {
                 queued = ThreadPool.QueueUserWorkItem(timeoutDelegate, id);
                 Thread.Sleep(10);
@@ -238,49 +234,48 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         protected virtual StatusMessage CreateStatusMessage(ResponseMessage responseMessage)
         {
-            var s = Processes;
-            if (!s.ContainsKey(responseMessage.Id))
+            if (!Processes.ContainsKey(responseMessage.Id))
             {
                 throw new ArgumentException("responseMessage.Id");
             }
 
             var id = responseMessage.Id;
-            var t = s[id];
+            var entry = Processes[id];
             try
             {
                 // A null entry means the timeout watcher expired this challenge.
-                if (t == null)
+                if (entry == null)
                 {
                     return (new StatusMessage { Id = responseMessage.Id, Status = StatusCode.Failure | StatusCode.Timeout });
                 }
-                var u = new
+                var pending = new
                     {
-                        User = t.Item1.CurrentUser,
-                        Challenge = t.Item2.Challenge
+                        User = entry.Item1.CurrentUser,
+                        Challenge = entry.Item2.Challenge
                     };
                 {
                     // Reads back the tick count stored at offset 16 by GetChallenge; a challenge
                     // older than 5 minutes fails as a timeout regardless of
                     // ChallengeResponseTimeout.
-                    var dt = new DateTime(BitConverter.ToInt64(u.Challenge, 16), DateTimeKind.Utc);
-                    if ((DateTime.UtcNow - dt) > TimeSpan.FromMinutes(5))
+                    var issuedAt = new DateTime(BitConverter.ToInt64(pending.Challenge, 16), DateTimeKind.Utc);
+                    if ((DateTime.UtcNow - issuedAt) > TimeSpan.FromMinutes(5))
                     {
                         return (new StatusMessage { Id = responseMessage.Id, Status = StatusCode.Failure | StatusCode.Timeout });
                     }
 
 
-                    var k = responseMessage.Response;
-                    var p = GetCredentials(u.User).SaltedPasswordHash;
+                    var response = responseMessage.Response;
+                    var saltedPasswordHash = GetCredentials(pending.User).SaltedPasswordHash;
                     // The expected response is the hash of the salted password hash followed by
                     // the 24-byte challenge.
-                    var x = new byte[p.Length + u.Challenge.Length];
-                    p.CopyTo(x, 0);
-                    u.Challenge.CopyTo(x, p.Length);
+                    var hashInput = new byte[saltedPasswordHash.Length + pending.Challenge.Length];
+                    saltedPasswordHash.CopyTo(hashInput, 0);
+                    pending.Challenge.CopyTo(hashInput, saltedPasswordHash.Length);
 
-                    var a = HashAlgorithm ?? DefaultHashAlgorithm;
-                    var h = a.ComputeHash(x);
+                    var hashAlgorithm = HashAlgorithm ?? DefaultHashAlgorithm;
+                    var expected = hashAlgorithm.ComputeHash(hashInput);
 
-                    return (new StatusMessage { Id = responseMessage.Id, Status = k.Equal(h) ? StatusCode.Success : StatusCode.Failure });
+                    return (new StatusMessage { Id = responseMessage.Id, Status = response.Equal(expected) ? StatusCode.Success : StatusCode.Failure });
                 }
             }
             catch
@@ -295,19 +290,18 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         public void Status(StatusMessage statusMessage)
         {
-            var s = Processes;
             // InvalidId skips the lookup and the state change, so a failure can be sent for a
             // request that never got a challenge id.
             if ((statusMessage.Id != InvalidId) &&
-                !s.ContainsKey(statusMessage.Id))
+                !Processes.ContainsKey(statusMessage.Id))
             {
                 throw new ArgumentException("statusMessage.Id");
             }
             if (statusMessage.Id != InvalidId)
             {
-                lock (s)
+                lock (Processes)
                 {
-                    s.Remove(statusMessage.Id);
+                    Processes.Remove(statusMessage.Id);
                 }
 
                 // Only these exact flag combinations change the state or error; any other value
@@ -346,8 +340,7 @@ namespace Evvovik.DentalUnitControl.Authentication
 
         public void Process(ResponseMessage responseMessage)
         {
-            var s = Processes;
-            if (!s.ContainsKey(responseMessage.Id))
+            if (!Processes.ContainsKey(responseMessage.Id))
             {
                 throw new ArgumentException("responseMessage.Id");
             }
