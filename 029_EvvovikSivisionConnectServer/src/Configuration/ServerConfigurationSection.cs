@@ -332,22 +332,22 @@ namespace Evvovik.SivisionConnect.Server.Configuration
       foreach (var arg in args)
       {
         var param = arg.ToLowerInvariant();
-        // ccpos is the first ':' or '=' in the switch, with Int32.MaxValue meaning neither is
+        // separatorIndex is the first ':' or '=' in the switch, with Int32.MaxValue meaning neither is
         // present; the value is everything after it, so "-version=2.1.0" yields "2.1.0".
-        var ccpos = Math.Min(param.IndexOf("=") >= 0 ? param.IndexOf("=") : Int32.MaxValue, param.IndexOf(":") >= 0 ? param.IndexOf(":") : Int32.MaxValue);
+        var separatorIndex = Math.Min(param.IndexOf("=") >= 0 ? param.IndexOf("=") : Int32.MaxValue, param.IndexOf(":") >= 0 ? param.IndexOf(":") : Int32.MaxValue);
         // ReSharper disable once UnusedVariable
-        if (param.StartsWith("-file") && ccpos < int.MaxValue && ccpos < param.Length - 1) { filename = param.Substring(ccpos + 1); }
-        if (param.StartsWith("-version")) { specifiedVersion = ccpos < int.MaxValue && ccpos < param.Length - 1 ? Version.Parse(param.Substring(ccpos + 1)) : null; }
+        if (param.StartsWith("-file") && separatorIndex < int.MaxValue && separatorIndex < param.Length - 1) { filename = param.Substring(separatorIndex + 1); }
+        if (param.StartsWith("-version")) { specifiedVersion = separatorIndex < int.MaxValue && separatorIndex < param.Length - 1 ? Version.Parse(param.Substring(separatorIndex + 1)) : null; }
       }
 
       AppLogHelper.Log(Log, null, AppLogEntryType.Verbose,
         () => { return "Migrating configuration settings"; });
 
-      // Looks up the camera by its DeviceKey Id; a missing entry makes ccam null and the migration
+      // Looks up the camera by its DeviceKey Id; a missing entry makes fendeVanCamera null and the migration
       // does nothing.
-      var ccam = section.Cameras.Where(row => row.Id == DeviceKey.FendeVan.Id).FirstOrDefault();
-      var cset = ccam?.Settings;
-      var cautofocusCommand = cset?["autoFocusOnFootControllerCommands"];
+      var fendeVanCamera = section.Cameras.Where(row => row.Id == DeviceKey.FendeVan.Id).FirstOrDefault();
+      var cameraSettings = fendeVanCamera?.Settings;
+      var autoFocusCommands = cameraSettings?["autoFocusOnFootControllerCommands"];
 
       // The SelectUp migration runs when no version is given or the given one is older than this
       // assembly; a -version equal to or newer than the assembly leaves the settings untouched.
@@ -356,14 +356,14 @@ namespace Evvovik.SivisionConnect.Server.Configuration
         // Only the FendeVan entry is migrated, and only when its autofocus command list lacks
         // "selectup" (case-insensitive), so running -migrate repeatedly does not append SelectUp
         // twice.
-        if (ccam != null && (cautofocusCommand == null || String.IsNullOrWhiteSpace(cautofocusCommand.Value) || !cautofocusCommand.Value.ToLowerInvariant().Contains("selectup")))
+        if (fendeVanCamera != null && (autoFocusCommands == null || String.IsNullOrWhiteSpace(autoFocusCommands.Value) || !autoFocusCommands.Value.ToLowerInvariant().Contains("selectup")))
         {
-          if (cset == null) { cset = new KeyValueConfigurationCollection(); ccam.Settings = cset; }
+          if (cameraSettings == null) { cameraSettings = new KeyValueConfigurationCollection(); fendeVanCamera.Settings = cameraSettings; }
           // Existing commands are kept: an empty value is replaced, a non-empty one gets ",
           // SelectUp" appended, e.g. "SelectDown" becomes "SelectDown, SelectUp".
-          if (cautofocusCommand == null) { cset.Add("autoFocusOnFootControllerCommands", "SelectUp"); }
-          else if (String.IsNullOrWhiteSpace(cautofocusCommand.Value)) { cautofocusCommand.Value = "SelectUp"; }
-          else { cautofocusCommand.Value += ", SelectUp"; }
+          if (autoFocusCommands == null) { cameraSettings.Add("autoFocusOnFootControllerCommands", "SelectUp"); }
+          else if (String.IsNullOrWhiteSpace(autoFocusCommands.Value)) { autoFocusCommands.Value = "SelectUp"; }
+          else { autoFocusCommands.Value += ", SelectUp"; }
         }
       }
     }
