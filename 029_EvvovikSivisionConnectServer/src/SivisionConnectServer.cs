@@ -553,8 +553,8 @@ namespace Evvovik.SivisionConnect.Server
 
                     // Starts signalled when the registry is already empty, so the wait below
                     // returns at once.
-                    AutoResetEvent waitEvent1 = new AutoResetEvent(this.Environment.CameraServiceHost.ClientRegistry.Count == 0);
-                    AutoResetEvent waitEvent2 = new AutoResetEvent(this.Environment.ManagementServiceHost.ClientRegistry.Count == 0);
+                    AutoResetEvent cameraClientsGone = new AutoResetEvent(this.Environment.CameraServiceHost.ClientRegistry.Count == 0);
+                    AutoResetEvent managementClientsGone = new AutoResetEvent(this.Environment.ManagementServiceHost.ClientRegistry.Count == 0);
 
                     // Signals only when the last client has gone. A single unregistration is not
                     // enough while others remain.
@@ -562,7 +562,7 @@ namespace Evvovik.SivisionConnect.Server
                     {
                         if (this.Environment.CameraServiceHost.ClientRegistry.Count == 0)
                         {
-                            waitEvent1.Set();
+                            cameraClientsGone.Set();
                         }
                     };
 
@@ -570,7 +570,7 @@ namespace Evvovik.SivisionConnect.Server
                     {
                         if (this.Environment.ManagementServiceHost.ClientRegistry.Count == 0)
                         {
-                            waitEvent2.Set();
+                            managementClientsGone.Set();
                         }
                     };
 
@@ -587,15 +587,15 @@ namespace Evvovik.SivisionConnect.Server
                     Log.Log(this, AppLogEntryType.Debug, () => "Waiting for clients to gracefully unregister within 1 second");
 
                     // The waits run one after the other, so this step takes at most about 2 s.
-                    waitEvent1.WaitOne(1000);
-                    waitEvent2.WaitOne(1000);
+                    cameraClientsGone.WaitOne(1000);
+                    managementClientsGone.WaitOne(1000);
 
                     this.Environment.CameraServiceHost.ClientRegistry.Unregistered -= cameraServiceEvent;
                     this.Environment.ManagementServiceHost.ClientRegistry.Unregistered -= managementServiceEvent;
 
                     Log.Log(this, AppLogEntryType.Information, () => "Closing Camera Service");
 
-                    var waitEvent3 = new AutoResetEvent(false);
+                    var cameraServiceClosed = new AutoResetEvent(false);
                     // Close runs on the thread pool so that a hanging Close costs at most 1 s of
                     // waiting here. The host is passed as state, so it is the one current when
                     // queued.
@@ -612,12 +612,12 @@ namespace Evvovik.SivisionConnect.Server
                         if (host != null && host.State == CommunicationState.Opened)
                             host.Close();
 
-                        waitEvent3.Set();
+                        cameraServiceClosed.Set();
                     }, this.Environment.CameraServiceHost);
 
                     Log.Log(this, AppLogEntryType.Information, () => "Closing Management Service");
 
-                    var waitEvent4 = new AutoResetEvent(false);
+                    var managementServiceClosed = new AutoResetEvent(false);
                     ThreadPool.QueueUserWorkItem((state) => 
                     {
                         var host = state as ManagementServiceHost;
@@ -629,10 +629,10 @@ namespace Evvovik.SivisionConnect.Server
                         if (host != null && host.State == CommunicationState.Opened)
                             host.Close();
 
-                        waitEvent4.Set();
+                        managementServiceClosed.Set();
                     }, this.Environment.ManagementServiceHost);
 
-                    if (waitEvent3.WaitOne(1000))
+                    if (cameraServiceClosed.WaitOne(1000))
                     {
                         Log.Log(this, AppLogEntryType.Information, () => "Camera Service Closed within 1s");
                     }
@@ -641,7 +641,7 @@ namespace Evvovik.SivisionConnect.Server
                         Log.Log(this, AppLogEntryType.Warning, () => "Camera Service Not Closed within 1s");
                     }
 
-                    if (waitEvent4.WaitOne(1000))
+                    if (managementServiceClosed.WaitOne(1000))
                     {
                         Log.Log(this, AppLogEntryType.Information, () => "Management Service Closed within 1s");
                     }
