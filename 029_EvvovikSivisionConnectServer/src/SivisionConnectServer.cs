@@ -426,12 +426,12 @@ namespace Evvovik.SivisionConnect.Server
                             // Runs after each camera service start. Management clients learn that
                             // the camera service is up and get the configuration again, which may
                             // now hold a new camera port.
-                            var eargs = new Evvovik.SivisionConnect.Management.ServerConnectionStateChangedEventArgs(new ServerConnectionState(this.Environment.IsDentalUnitConnected, true));
-                            this.Environment.ManagementServiceHost.ClientRegistry.ForEach((client, callback) => callback.ServerConnectionStateChanged(eargs));
+                            var connectionStateArgs = new Evvovik.SivisionConnect.Management.ServerConnectionStateChangedEventArgs(new ServerConnectionState(this.Environment.IsDentalUnitConnected, true));
+                            this.Environment.ManagementServiceHost.ClientRegistry.ForEach((client, callback) => callback.ServerConnectionStateChanged(connectionStateArgs));
 
-                            var mservice = new Evvovik.SivisionConnect.Server.Wcf.SivisionConnectManagementService() { Environment = this.Environment };
-                            var eargs2 = new Evvovik.SivisionConnect.Management.ConfigurationChangedEventArgs(mservice.GetConfiguration());
-                            this.Environment.ManagementServiceHost.ClientRegistry.ForEach((client, callback) => callback.ConfigurationChanged(eargs2));
+                            var managementService = new Evvovik.SivisionConnect.Server.Wcf.SivisionConnectManagementService() { Environment = this.Environment };
+                            var configurationArgs = new Evvovik.SivisionConnect.Management.ConfigurationChangedEventArgs(managementService.GetConfiguration());
+                            this.Environment.ManagementServiceHost.ClientRegistry.ForEach((client, callback) => callback.ConfigurationChanged(configurationArgs));
                         };
 
                         this.ServiceStarters = new IServiceStarter[] { managementServiceStarter, cameraServiceStarter };
