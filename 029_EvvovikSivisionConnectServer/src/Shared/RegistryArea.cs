@@ -34,16 +34,16 @@ namespace Evvovik.SivisionConnect.Server.Shared
                 throw new ArgumentNullException("headKey");
 
             var registryKey = headKey;
-            foreach (var t in subKeyNames)
+            foreach (var subKeyName in subKeyNames)
             {
                 // Blank names are rejected, because opening "" would return the same key and hide
                 // a wrong path.
-                if (String.IsNullOrWhiteSpace(t))
+                if (String.IsNullOrWhiteSpace(subKeyName))
                 {
                     throw new ArgumentNullException("headKey");
                 }
 
-                var newRegistryKey = registryKey.OpenSubKey(t);
+                var newRegistryKey = registryKey.OpenSubKey(subKeyName);
                 if (newRegistryKey == null)
                     return null;
 
@@ -130,14 +130,14 @@ namespace Evvovik.SivisionConnect.Server.Shared
                 throw new ArgumentNullException("headKey");
 
             var registryKey = headKey;
-            foreach (var t in subKeyNames)
+            foreach (var subKeyName in subKeyNames)
             {
-                if (string.IsNullOrWhiteSpace(t))
+                if (string.IsNullOrWhiteSpace(subKeyName))
                 {
                     throw new ArgumentNullException("headKey");
                 }
 
-                var newRegistryKey = registryKey.CreateSubKey(t);
+                var newRegistryKey = registryKey.CreateSubKey(subKeyName);
                 if (newRegistryKey == null)
                     return null;
 
