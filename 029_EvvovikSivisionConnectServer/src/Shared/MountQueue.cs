@@ -33,9 +33,9 @@ namespace Evvovik.SivisionConnect.Server.Shared
         {
             // Adding to PreferredItems re-sorts the queue at once; removals and clears fire too
             // but do not trigger a re-sort.
-            var temp = new ObservableCollection<T>();
-            temp.CollectionChanged += PreferredItemsCollectionChanged;
-            PreferredItems = temp;
+            var preferredItems = new ObservableCollection<T>();
+            preferredItems.CollectionChanged += PreferredItemsCollectionChanged;
+            PreferredItems = preferredItems;
             Items = new List<T>();
         }
 
