@@ -441,8 +441,7 @@ namespace Evvovik.SivisionConnect.Server.Shared
             lock (Items)
             {
                 AssertNotEmpty(true);
-                var result = Items[0];
-                return result;
+                return Items[0];
             }
         }
 
