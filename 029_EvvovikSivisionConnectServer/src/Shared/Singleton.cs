@@ -19,7 +19,7 @@ namespace Evvovik.SivisionConnect.Server.Shared
 
             protected set
             {
-                Singleton<T, TInstance>._Instance = (TInstance)value;
+                Singleton<T, TInstance>._Instance = value;
             }
         }
 
@@ -32,13 +32,13 @@ namespace Evvovik.SivisionConnect.Server.Shared
                 throw Singleton<T, TInstance>.InitializationException;
             }
             
-            if ((object)Singleton<T, TInstance>._Instance == null)
+            if (Singleton<T, TInstance>._Instance == null)
             {
                 lock (typeof(T))
                 {
                     // Checked again under the lock because another thread may have created the
                     // instance while this one waited.
-                    if ((object)Singleton<T, TInstance>._Instance == null)
+                    if (Singleton<T, TInstance>._Instance == null)
                     {
                         try
                         {
@@ -81,9 +81,9 @@ namespace Evvovik.SivisionConnect.Server.Shared
                             // Looks up a parameterless Initialize method on the runtime type,
                             // public or not.
                             MethodInfo initialize =
-                                ((object)instance).GetType().GetMethod(
+                                instance.GetType().GetMethod(
                                     "Initialize",
-                                	(BindingFlags)( // Do not use BindingFlags.IgnoreCase!!! Name clashes with System.IDisposable.Dispose() while Xamarin generates the binary-file of the c#-code  
+                                	( // Do not use BindingFlags.IgnoreCase!!! Name clashes with System.IDisposable.Dispose() while Xamarin generates the binary-file of the c#-code  
                                         BindingFlags.Instance | 
                                         BindingFlags.Public | 
                                         BindingFlags.NonPublic | 
