@@ -141,7 +141,7 @@ namespace Evvovik.SivisionConnect.Server.Clients
                     // never overwrite each other without a lock.
                     current = Interlocked.CompareExchange(ref this.registered, combined, assumed);
                 }
-                while ((object)current != (object)assumed);
+                while ((object)current != assumed);
             }
 
             remove
@@ -156,7 +156,7 @@ namespace Evvovik.SivisionConnect.Server.Clients
                     // subscribed leaves the list unchanged and ends the loop after one pass.
                     current = Interlocked.CompareExchange(ref this.registered, removed, assumed);
                 }
-                while ((object)current != (object)assumed);
+                while ((object)current != assumed);
             }
         }
 
@@ -272,7 +272,7 @@ namespace Evvovik.SivisionConnect.Server.Clients
                     EventHandler<ClientCallbackRegistrationEventArgs<TCallback>> combined = (EventHandler<ClientCallbackRegistrationEventArgs<TCallback>>)Delegate.Combine(assumed, value);
                     current = Interlocked.CompareExchange(ref this.unregistered, combined, assumed);
                 }
-                while ((object)current != (object)assumed);
+                while ((object)current != assumed);
             }
 
             remove
@@ -285,7 +285,7 @@ namespace Evvovik.SivisionConnect.Server.Clients
                     EventHandler<ClientCallbackRegistrationEventArgs<TCallback>> removed = (EventHandler<ClientCallbackRegistrationEventArgs<TCallback>>)Delegate.Remove(assumed, value);
                     current = Interlocked.CompareExchange(ref this.unregistered, removed, assumed);
                 }
-                while ((object)current != (object)assumed);
+                while ((object)current != assumed);
             }
         }
 
