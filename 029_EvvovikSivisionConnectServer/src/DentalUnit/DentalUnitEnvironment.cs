@@ -255,7 +255,7 @@ namespace Evvovik.SivisionConnect.Server.DentalUnit
                                                                      try
                                                                      {
                                                                          AppLogHelper.Log(Log, this, AppLogEntryType.Information, () => "Connecting to " + ipAddress);
-                                                                         (state as TcpIpClient).OpenAsync(ipAddress, !IsSimulationActive ? 49410 : SimulationPort);
+                                                                         (state as TcpIpClient).OpenAsync(ipAddress, !IsSimulationActive ? (int)DucpServicePort.VideoControl : SimulationPort);
                                                                      }
                                                                      catch (Exception activateKeepAliveEx)
                                                                      {
