@@ -70,8 +70,7 @@ namespace Evvovik.SivisionConnect.Server.Wcf
         protected virtual TServiceCallback GetCurrentCallbackChannel()
         {
             // Gives the duplex callback of the calling session; only valid inside an operation.
-            var clientCallbackChannel = OperationContext.Current.GetCallbackChannel<TServiceCallback>();
-            return clientCallbackChannel;
+            return OperationContext.Current.GetCallbackChannel<TServiceCallback>();
         }
 
 
