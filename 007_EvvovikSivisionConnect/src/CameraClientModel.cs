@@ -64,10 +64,6 @@ namespace Evvovik.SivisionConnect
                                                  }
                                                  catch (Exception ex)
                                                  {
-                                                     if (_cameraClient.State != ClientState.Connected)
-                                                     {
-                                                         var state1 = _cameraClient.State;
-                                                     }
                                                      _logger.Error("Error connecting camera client: ", ex);
                                                  }
                                              });
@@ -124,7 +120,6 @@ namespace Evvovik.SivisionConnect
                                 OperationState operationState =
                                     _cameraClient.Synchronized(service => service.GetDeviceOperationState(e.DeviceId));
                                 _logger.Debug("Operation state is: " + operationState);
-                                var state = operationState.IsActivated;
                                 break;
                             case MountState.Mounting:
                                 break;
