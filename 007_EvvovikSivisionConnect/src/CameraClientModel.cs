@@ -27,8 +27,8 @@ namespace Evvovik.SivisionConnect
         private readonly ILogger _logger;
         private List<CameraModel> _currentCamList;
 
-        private readonly object _syncObj1 = new object();
-        private readonly object _syncObj2 = new object();
+        private readonly object _mountStatesLock = new object();
+        private readonly object _mountStateChangedLock = new object();
 
         public event EventHandler<CameraListChangedEventArgs> CameraListChangedEvent;
 
@@ -112,7 +112,7 @@ namespace Evvovik.SivisionConnect
             {
                 try
                 {
-                    lock (_syncObj2)
+                    lock (_mountStateChangedLock)
                     {
                         switch (e.MountState)
                         {
@@ -191,7 +191,7 @@ namespace Evvovik.SivisionConnect
                                 {
                                     // Serialises overlapping calls so two passes never mount and
                                     // unmount the same camera concurrently.
-                                    lock (_syncObj1)
+                                    lock (_mountStatesLock)
                                     {
                                         // cams is enumerated on the worker thread, so the caller
                                         // must not change the collection until the pass finishes.
