@@ -155,7 +155,7 @@ namespace Evvovik.SivisionConnect
                         // The cast to bool? lets FirstOrDefault return null when no stored entry
                         // matches, so a stored false stays distinct from no entry. On duplicate
                         // Ids the first wins.
-                        var checkedState = _cameraConfiguration.CameraConfigurations.Where(camera1 => camera1.Id.Equals(camera.Id)).Select(camera1 => (bool?)camera1.Enabled).FirstOrDefault();
+                        var checkedState = _cameraConfiguration.CameraConfigurations.Where(storedCamera => storedCamera.Id.Equals(camera.Id)).Select(storedCamera => (bool?)storedCamera.Enabled).FirstOrDefault();
                         // This writes into the camera objects from the live list itself, not into
                         // copies.
                         camera.Enabled = checkedState ?? true;
