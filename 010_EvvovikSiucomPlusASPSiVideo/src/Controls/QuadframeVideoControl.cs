@@ -286,7 +286,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			SwitchVideoControl(nNext);
 		}
 		// Get the selected video control
-		private PictureBox GetSeletedVideoControl()
+		private PictureBox GetSelectedVideoControl()
 		{
 			PictureBox pBox = null;
 			switch (m_nVideoControl)
@@ -492,7 +492,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			if (b == null)
 				return;
 
-			PictureBox pBox = GetSeletedVideoControl();
+			PictureBox pBox = GetSelectedVideoControl();
 			if (pBox != null)
 			{
 				// The old image is disposed before it is replaced so its GDI handle is released
