@@ -68,9 +68,9 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			if (cam == null || Width == 0 || Height == 0)
 				return;
 
-			float A = ((float)Width) / Height;
-			float B = ((float)cam.PreviewWidth) / cam.PreviewHeight;
-			Size sizeDest = A > B ? new Size((int)(Height * B), Height) : new Size(Width, (int)(Width / B));
+			float containerAspectRatio = ((float)Width) / Height;
+			float videoAspectRatio = ((float)cam.PreviewWidth) / cam.PreviewHeight;
+			Size sizeDest = containerAspectRatio > videoAspectRatio ? new Size((int)(Height * videoAspectRatio), Height) : new Size(Width, (int)(Width / videoAspectRatio));
 
 			pictureBoxVideo.Size = sizeDest;
 			pictureBoxVideo.Location = new Point((Width - sizeDest.Width) / 2, (Height - sizeDest.Height) / 2);

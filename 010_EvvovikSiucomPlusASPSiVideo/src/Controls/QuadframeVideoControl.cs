@@ -337,15 +337,15 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			Point ptDest = new Point();
 
 			// Adapt the size of the video displays to the aspect ratio of the video capture device
-			float A = ((float)sizeVideoContainer.Width) / ((float)sizeVideoContainer.Height);
-			float B = ((float)sizeVideo.Width) / ((float)sizeVideo.Height);
+			float containerAspectRatio = ((float)sizeVideoContainer.Width) / ((float)sizeVideoContainer.Height);
+			float videoAspectRatio = ((float)sizeVideo.Width) / ((float)sizeVideo.Height);
 
-			// Format images according to "B" condition
-			if (A > B)
+			// Format images according to "videoAspectRatio" condition
+			if (containerAspectRatio > videoAspectRatio)
 			{
 				sizeDest.Height = sizeVideoContainer.Height;
 
-				sizeDest.Width = (int)(sizeDest.Height * B);
+				sizeDest.Width = (int)(sizeDest.Height * videoAspectRatio);
 
 				ptDest.Y = 0;
 
@@ -355,7 +355,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			{
 				sizeDest.Width = sizeVideoContainer.Width;
 
-				sizeDest.Height = (int)(sizeDest.Width / B);
+				sizeDest.Height = (int)(sizeDest.Width / videoAspectRatio);
 
 				ptDest.X = 0;
 
