@@ -337,8 +337,8 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			Point ptDest = new Point();
 
 			// Adapt the size of the video displays to the aspect ratio of the video capture device
-			float containerAspectRatio = ((float)sizeVideoContainer.Width) / ((float)sizeVideoContainer.Height);
-			float videoAspectRatio = ((float)sizeVideo.Width) / ((float)sizeVideo.Height);
+			float containerAspectRatio = ((float)sizeVideoContainer.Width) / sizeVideoContainer.Height;
+			float videoAspectRatio = ((float)sizeVideo.Width) / sizeVideo.Height;
 
 			// Format images according to "videoAspectRatio" condition
 			if (containerAspectRatio > videoAspectRatio)
