@@ -374,8 +374,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			this.pictureBoxVideo3.Size = vidSize;
 			this.pictureBoxVideo4.Size = vidSize;
 
-			Point ptVideo = new Point();
-			ptVideo = ptDest;
+			Point ptVideo = ptDest;
 
 			this.pictureBoxVideo1.Location = ptVideo;
 
