@@ -516,9 +516,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 				return (Bitmap)Invoke(new SnapImageDelegateQF(SnapImage));
 			}
 
-			Bitmap b = SnapSingleImage();
-
-			return b;
+			return SnapSingleImage();
 		}
 
 		// CTRL-1
