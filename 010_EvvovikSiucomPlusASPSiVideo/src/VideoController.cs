@@ -246,17 +246,17 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo
                 return false;
 
             // Get the transition table for the current state
-            Dictionary<VIDEOEVENT, Transition> CurrentState = StateDictionary[currentVideoState];
+            Dictionary<VIDEOEVENT, Transition> transitions = StateDictionary[currentVideoState];
 
             // Select the transition
-            VIDEOEVENT trans;
+            VIDEOEVENT matchedEvent;
             // Lookup order is an exact event, then the state's ANY entry, then the AllStates
             // table. An ANY entry therefore hides the global ERROR entry; in Error a second ERROR
             // closes the error.
-            if( CurrentState.ContainsKey(trigger) )
-                 trans = trigger;
-            else if( CurrentState.ContainsKey(VIDEOEVENT.ANY) )
-                 trans = VIDEOEVENT.ANY;
+            if( transitions.ContainsKey(trigger) )
+                 matchedEvent = trigger;
+            else if( transitions.ContainsKey(VIDEOEVENT.ANY) )
+                 matchedEvent = VIDEOEVENT.ANY;
             else
             {
                  // No event for the current state found.
@@ -264,15 +264,15 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo
                  if( !StateDictionary.ContainsKey(VIDEOSTATE.AllStates))
                      return false;
 
-                 CurrentState = StateDictionary[VIDEOSTATE.AllStates];
-                 if( CurrentState.ContainsKey(trigger) )
-                     trans = trigger;
+                 transitions = StateDictionary[VIDEOSTATE.AllStates];
+                 if( transitions.ContainsKey(trigger) )
+                     matchedEvent = trigger;
                  else
                      return false; // event not supported 
             }
 
             // Get the transition by the event
-            Transition transition = CurrentState[trans];
+            Transition transition = transitions[matchedEvent];
             VIDEOSTATE newVideoState = transition.NewState;
 
             // Storing the real trigger lets an ANY handler, such as OnErrorClosed, see which event
