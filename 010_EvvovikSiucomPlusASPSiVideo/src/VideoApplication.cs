@@ -193,7 +193,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo
 		// Translate a plugin command into a video controller event
 		public void HandleCommand(string strCommand)
 		{
-			VideoController.VIDEOEVENT eVE = VideoController.VIDEOEVENT.NONE;
+			VideoController.VIDEOEVENT videoEvent = VideoController.VIDEOEVENT.NONE;
 
 			m_LastPluginCommand = PluginCommand.FromXML(strCommand);
 
@@ -205,74 +205,74 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo
 			{
 				case "BOF TOGGLE":
 
-					eVE = VideoController.VIDEOEVENT.BOF_TOGGLE;
+					videoEvent = VideoController.VIDEOEVENT.BOF_TOGGLE;
 					break;
 
 				case "BOF DELETE":
 
-					eVE = VideoController.VIDEOEVENT.BOF_DELETE;
+					videoEvent = VideoController.VIDEOEVENT.BOF_DELETE;
 					break;
 
 				case "BOF WHITE":
 
-					eVE = VideoController.VIDEOEVENT.BOF_WHITE;
+					videoEvent = VideoController.VIDEOEVENT.BOF_WHITE;
 					break;
 
 				case "FS LEFT":
 
-					eVE = VideoController.VIDEOEVENT.FS_LEFT;
+					videoEvent = VideoController.VIDEOEVENT.FS_LEFT;
 					break;
 
 				case "FS RIGHT":
 
-					eVE = VideoController.VIDEOEVENT.FS_RIGHT;
+					videoEvent = VideoController.VIDEOEVENT.FS_RIGHT;
 					break;
 
 				case "FS PEDAL":
-					eVE = VideoController.VIDEOEVENT.FS_PEDAL;
+					videoEvent = VideoController.VIDEOEVENT.FS_PEDAL;
 					break;
 
 
 				case "CAMERA ON":
 
 
-					eVE = VideoController.VIDEOEVENT.CAMERA_ON;
+					videoEvent = VideoController.VIDEOEVENT.CAMERA_ON;
 					break;
 
 				case "CAMERA OFF":
 
-					eVE = VideoController.VIDEOEVENT.CAMERA_OFF;
+					videoEvent = VideoController.VIDEOEVENT.CAMERA_OFF;
 					break;
 				case "FS CURSOR LEFT":
 
-					eVE = VideoController.VIDEOEVENT.FS_CURSOR_LEFT;
+					videoEvent = VideoController.VIDEOEVENT.FS_CURSOR_LEFT;
 					break;
 				case "FS CURSOR RIGHT":
 
-					eVE = VideoController.VIDEOEVENT.FS_CURSOR_RIGHT;
+					videoEvent = VideoController.VIDEOEVENT.FS_CURSOR_RIGHT;
 					break;
 				case "FS CURSOR UP":
 
-					eVE = VideoController.VIDEOEVENT.FS_CURSOR_UP;
+					videoEvent = VideoController.VIDEOEVENT.FS_CURSOR_UP;
 					break;
 				case "FS CURSOR DOWN":
 
-					eVE = VideoController.VIDEOEVENT.FS_CURSOR_DOWN;
+					videoEvent = VideoController.VIDEOEVENT.FS_CURSOR_DOWN;
 					break;
 				// CAMERA SAVE and CAMERA FREEZE reuse the foot switch events, so they behave
 				// exactly like FS RIGHT and FS PEDAL.
 				case "CAMERA SAVE":
 
-					eVE = VideoController.VIDEOEVENT.FS_RIGHT;
+					videoEvent = VideoController.VIDEOEVENT.FS_RIGHT;
 					break;
 				case "CAMERA FREEZE":
 
-					eVE = VideoController.VIDEOEVENT.FS_PEDAL;
+					videoEvent = VideoController.VIDEOEVENT.FS_PEDAL;
 					break;
 			}
 
 			// Secure handling of plugin commands
-			m_Controller.HandleInputEvent(eVE);
+			m_Controller.HandleInputEvent(videoEvent);
 
 			return;
 		}
