@@ -130,19 +130,19 @@ namespace Evvovik.Business.SiVideo
                 // Starts video only on the first activation that arrives while nothing is live. A
                 // second activation without live video only clears the flag, so the next one
                 // starts again.
-                if (payload.IsActivated && !IsActiveAnddLive() && !_videoActivatedViaDUCP)
+                if (payload.IsActivated && !IsActiveAndLive() && !_videoActivatedViaDUCP)
                 {
                     var camera = payload.DeviceId.ToString("D");
                     Init();
                     StartVideo(camera);
                     _videoActivatedViaDUCP = true;
                 }
-                else if (payload.IsActivated && !IsActiveAnddLive() && _videoActivatedViaDUCP)
+                else if (payload.IsActivated && !IsActiveAndLive() && _videoActivatedViaDUCP)
                 {
                     //safeguard display state
                     _videoActivatedViaDUCP = false;
                 }
-                else if (!payload.IsActivated && IsActiveAnddLive())
+                else if (!payload.IsActivated && IsActiveAndLive())
                 {
                     StopLiveVideo();
                     _videoActivatedViaDUCP = false;
@@ -248,7 +248,7 @@ namespace Evvovik.Business.SiVideo
                     // To overcome new input characteristics "Ctrl+S" is used as function key !!!
                     var key = (Keys)(int)msg.wParam | Control.ModifierKeys;
 
-                    if (IsActiveAnddLive())
+                    if (IsActiveAndLive())
                     {
                         switch (key)
                         {
@@ -325,7 +325,7 @@ namespace Evvovik.Business.SiVideo
         #endregion Event handling
 
         #region Camera handling
-        private bool IsActiveAnddLive()
+        private bool IsActiveAndLive()
         {
             if (_myVideoForm == null)
                 return false;
@@ -402,7 +402,7 @@ namespace Evvovik.Business.SiVideo
             // silently ignored.
             if (Interlocked.Exchange(ref _pendingCalls, 1) != 0)
                 return;
-            if (IsActiveAnddLive())
+            if (IsActiveAndLive())
             {
                 Interlocked.Exchange(ref _pendingCalls, 0);
                 return;
@@ -510,7 +510,7 @@ namespace Evvovik.Business.SiVideo
             if (Interlocked.Exchange(ref _pendingCalls, 1) != 0)
                 return;
 
-            if (IsActiveAnddLive())
+            if (IsActiveAndLive())
             {
                 _logger.Debug(string.Format("Start video (camera:{0}), system already running!", guidCamera));
                 Interlocked.Exchange(ref _pendingCalls, 0);
@@ -604,7 +604,7 @@ namespace Evvovik.Business.SiVideo
 
         private void PauseRun()
         {
-            if (!IsActiveAnddLive())
+            if (!IsActiveAndLive())
             {
                 return;
             }
@@ -616,7 +616,7 @@ namespace Evvovik.Business.SiVideo
 
         private void SnapBitmapSource(bool doUnfreeze)
         {
-            if (!IsActiveAnddLive())
+            if (!IsActiveAndLive())
             {
                 return;
             }
@@ -663,7 +663,7 @@ namespace Evvovik.Business.SiVideo
             // While video is live, Enter only freezes or unfreezes it; the second Enter on a
             // frozen image finishes. The form's own Enter passes true to skip this toggle and
             // close directly.
-            if (IsActiveAnddLive() && !ignoreLiveVideoMode)
+            if (IsActiveAndLive() && !ignoreLiveVideoMode)
             {
                 PauseRun();
                 return;
