@@ -73,8 +73,7 @@ namespace Evvovik.Business.SiVideo.Presentation
             {
                 // A missing WBMonitor setting converts to 0, and non-numeric or out-of-range text
                 // throws, so it also falls back to 0 below.
-                int nMonitorIndex = Convert.ToInt32(ConfigurationManager.AppSettings.Get("WBMonitor"));
-                return nMonitorIndex; 
+                return Convert.ToInt32(ConfigurationManager.AppSettings.Get("WBMonitor"));
             }
             catch
             {
