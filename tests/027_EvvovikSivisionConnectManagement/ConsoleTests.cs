@@ -60,7 +60,7 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
             ServerProcess.WaitFor(() => Ui(condition), what, (int)Timeout.TotalSeconds);
         }
 
-        public static T Field<T>(object box, string name)
+        public static T FindControl<T>(object box, string name)
         {
             return (T)(object)((Control)box).Controls.Find(name, true).Single();
         }
@@ -110,25 +110,25 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
                 using (var window = new ConsoleWindow(new TestManagementClient(_Server.ManagementPort), server, applications, cameras, dentalUnit, about))
                 {
                     window.Management.Connect(false);
-                    window.Until(() => ConsoleWindow.Field<TextBox>(server, "textBox_Port").Text == _Server.CameraPort.ToString(), "the camera port");
-                    Assert.Equal("Online", window.Ui(() => ConsoleWindow.Field<TextBox>(server, "textBox_IsCameraServiceAvailable").Text));
-                    Assert.Equal("127.0.0.1", window.Ui(() => ConsoleWindow.Field<TextBox>(dentalUnit, "textBox_IpAddress").Text));
-                    Assert.Contains(window.Ui(() => ConsoleWindow.Field<ListBox>(applications, "listBox_Applications").Items.Cast<ClientKey>().ToArray()), key => key == camera.ClientKey);
-                    Assert.Contains("Evvovik.SivisionConnect.Server,", window.Ui(() => ConsoleWindow.Field<TextBox>(about, "textBox_ActivatedLibraries").Text));
-                    Assert.NotEqual("0.0.0.0", window.Ui(() => ConsoleWindow.Field<Label>(about, "labelVersionNumber").Text));
+                    window.Until(() => ConsoleWindow.FindControl<TextBox>(server, "textBox_Port").Text == _Server.CameraPort.ToString(), "the camera port");
+                    Assert.Equal("Online", window.Ui(() => ConsoleWindow.FindControl<TextBox>(server, "textBox_IsCameraServiceAvailable").Text));
+                    Assert.Equal("127.0.0.1", window.Ui(() => ConsoleWindow.FindControl<TextBox>(dentalUnit, "textBox_IpAddress").Text));
+                    Assert.Contains(window.Ui(() => ConsoleWindow.FindControl<ListBox>(applications, "listBox_Applications").Items.Cast<ClientKey>().ToArray()), key => key == camera.ClientKey);
+                    Assert.Contains("Evvovik.SivisionConnect.Server,", window.Ui(() => ConsoleWindow.FindControl<TextBox>(about, "textBox_ActivatedLibraries").Text));
+                    Assert.NotEqual("0.0.0.0", window.Ui(() => ConsoleWindow.FindControl<Label>(about, "labelVersionNumber").Text));
 
                     var attributes = window.Ui(() =>
                     {
-                        var list = ConsoleWindow.Field<ListBox>(cameras, "listBoxCameras");
+                        var list = ConsoleWindow.FindControl<ListBox>(cameras, "listBoxCameras");
                         list.SelectedItem = list.Items.Cast<DeviceInformation>().Single(device => device.DeviceKey.Id == SimuCam);
-                        return ConsoleWindow.Field<PropertyGrid>(cameras, "propertyGrid1").SelectedObject as DeviceAttributes;
+                        return ConsoleWindow.FindControl<PropertyGrid>(cameras, "propertyGrid1").SelectedObject as DeviceAttributes;
                     });
                     Assert.NotNull(attributes.SerialNumber);
-                    Assert.True(window.Ui(() => ConsoleWindow.Field<CheckBox>(cameras, "checkBox_IsConnected").Checked));
+                    Assert.True(window.Ui(() => ConsoleWindow.FindControl<CheckBox>(cameras, "checkBox_IsConnected").Checked));
 
                     // A client that leaves is gone from the list through the server's callback.
                     camera.Leave();
-                    window.Until(() => ConsoleWindow.Field<ListBox>(applications, "listBox_Applications").Items.Count == 0, "the client list to follow");
+                    window.Until(() => ConsoleWindow.FindControl<ListBox>(applications, "listBox_Applications").Items.Count == 0, "the client list to follow");
                 }
             }
             finally
@@ -149,21 +149,21 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
             var cameras = new CameraBox();
             using (var window = Open(simulator, dentalUnit, cameras))
             {
-                var start = ConsoleWindow.Field<Button>(simulator, "button_StartSimulation");
+                var start = ConsoleWindow.FindControl<Button>(simulator, "button_StartSimulation");
                 window.Until(() => start.Enabled, "the simulator to listen");
                 window.Ui(() => { start.PerformClick(); return true; });
-                window.Until(() => ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the server to connect to the simulator");
-                window.Until(() => ConsoleWindow.Field<TextBox>(dentalUnit, "textBox_ConnectionStateDentalUnit").Text == "Connected", "the dental-unit box to show the link");
+                window.Until(() => ConsoleWindow.FindControl<GroupBox>(simulator, "groupBox_Camera").Enabled, "the server to connect to the simulator");
+                window.Until(() => ConsoleWindow.FindControl<TextBox>(dentalUnit, "textBox_ConnectionStateDentalUnit").Text == "Connected", "the dental-unit box to show the link");
 
-                var list = ConsoleWindow.Field<ListBox>(cameras, "listBoxCameras");
+                var list = ConsoleWindow.FindControl<ListBox>(cameras, "listBoxCameras");
                 window.Until(() => (list.SelectedItem = list.Items.Cast<DeviceInformation>().SingleOrDefault(device => device.DeviceKey.Id == SimuCam)) != null, "the camera");
-                window.Ui(() => { ConsoleWindow.Field<RadioButton>(simulator, "radioButton_CameraPickedUp").PerformClick(); return true; });
-                window.Until(() => ConsoleWindow.Field<CheckBox>(cameras, "checkBox_IsPickedUp").Checked, "the camera box to show the pick-up");
-                window.Ui(() => { ConsoleWindow.Field<RadioButton>(simulator, "radioButton_CameraPutDown").PerformClick(); return true; });
-                window.Until(() => !ConsoleWindow.Field<CheckBox>(cameras, "checkBox_IsPickedUp").Checked, "the camera box to show the put-down");
+                window.Ui(() => { ConsoleWindow.FindControl<RadioButton>(simulator, "radioButton_CameraPickedUp").PerformClick(); return true; });
+                window.Until(() => ConsoleWindow.FindControl<CheckBox>(cameras, "checkBox_IsPickedUp").Checked, "the camera box to show the pick-up");
+                window.Ui(() => { ConsoleWindow.FindControl<RadioButton>(simulator, "radioButton_CameraPutDown").PerformClick(); return true; });
+                window.Until(() => !ConsoleWindow.FindControl<CheckBox>(cameras, "checkBox_IsPickedUp").Checked, "the camera box to show the put-down");
 
-                window.Ui(() => { ConsoleWindow.Field<Button>(simulator, "button_StopSimulation").PerformClick(); return true; });
-                window.Until(() => !ConsoleWindow.Field<GroupBox>(simulator, "groupBox_Camera").Enabled, "the simulation to stop");
+                window.Ui(() => { ConsoleWindow.FindControl<Button>(simulator, "button_StopSimulation").PerformClick(); return true; });
+                window.Until(() => !ConsoleWindow.FindControl<GroupBox>(simulator, "groupBox_Camera").Enabled, "the simulation to stop");
             }
         }
 
@@ -173,21 +173,21 @@ namespace Evvovik.Tests.SivisionConnect.ManagementConsole
             var administration = new ServerAdministrationBox();
             using (var window = Open(administration))
             {
-                var grid = ConsoleWindow.Field<PropertyGrid>(administration, "propertyGrid1");
+                var grid = ConsoleWindow.FindControl<PropertyGrid>(administration, "propertyGrid1");
                 window.Ui(() => administration.UserIsAdmin = true);
                 window.Until(() => grid.SelectedObject is Configuration, "the configuration");
-                Assert.NotEqual(string.Empty, window.Ui(() => ConsoleWindow.Field<TextBox>(administration, "textBox_ServiceStatus").Text));
+                Assert.NotEqual(string.Empty, window.Ui(() => ConsoleWindow.FindControl<TextBox>(administration, "textBox_ServiceStatus").Text));
 
                 var configuration = window.Ui(() => (Configuration)grid.SelectedObject);
                 configuration.DentalUnitIpAddress = "127.0.0.3";
-                window.Ui(() => { ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });
+                window.Ui(() => { ConsoleWindow.FindControl<Button>(administration, "button_Apply").PerformClick(); return true; });
                 Assert.Equal("127.0.0.3", window.Management.Service.GetConfiguration().DentalUnitIpAddress);
                 Configuration changed;
                 Assert.True(window.Management.Configurations.TryTake(out changed, 15000), "the server did not tell the change");
                 Assert.Equal("127.0.0.3", changed.DentalUnitIpAddress);
 
                 // The grid holds what the server made of it; back to the address of the other tests.
-                window.Ui(() => { ((Configuration)grid.SelectedObject).DentalUnitIpAddress = "127.0.0.1"; ConsoleWindow.Field<Button>(administration, "button_Apply").PerformClick(); return true; });
+                window.Ui(() => { ((Configuration)grid.SelectedObject).DentalUnitIpAddress = "127.0.0.1"; ConsoleWindow.FindControl<Button>(administration, "button_Apply").PerformClick(); return true; });
                 Assert.Equal("127.0.0.1", window.Management.Service.GetConfiguration().DentalUnitIpAddress);
             }
         }
