@@ -163,15 +163,15 @@ namespace Evvovik.ImagingHost
             _dispatcher.BeginInvoke(DispatcherPriority.Normal, Shell.TrayIconClick(number));
         }
 
-        private void ForEachModule(string step, Action<IGenericClientStub> v1, Action<Api.Common.V2.IGenericClientStub> v2)
+        private void ForEachModule(string step, Action<IGenericClientStub> forV1, Action<Api.Common.V2.IGenericClientStub> forV2)
         {
             foreach (var module in _modules)
             {
                 Step(module, step, () =>
                 {
                     var v1Module = module as IGenericClientStub;
-                    if (v1Module != null) v1(v1Module);
-                    else v2((Api.Common.V2.IGenericClientStub)module);
+                    if (v1Module != null) forV1(v1Module);
+                    else forV2((Api.Common.V2.IGenericClientStub)module);
                 });
             }
         }
