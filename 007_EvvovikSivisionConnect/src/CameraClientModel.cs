@@ -27,8 +27,8 @@ namespace Evvovik.SivisionConnect
         private readonly ILogger _logger;
         private List<CameraModel> _currentCamList;
 
-        private readonly object _syncObj1 = new object();
-        private readonly object _syncObj2 = new object();
+        private readonly object _mountStatesLock = new object();
+        private readonly object _mountStateChangedLock = new object();
 
         public event EventHandler<CameraListChangedEventArgs> CameraListChangedEvent;
 
@@ -64,10 +64,6 @@ namespace Evvovik.SivisionConnect
                                                  }
                                                  catch (Exception ex)
                                                  {
-                                                     if (_cameraClient.State != ClientState.Connected)
-                                                     {
-                                                         var state1 = _cameraClient.State;
-                                                     }
                                                      _logger.Error("Error connecting camera client: ", ex);
                                                  }
                                              });
@@ -116,7 +112,7 @@ namespace Evvovik.SivisionConnect
             {
                 try
                 {
-                    lock (_syncObj2)
+                    lock (_mountStateChangedLock)
                     {
                         switch (e.MountState)
                         {
@@ -124,7 +120,6 @@ namespace Evvovik.SivisionConnect
                                 OperationState operationState =
                                     _cameraClient.Synchronized(service => service.GetDeviceOperationState(e.DeviceId));
                                 _logger.Debug("Operation state is: " + operationState);
-                                var state = operationState.IsActivated;
                                 break;
                             case MountState.Mounting:
                                 break;
@@ -196,7 +191,7 @@ namespace Evvovik.SivisionConnect
                                 {
                                     // Serialises overlapping calls so two passes never mount and
                                     // unmount the same camera concurrently.
-                                    lock (_syncObj1)
+                                    lock (_mountStatesLock)
                                     {
                                         // cams is enumerated on the worker thread, so the caller
                                         // must not change the collection until the pass finishes.

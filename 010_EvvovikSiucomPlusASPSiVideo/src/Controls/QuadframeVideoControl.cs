@@ -286,7 +286,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			SwitchVideoControl(nNext);
 		}
 		// Get the selected video control
-		private PictureBox GetSeletedVideoControl()
+		private PictureBox GetSelectedVideoControl()
 		{
 			PictureBox pBox = null;
 			switch (m_nVideoControl)
@@ -337,15 +337,15 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			Point ptDest = new Point();
 
 			// Adapt the size of the video displays to the aspect ratio of the video capture device
-			float A = ((float)sizeVideoContainer.Width) / ((float)sizeVideoContainer.Height);
-			float B = ((float)sizeVideo.Width) / ((float)sizeVideo.Height);
+			float containerAspectRatio = ((float)sizeVideoContainer.Width) / sizeVideoContainer.Height;
+			float videoAspectRatio = ((float)sizeVideo.Width) / sizeVideo.Height;
 
-			// Format images according to "B" condition
-			if (A > B)
+			// Format images according to "videoAspectRatio" condition
+			if (containerAspectRatio > videoAspectRatio)
 			{
 				sizeDest.Height = sizeVideoContainer.Height;
 
-				sizeDest.Width = (int)(sizeDest.Height * B);
+				sizeDest.Width = (int)(sizeDest.Height * videoAspectRatio);
 
 				ptDest.Y = 0;
 
@@ -355,7 +355,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			{
 				sizeDest.Width = sizeVideoContainer.Width;
 
-				sizeDest.Height = (int)(sizeDest.Width / B);
+				sizeDest.Height = (int)(sizeDest.Width / videoAspectRatio);
 
 				ptDest.X = 0;
 
@@ -374,8 +374,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			this.pictureBoxVideo3.Size = vidSize;
 			this.pictureBoxVideo4.Size = vidSize;
 
-			Point ptVideo = new Point();
-			ptVideo = ptDest;
+			Point ptVideo = ptDest;
 
 			this.pictureBoxVideo1.Location = ptVideo;
 
@@ -492,7 +491,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			if (b == null)
 				return;
 
-			PictureBox pBox = GetSeletedVideoControl();
+			PictureBox pBox = GetSelectedVideoControl();
 			if (pBox != null)
 			{
 				// The old image is disposed before it is replaced so its GDI handle is released
@@ -517,9 +516,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 				return (Bitmap)Invoke(new SnapImageDelegateQF(SnapImage));
 			}
 
-			Bitmap b = SnapSingleImage();
-
-			return b;
+			return SnapSingleImage();
 		}
 
 		// CTRL-1
