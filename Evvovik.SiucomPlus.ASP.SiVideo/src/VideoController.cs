@@ -212,8 +212,8 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo
             AddTransition(VIDEOSTATE.OnQuadFreezed, VIDEOEVENT.FS_RIGHT, VIDEOSTATE.OnQuadLive, OnFSNextImage);
             AddTransition(VIDEOSTATE.OnQuadLive, VIDEOEVENT.FS_RIGHT, VIDEOSTATE.SameState, OnFSNextImage);
 
-            // In a frozen view FS_RIGHT also resumes live video, but its handler only advances the
-            // image.
+            // In a frozen view FS_RIGHT also resumes live video: its handler advances the image,
+            // and the application's NextImage runs the camera again.
             AddTransition(VIDEOSTATE.OnSingleFreezed, VIDEOEVENT.FS_RIGHT, VIDEOSTATE.OnSingleLive, OnFSNextImage);
             AddTransition(VIDEOSTATE.OnSingleLive, VIDEOEVENT.FS_RIGHT, VIDEOSTATE.SameState, OnFSNextImage);
 
