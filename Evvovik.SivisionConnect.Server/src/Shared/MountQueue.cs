@@ -137,6 +137,19 @@ namespace Evvovik.SivisionConnect.Server.Shared
             return true;
         }
 
+        /// <summary>
+        /// Moves the neglected item to the end of the given list, if present.
+        /// </summary>
+        private void MoveNeglectedItemToEnd(List<T> items)
+        {
+            if (items.Contains(NeglectedItem))
+            {
+                var neglectedItem = NeglectedItem;
+                items.Remove(neglectedItem);
+                items.Add(neglectedItem);
+            }
+        }
+
         private void ReplaceItems(List<T> newCollection)
         {
             Items.Clear();
@@ -198,13 +211,7 @@ namespace Evvovik.SivisionConnect.Server.Shared
                     return result;
                 });
 
-                // move neglected item to the end, if present
-                if (newCollection.Contains(NeglectedItem))
-                {
-                    var neglectedItem = NeglectedItem;
-                    newCollection.Remove(neglectedItem);
-                    newCollection.Add(neglectedItem);
-                }
+                MoveNeglectedItemToEnd(newCollection);
 
                 // The change events fire only when the head actually differs. The new order is
                 // copied in between Changing and Changed so that each handler sees the matching
@@ -348,13 +355,7 @@ namespace Evvovik.SivisionConnect.Server.Shared
                         // append item
                         Items.Add(item);
                     }
-                    // move neglected item to the end, if present
-                    if (Items.Contains(NeglectedItem))
-                    {
-                        var neglectedItem = NeglectedItem;
-                        Items.Remove(neglectedItem);
-                        Items.Add(neglectedItem);
-                    }
+                    MoveNeglectedItemToEnd(Items);
                     AppLogHelper.Log(Log, this, AppLogEntryType.Information, () => ItemsAsString);
                 }
                 else
