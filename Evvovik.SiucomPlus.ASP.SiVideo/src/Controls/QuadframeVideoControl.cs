@@ -340,7 +340,7 @@ namespace Evvovik.SiucomPlus.ASP.SiVideo.Controls
 			float containerAspectRatio = ((float)sizeVideoContainer.Width) / sizeVideoContainer.Height;
 			float videoAspectRatio = ((float)sizeVideo.Width) / sizeVideo.Height;
 
-			// Format images according to "videoAspectRatio" condition
+			// Format images by comparing the container's and the video's aspect ratios
 			if (containerAspectRatio > videoAspectRatio)
 			{
 				sizeDest.Height = sizeVideoContainer.Height;
