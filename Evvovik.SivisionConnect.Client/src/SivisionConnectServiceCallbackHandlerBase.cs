@@ -157,10 +157,10 @@ namespace Evvovik.SivisionConnect.Client
 					// Under the client's SyncRoot (this handler), so that no call of the client starts
 					// between the Unregister and the server's end of the session: under Mono such a
 					// call waits for its timeout (1 min), and the client's reconnect waits as long.
-					// Cleanup's own Abort, after a failed Unregister, throws as well; it is logged, as
-					// below, and not left to end the program on this pool thread.
 					lock (this)
 					{
+						// Cleanup's own Abort, after a failed Unregister, throws as well; it is logged, as
+						// below, and not left to end the program on this pool thread.
 						try
 						{
 							this.Cleanup();
