@@ -142,12 +142,12 @@ namespace Bootloader
             }
 
             //File einlesen
-            Dateistrom = new System.IO.FileStream(DateinameUndPfad, System.IO.FileMode.Open);
-            Binarystrom = new System.IO.BinaryReader(Dateistrom);
             try
             {
-                // Convert.ToInt32 throws for files larger than int.MaxValue bytes, and that
-                // exception ends in 1002.
+                Dateistrom = new System.IO.FileStream(DateinameUndPfad, System.IO.FileMode.Open);
+                Binarystrom = new System.IO.BinaryReader(Dateistrom);
+                // A file that cannot be opened, or one larger than int.MaxValue bytes (Convert.ToInt32
+                // throws), ends in 1002.
                 Buffer = new byte[Convert.ToInt32(Dateistrom.Length) + 1];
                 AnzBuffer = Convert.ToInt32(Dateistrom.Length);
                 Binarystrom.Read(Buffer, 0, Convert.ToInt32(Dateistrom.Length));

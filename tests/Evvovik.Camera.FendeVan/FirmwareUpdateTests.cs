@@ -71,6 +71,9 @@ namespace Evvovik.Tests.Camera.FendeVan
             Assert.Throws<BadImageFormatException>(() => new Image(shortFile));
 
             Assert.Throws<FileNotFoundException>(() => new Image(shortFile + ".missing"));
+            var locked = MakeImage();
+            using (new FileStream(locked, FileMode.Open, FileAccess.Read, FileShare.None))
+                Assert.Throws<FileLoadException>(() => new Image(locked));
             var empty = Assert.Throws<ArgumentException>(() => new Image(""));
             Assert.Contains("must not be the empty string", empty.Message);
         }
