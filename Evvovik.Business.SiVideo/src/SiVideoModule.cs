@@ -686,7 +686,7 @@ namespace Evvovik.Business.SiVideo
             _doNotSave = doNotSave;
         }
 
-        private void TransferImageData()
+        private async void TransferImageData()
         {
             try
             {
@@ -705,7 +705,7 @@ namespace Evvovik.Business.SiVideo
                     ImportImageData(bitmapSources);
                     return;
                 }
-                SaveImagedataToWorkspace(bitmapSources, patient.Guid);
+                await SaveImagedataToWorkspace(bitmapSources, patient.Guid);
             }
             catch (Exception e)
             {
@@ -718,11 +718,7 @@ namespace Evvovik.Business.SiVideo
             _rasterImageImporter.ImportWithoutSelectedPatient(bitmapSources, RasterImageTypes.Image2D_Intraoral, _myVideoForm.userControlCam.CaptureDeviceName, _uniqueTempFolderName);
         }
 
-        /// <summary>
-        /// async void: exceptions after the first await are not caught by the try in
-        /// TransferImageData.
-        /// </summary>
-        private async void SaveImagedataToWorkspace(System.Collections.Generic.List<System.Windows.Media.Imaging.BitmapSource> bitmapSources, Guid patientGuid)
+        private async Task SaveImagedataToWorkspace(System.Collections.Generic.List<System.Windows.Media.Imaging.BitmapSource> bitmapSources, Guid patientGuid)
         {
             if ((!bitmapSources.Any()))
             {

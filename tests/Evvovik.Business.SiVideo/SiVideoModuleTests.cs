@@ -76,6 +76,33 @@ namespace Evvovik.Tests.SiVideo
             Assert.Equal(new[] { "CAPTURE STARTED", "LIVESTREAM CLOSED", "LIVESTREAM CLOSED", "CAPTURE CLOSED" }, camera.VideoEvents(_ui));
         }
 
+        [Fact]
+        public void ImportThatFailsIsLoggedAndTheHostGoesOn()
+        {
+            File.WriteAllText(_importFolder, "a file where the import folder should be");
+            _host.Shell.CurrentPatient = Guid.NewGuid();
+            _host.Settings.Save(VideoOptions.TypeIdentifier, new VideoOptions { ClosePluginImmediatly = true }, SettingsScope.Station);
+            var output = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(log));
+            try
+            {
+                _ui.Start();
+                var camera = _host.Modules.OfType<CameraModule>().Single();
+                Assert.True(camera.Activated.Wait(20000));
+                camera.Events.RaiseEvent(new DeviceOperationStateChangedEvent(true, true, Camera));
+                camera.Events.RaiseEvent(new FootControllerPressedEvent(FootControllerCommand.SnapSaveCommand));
+                camera.Events.RaiseEvent(new DeviceOperationStateChangedEvent(false, false, Camera));
+            }
+            finally
+            {
+                Console.SetOut(output);
+                File.Delete(_importFolder);
+            }
+            Assert.Contains("Cannot transfer capured video image data to SIDEXIS", log.ToString());
+            Assert.False(_host.Shell.IsInputLocked);
+        }
+
         /// <summary>
         /// Stands for 007: raises the server's camera events on the host's event aggregator, and
         /// notes the video module's events that reach the host's UI thread.
